@@ -1,0 +1,7 @@
+namespace AccountProvider.Linux
+{
+    public class AccountProviderDescriptor
+    {
+        public const string OriginSystem = "linux";
+    }
+}

@@ -1,0 +1,12 @@
+namespace LanroLia.Common.SignInManagement
+{
+    public class AccessToken
+    {
+        public AccessToken(string value)
+        {
+            Value = value;
+        }
+
+        public string Value { get; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace AccessControlProvider
+{
+    public class DtoCommandResourceDescription
+    {
+        public string RecourceOwnerId { get; set; } = string.Empty;
+
+        public string CommandName { get;  set; } = string.Empty;
+
+        public bool RequestModifyMode { get; set; } = false;
+
+        public string[] ResourceNames { get; set; } = Array.Empty<string>();
+    }
+}

@@ -1,0 +1,9 @@
+namespace AccessControlProvider
+{
+    public enum OriginType
+    {
+        Linux,
+        Windows,
+        VCenter
+    }
+}

@@ -1,0 +1,8 @@
+namespace UserManagement.DTO;
+
+public interface IUserIdentity<out TOrigin>
+{
+    string Id { get; }
+    string Name { get; }
+    TOrigin OriginSystem { get; }
+}

@@ -1,0 +1,5 @@
+namespace UserManagement.DTO;
+
+public class OriginTypes{
+    public const string OutsideSystem = "OutsideSystem";
+}

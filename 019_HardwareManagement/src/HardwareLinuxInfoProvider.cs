@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using NLog;
+using LanroLia.Utils.Linux;
+
+namespace HardwareManagement
+{
+    internal class HardwareLinuxInfoProvider : IHardwareProvider
+    {
+        private const string GetCpuCommand = "GetCpuInfo.sh";
+        private const string ScriptsFolder = "Scripts";
+
+        private readonly ILogger _logger = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// Values are in bytes
+        /// </summary>
+        /// <returns></returns>
+        public MemoryInfo GetMemory()
+        {
+            var command = "free -b";
+            var rawMemInfo = BashToShellAdapter.ExecuteBashCommandWithRedirectOutput(command).Split(Environment.NewLine)[1].Split(" ", StringSplitOptions.RemoveEmptyEntries);
+            var memory = new MemoryInfo();
+            try
+            {
+                memory.Total = decimal.Parse(rawMemInfo[1]);
+                memory.Used = decimal.Parse(rawMemInfo[2]);
+                memory.Free = decimal.Parse(rawMemInfo[3]);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("GetMemory failed : " + ex.Message);
+                _logger.Debug("GetMemory failed : " + ex.StackTrace);
+            }
+
+            return memory;
+        }
+
+        public async Task<ProcessorInfo> GetProcessorAsync()
+        {
+            var processorNumber = 0;
+            var currentSpeed = 0m;
+            try
+            {
+                var rawCpuMhz = await GetCpuMhzAsync();
+                var rawCPUCore = await GetCpuNumberAsync();
+                currentSpeed = Math.Round(decimal.Parse(rawCpuMhz),0);
+                processorNumber = int.Parse(rawCPUCore);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("GetProcessor failed : " + ex.Message);
+                _logger.Debug("GetProcessor failed : " + ex.StackTrace);
+            }
+
+            return new ProcessorInfo(currentSpeed, processorNumber);
+        }
+
+        private async Task<string> GetCpuMhzAsync()
+        {
+            var command = "cat /proc/cpuinfo | grep MHz | head -n 1";
+            var fullCommand = await BashToShellAdapter.ExecuteBashCommandAsync(command);
+            var result = fullCommand.Result;
+            var output = result.Split(":");
+
+            return output.Last().Trim();
+        }
+
+        private async Task<string> GetCpuNumberAsync()
+        {
+            var command = "cat /proc/cpuinfo  | grep process| wc -l";
+            var fullCommand = await BashToShellAdapter.ExecuteBashCommandAsync(command);
+            return fullCommand.Result;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace HardwareManagement
+{
+    public interface IHardwareManagement
+    {
+        HardwareInfo Hardware { get; }
+        Task RefreshAsync();
+    }
+}

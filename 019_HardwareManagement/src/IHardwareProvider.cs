@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace HardwareManagement
+{
+    internal interface IHardwareProvider
+    {
+        MemoryInfo GetMemory();
+
+        Task<ProcessorInfo> GetProcessorAsync();
+    }
+
+}

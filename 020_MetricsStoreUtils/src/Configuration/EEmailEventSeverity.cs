@@ -1,0 +1,11 @@
+namespace MetricsStore.Utils.Configuration
+{
+    public enum EEmailEventSeverity
+    {
+        Information,
+        
+        Warning,
+        
+        Critical,
+    }
+}

@@ -1,0 +1,11 @@
+namespace MetricsStore.Utils.Configuration
+{
+    public enum ESmtpAuthentication
+    {
+        None,
+
+        Ssl,
+
+        StartTls,
+    }
+}

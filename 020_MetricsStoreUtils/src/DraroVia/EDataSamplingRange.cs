@@ -1,0 +1,15 @@
+namespace DraroVia
+{
+    namespace PerformanceManagement
+    {
+        public enum EDataSamplingRange
+        {
+            SamplingNone,
+            SamplingMinute,
+            SamplingHour,
+            SamplingDay,
+            SamplingMonth,
+            SamplingSecond
+        };
+    }
+}

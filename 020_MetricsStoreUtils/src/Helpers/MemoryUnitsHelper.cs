@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using DraroVia.Common.Log;
+
+namespace MetricsStore.Utils.Helpers
+{
+    public static class MemoryUnitsHelper
+    {
+        private static readonly string _regexpToSplit = @"(^[\d.,]+)([a-zA-Z]+)";
+
+        private static readonly Dictionary<string, string> _unitNamesVariants = new Dictionary<string, string>
+        {
+            { "BYTES", "B" },
+            { "B", "B" },
+            { "KIB", "KB" },
+            { "KB", "KB" },
+            { "MIB", "MB" },
+            { "MB", "MB" },
+            { "GB", "GB" },
+            { "GIB", "GB" },
+        };
+
+        private static readonly Dictionary<string, double> _unitsMultiplicator = new Dictionary<string, double>
+        {
+            { "B", 1 },
+            { "KB", 1024 },
+            { "MB", (double)1024 * 1024 },
+            { "GB", (double)1024 * 1024 * 1024 }
+        };
+
+        public static double ConvertToBytes(string memorySizeString)
+        {
+            try
+            {
+                // Unify memorySizeString
+                memorySizeString = memorySizeString.ToUpperInvariant().Replace(" ", string.Empty);
+
+                var match = Regex.Match(memorySizeString, _regexpToSplit);
+
+                if (match.Groups.Count < 3)
+                {
+                    throw new ArgumentException($"Could not parse input memory size! [input: '{memorySizeString}']");
+                }
+
+                var memoryValue = match.Groups[1].Value;
+                var metricValue = match.Groups[2].Value;
+                if (!_unitNamesVariants.ContainsKey(metricValue))
+                {
+                    throw new ArgumentException($"Unrecognized memory unit! [input: '{metricValue}']");
+                }
+
+                metricValue = _unitNamesVariants[metricValue];
+
+                if (!double.TryParse(memoryValue, out var value))
+                {
+                    throw new ArgumentException($"Unrecognized memory value - could not parse to a number! [value: '{memoryValue}']");
+                }
+
+                var result = value * _unitsMultiplicator[metricValue];
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                PlatformLogManager.GetDefaultLogger().Error(ex, "Failed to convert memory size value to bytes!");
+                
+                return 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MetricsStore.Utils.IO
+{
+    public enum SmartDiskType
+    {
+        Unknown,
+        HDD,
+        SSD,
+        NVMe
+    }
+}

@@ -1,0 +1,14 @@
+namespace SshManagement;
+
+internal interface ISshConfigurator
+{
+    Task<SshSettings> GetSshInfoAsync();
+    void UnmaskSSH();
+    void StartSSH();
+    void RestartSSH();
+    void EnableSSH();
+    void DisableSSH();
+    Task AllowConnectUserSSH(string username);
+    void ForbidConnectUserSHH(string username);
+    Task<HashSet<string>> GetSshAccessAllowedUsersAsync();
+}

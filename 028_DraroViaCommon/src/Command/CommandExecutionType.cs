@@ -1,0 +1,11 @@
+namespace DraroVia.Common.Command
+{
+    public enum CommandExecutionType
+    {
+        Undefined = 0,
+
+        Sync = 1,
+
+        Async = 2
+    }
+}

@@ -1,0 +1,9 @@
+namespace DraroVia.Common.Command
+{
+    public enum ECommandParameters
+    {
+        Data,
+        DataCharSet,
+        DataContentType
+    }
+}

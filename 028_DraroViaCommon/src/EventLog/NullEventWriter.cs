@@ -1,0 +1,9 @@
+namespace DraroVia.Common.EventLog
+{
+    public class NullEventWriter : IEventWriter
+    {
+        public void WriteEvent(EventInfo logEvent)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace DraroVia.Common.Progress
+{
+    public enum EProgressPercentageMode
+    {
+        Auto = -1
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace DraroVia.Common.Progress
+{
+    public delegate void ReporterProgressHandler(uint value);
+}

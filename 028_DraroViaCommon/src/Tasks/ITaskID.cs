@@ -1,0 +1,7 @@
+namespace DraroVia.Common.Tasks
+{
+    public interface ITaskID
+    {
+        bool Equals(string obj);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace DraroVia.Common.Tasks
+{
+    public interface ITaskManager
+    {
+        IAsyncTask GetTask(string taskId);
+		IEnumerable<IAsyncTask> GetTasks();
+    }
+}

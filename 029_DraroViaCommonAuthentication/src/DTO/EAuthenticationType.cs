@@ -1,0 +1,10 @@
+namespace DraroVia.Common.Authentication.DTO
+{
+    public enum EAuthenticationType
+    {
+        None,
+        Chap,
+        MutualChap,
+        Basic
+    }
+}

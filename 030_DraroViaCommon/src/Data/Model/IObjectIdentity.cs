@@ -1,0 +1,7 @@
+namespace DraroVia.Common.Data.Model
+{
+    public interface IObjectIdentity 
+    {
+        string Id { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace DraroVia.Common.Data.Model.Mapper
+{
+    public class MapperNotFoundException: Exception
+    {
+        protected MapperNotFoundException() { }
+        private const string ErrMessageMappingHandlerNotFound = "No handler found for mapping type '{0}' to type '{1}'";
+        public MapperNotFoundException(Type from, Type to, Exception inner = null) 
+            : base(string.Format(ErrMessageMappingHandlerNotFound, from?.Name, to?.Name), inner) { }
+    }
+}

@@ -1,0 +1,8 @@
+using DraroVia.DTO;
+
+namespace DraroVia.Common.DTO
+{
+    public class DtoTaskContext : DtoBase
+    {                                                
+    }
+}

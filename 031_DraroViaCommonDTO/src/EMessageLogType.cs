@@ -1,0 +1,9 @@
+namespace DraroVia.Common.DTO
+{
+    public enum EMessageLogType
+    {
+        Info,
+        Error,
+        Warning
+    }
+}

@@ -1,0 +1,11 @@
+using NLog;
+
+namespace DraroVia.Common.Log.Configuration
+{
+
+    public interface ILogProfileConfiguration
+    {
+        string Name { get; }
+        LogLevel Level { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DraroVia.Core.Commands.Executors
+{
+    internal interface IPluginCommandWithTaskId
+    {
+        bool SetTaskId(string taskId);
+    }
+}

@@ -1,0 +1,20 @@
+using DraroVia.Common.ComponentModel.Plugin;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace DraroVia.Core
+{
+    internal static class PlatformConfigurationExtensions
+    {
+        internal static IEnumerable<Type> GetBindedPlugins(this PlatformConfiguration cfg)
+        {
+            return cfg.BindedComponents.Where(cmp => typeof(IPlatformPlugin).IsAssignableFrom(cmp)).ToList();
+        }
+
+        internal static IEnumerable<Type> GetBindedInterfaceProviders(this PlatformConfiguration cfg)
+        {
+            return cfg.BindedComponents.Where(cmp => typeof(DraroVia.Common.ComponentModel.InterfaceProvider.IInterfaceProvider).IsAssignableFrom(cmp)).ToList();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DraroVia.Utils
+{
+    public enum AutoupdateStartType
+    {
+        Immediate,
+        Deferred,
+        Disabled
+    }
+}

@@ -1,0 +1,8 @@
+namespace DraroVia.Utils
+{
+    public enum CacheUpdateMethod
+    {
+        SyncUpdate,
+        AsyncUpdate
+    }
+}

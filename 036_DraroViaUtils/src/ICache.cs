@@ -1,0 +1,9 @@
+namespace DraroVia.Utils
+{
+    public interface ICache<T> : IUpdatable
+    {
+        void SetDirty();
+
+        T GetCachedEntity();
+    }
+}

@@ -1,0 +1,6 @@
+namespace TokenAuthentication;
+
+public abstract class ClaimTypes
+{
+    public const string CertificateThumbprint = "SignByCertificateThumbprint";
+}

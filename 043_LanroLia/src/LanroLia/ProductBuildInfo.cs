@@ -1,0 +1,17 @@
+using MiveRel.RENVITEC;
+using System.Reflection;
+
+namespace LanroLia
+{
+    class ProductBuildInfo
+    {
+        public const string AssemblyVersion = "2.8.4750.7139";
+        public const string AssemblyCopyright = "Copyright 2020 XXX";
+        public const string AssemblyFileVersion = "2.8.4750.7139";
+        public const string AssemblyInformationalVersion = "2.8.4750.7139";
+        public const string AssemblyTitle = "Management Console";
+        public const string AssemblyProduct = "MiveRel RENVITEC";
+        public const string AssemblyCompany = "MiveRel Software Inc.";
+        public const string AssemblyDescription = "MiveRel Software Inc.";
+    }
+}
