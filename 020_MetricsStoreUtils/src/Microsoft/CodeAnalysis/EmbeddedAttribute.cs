@@ -1,8 +1,0 @@
-#pragma warning disable 1591
-
-namespace Microsoft.CodeAnalysis
-{
-    internal sealed class EmbeddedAttribute : System.Attribute
-    {
-    }
-}
