@@ -30,6 +30,8 @@ namespace MetricsStore.Security
 
         private readonly OpenSslService _openSslService;
 
+        private readonly CertificatesOptions _certificatesOptions;
+
         public MSSecurityProvider(CertificatesOptions certificatesOptions)
         {
             _logger = PlatformLogManager.GetDefaultLogger();
@@ -43,6 +45,7 @@ namespace MetricsStore.Security
             certificatesOptions.CARootCertPath = managementConfig.CARootCertPath;
             certificatesOptions.CARootPrivateKeyPath = managementConfig.CARootPrivateKeyPath;
             _certificateStore = new CertificateStore(certificatesOptions);
+            _certificatesOptions = certificatesOptions;
 
             var openssSettings = new OpenSslServiceOptions();
             CleanTempFolder(openssSettings.WorkingFolder);
@@ -77,9 +80,20 @@ namespace MetricsStore.Security
             return new X509Certificate2[] { authCert };
         }
 
+        public bool AddCertificate(byte[] certificateRawData)
+        {
+            using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(new X509Certificate2(certificateRawData));
+            return true;
+        }
+
         public PemCertificate GetHttpsCertificate()
         {
             var httpsCertificate = _certificateStore.GetHttpsCertificate();
+
+            if (httpsCertificate == null && _certificatesOptions.GenerateHttpsCertificate)
+                httpsCertificate = GenerateHttpsCertificate();
 
             if (httpsCertificate == null)
                 throw new InvalidOperationException(Messages.Error.HttpsCertMissing);
@@ -90,6 +104,9 @@ namespace MetricsStore.Security
         public PemCertificate GetRootCertificate()
         {
             var rootCertificate = _certificateStore.GetRootHttpsCertificate();
+
+            if (rootCertificate == null && _certificatesOptions.GenerateRootCertificate)
+                rootCertificate = GenerateRootCertificate();
 
             if (rootCertificate == null)
                 throw new InvalidOperationException(Messages.Error.RootCertNotFound);
@@ -262,6 +279,32 @@ namespace MetricsStore.Security
                 result.Add(it.Replace('=', ':').Split(':', 2)[1].Trim());
             }
             return result;
+        }
+
+        private PemCertificate GenerateRootCertificate()
+        {
+            _logger.Info(Messages.Info.GeneratingRootCert);
+            var rootCertificate = _openSslService.GenerateRootCertificate(GetCertificateParameters());
+            _certificateStore.SaveRootHttpsCertificate(rootCertificate);
+            _logger.Info(Messages.Info.RootCertGenerated);
+
+            return rootCertificate;
+        }
+
+        private PemCertificate GenerateHttpsCertificate()
+        {
+            _logger.Info(Messages.Info.HttpsCertNotFoundOrInvalid);
+            GetRootCertificate();
+
+            var certParameters = GetCertificateParameters();
+            certParameters.RootCACertificatePath = _certificateStore.GetRootCertPath();
+            certParameters.RootCAPrivateKeyPath = _certificateStore.GetRootPrivateKeyPath();
+
+            var httpsCertificate = _openSslService.GenerateCertificate(certParameters);
+            _certificateStore.SaveHttpsCertificate(httpsCertificate);
+            _logger.Info(Messages.Info.HttpsCertGenerated);
+
+            return httpsCertificate;
         }
 
         #region Utility methods

@@ -13,6 +13,7 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Models
         Net = 4,
         Procstat = 5,
         Smart = 6,
+        SmartRaw = Smart,
         IPTables = 7,
         Timedatectl = 1001,
         Mdstat = 1002,

@@ -16,6 +16,7 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Models
         /// Standard telegraf metric. The most common case.
         /// </summary>
         [EnumMember(Value = MetricKeys.Types.Metric)]
-        PerfMetric = 1
+        PerfMetric = 1,
+        Gauge = PerfMetric
     }
 }

@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 
 namespace DraroVia.Common.DTO
 {
-    public enum TaskType { InternalTask, PluginTask, CoreTask }
+    public enum TaskType { InternalTask, PluginTask, CoreTask, Undefined, LongRun }
 
     public class DtoTask : DtoOperationInfo
     {

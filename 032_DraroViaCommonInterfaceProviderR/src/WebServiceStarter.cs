@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Cors.Infrastructure;
+using Microsoft.AspNetCore.Rewrite;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -249,7 +250,7 @@ namespace DraroVia.Common.InterfaceProvider.Rest
                     name: "default",
                     template: "{controller}/{action?}/{id?}",
                     defaults: new { controller = "{controller}", action = "ActionNotImplemented", template = "{controller}/{action?}/{id?}" });
-                routes.MapSpaFallbackRoute(
+                routes.MapRoute(template: "{*url}",
                     name: "spa-fallback",
                     defaults: new { controller = "Home", action = "Index" });
 

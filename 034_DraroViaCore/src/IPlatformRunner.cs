@@ -16,5 +16,10 @@ namespace DraroVia.Core
         /// <param name="cmdArgs">Passed command-line arguments.</param>
         /// <returns><see cref="PlatformExitCodes"/> as int</returns>
         int Run(string appName, string[] cmdArgs = null, Action<IPlatformConfiguration> runCfgAction = null);
+
+        /// <summary>
+        /// Runs the application as the named service; a second instance is refused with <see cref="UnauthorizedAccessException"/>.
+        /// </summary>
+        int Run(string appName, string serviceName, string[] cmdArgs, Action<IPlatformConfiguration> runCfgAction);
     }
 }

@@ -402,8 +402,7 @@ public sealed class OpenSslService
         {
             try
             {
-                var cli = DraroVia.Utils.ShellHelper.CreateCommand("openssl").SetSettings(TimeSpan.FromMilliseconds(DefaultTimeout), false, false);
-                cli.AddInput(command);
+                var cli = DraroVia.Utils.ShellHelper.CreateCommand("sh", "-c", "openssl " + command).SetSettings(TimeSpan.FromMilliseconds(DefaultTimeout), false, false);
                 cli.Execute();
 
                 if (cli.ExitCode != 0 || cli.Error.Contains("error") || cli.Error.StartsWith("help:"))

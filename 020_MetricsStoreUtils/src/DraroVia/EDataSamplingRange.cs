@@ -9,7 +9,13 @@ namespace DraroVia
             SamplingHour,
             SamplingDay,
             SamplingMonth,
-            SamplingSecond
+            SamplingSecond,
+            Instant = SamplingNone,
+            Minute = SamplingMinute,
+            Hour = SamplingHour,
+            Day = SamplingDay,
+            Month = SamplingMonth,
+            Second = SamplingSecond
         };
     }
 }

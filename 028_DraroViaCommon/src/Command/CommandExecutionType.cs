@@ -6,6 +6,8 @@ namespace DraroVia.Common.Command
 
         Sync = 1,
 
-        Async = 2
+        Async = 2,
+
+        CallbackWhenDone = 3
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DraroVia.Common.DTO;
 using DraroVia.DTO;
 
 namespace DraroVia.Common.Command;

@@ -23,7 +23,7 @@ public class CommandProgress : TaskProgress
 
     public CommandProgress(uint percentComplete, string? currentOperation = null)
     {
-        _value = percentComplete > 100 ? 100 : percentComplete;
+        _value = _percentComplete = percentComplete > 100 ? 100 : percentComplete;
         _currentOperation = currentOperation;
 
         if (!string.IsNullOrEmpty(currentOperation))

@@ -9,7 +9,9 @@ namespace DraroVia.Common.ComponentModel
 		Uninitialized,
 		Initializing,
 		Initialized,
-		InitializationFailed
+		InitializationFailed,
+		Operating,
+		Error
 	}
 
     public interface IPlatformComponent: IDisposable

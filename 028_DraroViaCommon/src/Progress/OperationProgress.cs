@@ -52,7 +52,7 @@ namespace DraroVia.Common.Progress
         {
             if (progressValue != 0)
                 UpdateProgress(progressValue);
-            ReportMessage(message, EMessageLogType.Information, OperationId);
+            ReportMessage(message, EMessageLogType.Info, OperationId);
         }
 
         public virtual Exception Failed(Exception ex, string message = null)
@@ -67,7 +67,7 @@ namespace DraroVia.Common.Progress
         {
             UpdateProgress(100);
             ReportMessage(message ?? _stdMessagesProvider?.GetCompleteMessage(), 
-                EMessageLogType.Information, OperationId);
+                EMessageLogType.Info, OperationId);
         }
 
         public virtual uint ProgressValue { get => _progressValue; }
@@ -100,7 +100,7 @@ namespace DraroVia.Common.Progress
 
         public virtual void Info(string message, string senderId = null)
         {
-            ReportMessage(message, EMessageLogType.Information, senderId);
+            ReportMessage(message, EMessageLogType.Info, senderId);
         }
 
         public virtual void Warning(string message, string senderId = null)

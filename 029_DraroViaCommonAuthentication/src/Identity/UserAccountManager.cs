@@ -222,7 +222,7 @@ namespace DraroVia.Common.Authentication.Identity
                 else
                 {
                     // Create new user with specified ID
-                    user = _userStore.RegisterUser(userName, password, idIfSpecified: id);
+                    user = _userStore.RegisterUser(userName, password, id: id);
                 }
             }
             

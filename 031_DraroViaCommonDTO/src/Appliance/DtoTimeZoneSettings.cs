@@ -9,7 +9,8 @@ namespace DraroVia.Common.DTO.Appliance
     public enum EDateTimeSynchronizationMode
     {
         HOST,
-        NTP
+        NTP,
+        Manual
     }
 
     public class DtoTimeZoneSettings : DtoBase

@@ -60,7 +60,7 @@ namespace DraroVia.Common.Log.Internal
 
         public void DisableConsoleOutput()
         {
-            foreach (LoggingRule rule in LogManager.Configuration.GetLoggingRules(includeDisabled: true))
+            foreach (LoggingRule rule in LogManager.Configuration.GetLoggingRules(includeRestRules: true))
             {
                 rule.Targets.Remove(_console);
             }

@@ -15,7 +15,7 @@ using DraroVia.Utils;
 namespace DraroVia.Core.EventLog
 {
     using EventInfo = DraroVia.Common.EventLog.EventInfo;
-    public class LogEventsManager : Manager<LogEventsManager, EventInfo>
+    public partial class LogEventsManager : Manager<LogEventsManager, EventInfo>
     {
         #region Members
         ILogger _logger;

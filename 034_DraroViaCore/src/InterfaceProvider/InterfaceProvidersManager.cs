@@ -96,6 +96,7 @@ namespace DraroVia.Core.InterfaceProvider
                 _logger.Error("InterfaceProvidersManager error : " + e.Message + ".");
                 _logger.Trace("InterfaceProvidersManager error : " + e.StackTrace);
             }
+            Items.Clear();
         }
 
         private ComponentActivator<DraroVia.Common.ComponentModel.InterfaceProvider.InterfaceProvider, ComponentActivationContext> GetInterfaceActivator()

@@ -62,6 +62,7 @@ namespace DraroVia.Core.Plugin
                 _logger.Error("PluginsManager error : " + e.Message + ".");
                 _logger.Trace("PluginsManager error : " + e.StackTrace);
             }
+            Items.Clear();
         }
 
         /// <summary>

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 namespace DraroVia.Core.Services
 {
+    using IPlatformService = DraroVia.Common.IPlatformService;
+
     internal class ServiceProvider : IPlatformServiceProvider
     {
         /// <summary>

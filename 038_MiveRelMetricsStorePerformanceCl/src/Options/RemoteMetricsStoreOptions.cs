@@ -70,7 +70,8 @@ namespace MiveRel.MetricsStore.Performance.Client.Options
             DelayBetweenRetries = DelayBetweenRetries,
             MaxRetries = MaxRetries,
             Timeout = Timeout,
-            ReadWriteTimeout = ReadWriteTimeout
+            ReadWriteTimeout = ReadWriteTimeout,
+            LoginTokenFactory = LoginTokenFactory
         };
     }
 }

@@ -190,7 +190,7 @@ class PluginInfoProvider
             return null;
         }
 
-        return new ComponentInfo(uuid, name, description, null, false);
+        return new ComponentInfo(uuid, name, null, description, false);
     }
 
     protected virtual string GetAssemblyUuid(Assembly dllAssembly)

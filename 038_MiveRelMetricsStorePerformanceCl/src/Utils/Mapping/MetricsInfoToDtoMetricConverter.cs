@@ -21,7 +21,7 @@ internal sealed class MetricsInfoToDtoMetricConverter<TTags, TFields> : ITypeCon
             return null;
         }
 
-        destination ??= (DtoMetricBase<TTags, TFields>)context.Options.ServiceCtor(s_dtoType.Value);
+        destination ??= (DtoMetricBase<TTags, TFields>)Activator.CreateInstance(s_dtoType.Value);
         destination.Timestamp = source.Timestamp;
         destination.Tags = context.Mapper.Map<TTags>(new TagsWrapper(source.Tags));
         destination.Tags.PluginName = source.ResourceGroup;

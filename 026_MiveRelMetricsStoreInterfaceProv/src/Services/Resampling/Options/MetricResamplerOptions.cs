@@ -30,7 +30,8 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Services.Resampling.Options
         internal enum FieldType
         {
             Gauge,
-            Counter
+            Counter,
+            None = Gauge
         }
 
         public TableOptions[] Tables { get; set; }

@@ -53,7 +53,19 @@ namespace DraroVia.Common.Data.Model.Platform
             UnknownErrorEnum = 10,
 
             [EnumMember(Value = "GeneralError")]
-            GeneralErrorEnum = 11
+            GeneralErrorEnum = 11,
+
+            [EnumMember(Value = "ModelGone")] MODEL_GONE = 12,
+            [EnumMember(Value = "BadFormat")] BAD_FORMAT = 13,
+            [EnumMember(Value = "Unauthorized")] UNAUTHORIZED = 14,
+            [EnumMember(Value = "ForbiddenAccess")] FORBIDDEN_ACCESS = 15,
+            [EnumMember(Value = "OverLimit")] OVERLIMIT = 16,
+            [EnumMember(Value = "AddressNotFound")] ADDRESS_NOT_FOUND = 17,
+            [EnumMember(Value = "ResourceNotFound")] NOT_FOUND = 18,
+            [EnumMember(Value = "InternalError")] INTERNAL_ERROR = 19,
+            [EnumMember(Value = "DataError")] DATA_ERROR = 20,
+            [EnumMember(Value = "NotImplementedService")] NOT_IMLEMENTED_SERVICE = 21,
+            [EnumMember(Value = "InvalidParams")] CODE_103_Invalid_params = 103
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace DraroVia.Platform.InterfaceProvider.MStore.Mappers
 
             if (destination == null)
             {
-                destination = (DtoMetricBase<TTags, TFields>)context.Options.ServiceCtor(s_dtoType.Value);
+                destination = (DtoMetricBase<TTags, TFields>)Activator.CreateInstance(s_dtoType.Value);
             }
 
             destination.Timestamp = source.Timestamp;

@@ -1,0 +1,22 @@
+using System.Text;
+
+namespace DraroVia.Utils
+{
+    public static class StringBuilderExtensions
+    {
+        /// <summary>
+        /// Removes trailing white space from the builder.
+        /// </summary>
+        public static StringBuilder TrimEnd(this StringBuilder builder)
+        {
+            int length = builder.Length;
+            while (length > 0 && char.IsWhiteSpace(builder[length - 1]))
+            {
+                length--;
+            }
+
+            builder.Length = length;
+            return builder;
+        }
+    }
+}
