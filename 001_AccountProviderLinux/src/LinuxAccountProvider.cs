@@ -4,11 +4,11 @@ using AccountProvider.Models;
 using System;
 using AccountProvider.Exceptions;
 using NLog;
-using LanroLia.Common.Log;
-using LanroLia.Utils;
-using LanroLia.Utils.Linux;
-using LanroLia.Utils.Linux.Pam;
-using LanroLia.Utils.Linux.Pam.Interop;
+using DraroVia.Common.Log;
+using DraroVia.Utils;
+using DraroVia.Utils.Linux;
+using DraroVia.Utils.Linux.Pam;
+using DraroVia.Utils.Linux.Pam.Interop;
 using System.Linq;
 using LocErrors = AccountProvider.Linux.LocalizationResources.Error;
 

@@ -1,8 +1,8 @@
 using AccountProvider.vCenter.Common;
 using AccountProvider.vCenter.Models;
-using LanroLia.Common.Log;
-using LanroLia.Utils;
-using LanroLia.Utils.Communication;
+using DraroVia.Common.Log;
+using DraroVia.Utils;
+using DraroVia.Utils.Communication;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -79,7 +79,7 @@ namespace AccountProvider.vCenter
 			{
 				_logger.Info($"Validate vCenter session [request:'{ApiEndpoint}{API_VALIDATE_SESSION}', " +
 								$"apiEndpoint:'{vcenterData?.SessionUrl ?? "not set"}', apiSession:'{(string.IsNullOrEmpty(vcenterData?.SessionId) ? "not set" : "***")}']");
-				validationResponse = LanroLia.Utils.Communication.RestClient.POST<VCenterSessionValidationResult>(ApiEndpoint, API_VALIDATE_SESSION,
+				validationResponse = DraroVia.Utils.Communication.RestClient.POST<VCenterSessionValidationResult>(ApiEndpoint, API_VALIDATE_SESSION,
 					new NameValueCollection
 					{
                     {ApiGateway, vcenterData?.SessionUrl },

@@ -1,8 +1,8 @@
 using System.Collections.Concurrent;
 using AccountProvider;
 using AccountProvider.Models;
-using LanroLia.Common.Log;
-using LanroLia.Utils;
+using DraroVia.Common.Log;
+using DraroVia.Utils;
 using UserManagement.DTO;
 using NLog;
 

@@ -1,4 +1,4 @@
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 using LanroLia.Common.SignInManagement;
 using LanroLia.Common.SignInManagement.Dto;
 using System;

@@ -4,9 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using LanroLia.Common.Configuration;
-using LanroLia.Common.Log;
-using LanroLia.Common.Security;
+using DraroVia.Common;
+using DraroVia.Common.Configuration;
+using DraroVia.Common.Log;
+using DraroVia.Common.Security;
 using NLog;
 
 namespace LanroLia.Core.Security
@@ -33,7 +34,7 @@ namespace LanroLia.Core.Security
             _defaultSslParams = defaultSslParams;
         }
 
-        public X509Certificate2 GetCertificate(string ipForSertificate, SSLCertificateParameters sslCertificateSettings = null)
+        public X509Certificate2 GetHttpsCertificate(string ipForSertificate, SSLCertificateParameters sslCertificateSettings = null)
         {
             if (!String.IsNullOrEmpty(_platformCertThumbprint))
             {
@@ -43,9 +44,9 @@ namespace LanroLia.Core.Security
             return OpenSSLHelper.GetValidCertificate(ipForSertificate, sslCertificateSettings ?? _defaultSslParams, true);
         }
 
-        public virtual IEnumerable<X509Certificate2> GetAuthCertificates()
+        public virtual X509Certificate2[] GetAuthCertificates()
         {
-            return OpenSSLHelper.GetCertificatesFromStore().Cast<X509Certificate2>();
+            return OpenSSLHelper.GetCertificatesFromStore().Cast<X509Certificate2>().ToArray();
         }
 
         public virtual X509Certificate2 GetAuthCertificate()
@@ -62,7 +63,7 @@ namespace LanroLia.Core.Security
             return null;
         }
 
-        bool ISecurityProvider.DeleteCertificate(X509Certificate2 certificate)
+        public bool DeleteCertificate(X509Certificate2 certificate)
         {
             return false;
         }

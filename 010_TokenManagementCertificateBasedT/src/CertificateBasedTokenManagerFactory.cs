@@ -1,10 +1,11 @@
 using Microsoft.IdentityModel.Tokens;
 using NLog;
-using LanroLia.Common.Log;
-using LanroLia.Common.Security;
+using DraroVia.Common.Log;
+using DraroVia.Common.Security;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using TokenManagement.JwtTokenProvider;
 
 namespace TokenManagement.CertificateBasedTokenManager

@@ -6,3 +6,7 @@ public interface IUserIdentity<out TOrigin>
     string Name { get; }
     TOrigin OriginSystem { get; }
 }
+
+public interface IUserIdentity : IUserIdentity<string>
+{
+}

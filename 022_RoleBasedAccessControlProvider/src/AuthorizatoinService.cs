@@ -2,8 +2,8 @@ using AccessControlProvider;
 using NLog;
 using RoleBasedAccessControlProvider.LocalizationResources;
 using RoleBasedAccessControlProvider.Models;
-using LanroLia.Common.Log;
-using LanroLia.Utils;
+using DraroVia.Common.Log;
+using DraroVia.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ using UserManagement.DTO;
 
 namespace RoleBasedAccessControlProvider
 {
-    internal class AuthorizatoinService : IAuthorization, IUserPermissionsProvider
+    internal class AuthorizatoinService : IUserPermissionsProvider
     {
         private UserPermissionsProvider _userPermissionsRuntimeProvider;
         private readonly ILogger _logger = PlatformLogManager.GetDefaultLogger(); //NOSONAR

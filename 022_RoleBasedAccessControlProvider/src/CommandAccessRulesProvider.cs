@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 
-using LanroLia.Common.Log;
-using LanroLia.Utils;
+using DraroVia.Common.Log;
+using DraroVia.Utils;
 
 namespace RoleBasedAccessControlProvider
 {

@@ -6,9 +6,9 @@ using RoleBasedAccessControlProvider.Interfaces;
 using RoleBasedAccessControlProvider.Models;
 using RoleBasedAccessControlProvider.Models.Internal;
 using RoleBasedAccessControlProvider.Stores;
-using LanroLia.Common.Log;
-using LanroLia.Common.Storage;
-using LanroLia.Utils;
+using DraroVia.Common.Log;
+using DraroVia.Common.Storage;
+using DraroVia.Utils;
 using UserManagement.DTO;
 using LocalizationResources = RoleBasedAccessControlProvider.LocalizationResources;
 
@@ -306,7 +306,7 @@ namespace RoleBasedAccessControlProvider
         {
             _logger.Trace($"User role authorization. [User role: '{role}', Resource: '{StringUtil.JoinFilter(", ", resourceNames)}', Requested modify mode: {requestModifyMode}]");
 
-            var requestedAccessMode = requestModifyMode ? AccessType.Modify : AccessType.Read;
+            var requestedAccessMode = requestModifyMode ? AccessType.Write : AccessType.Read;
 
             var permissions = role.Permissions;
             if (AuthorizeMember(permissions, resourceNames, requestedAccessMode))

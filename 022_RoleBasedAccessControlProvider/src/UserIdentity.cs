@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using LanroLia.Utils;
+using DraroVia.Utils;
 using System.Runtime.Serialization;
 using UserManagement.DTO;
 

@@ -6,8 +6,8 @@ using System.Linq;
 using RoleBasedAccessControlProvider.Models;
 using UserManagement.DTO;
 
-using LanroLia.Common.Log;
-using LanroLia.Utils;
+using DraroVia.Common.Log;
+using DraroVia.Utils;
 
 namespace RoleBasedAccessControlProvider
 {

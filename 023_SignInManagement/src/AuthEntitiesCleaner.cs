@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 using NLog;
 
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 
 namespace SignInManagement
 {

@@ -1,6 +1,6 @@
 using RefreshTokenManagement;
 
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 
 using System.Threading.Tasks;
 

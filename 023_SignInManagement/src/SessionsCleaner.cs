@@ -4,7 +4,7 @@ using NLog;
 
 using SignInManagement.Session;
 
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 
 namespace SignInManagement
 {

@@ -5,12 +5,12 @@ using NLog;
 using RefreshTokenManagement;
 using SignInManagement.Session;
 using Common.SignInManagement.Dto;
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 using LanroLia.Common.SignInManagement;
 using LanroLia.Common.SignInManagement.Dto;
 using LanroLia.Core.Common.Authorization;
-using LanroLia.DTO;
-using LanroLia.Utils.Serialization;
+using DraroVia.DTO;
+using DraroVia.Utils.Serialization;
 using TokenManagement;
 using UserManagement.DTO;
 using AccountProvider;
@@ -58,6 +58,7 @@ namespace SignInManagement
             TokenValidator = new TokenValidator(_sessionsManager, tokenManager);
 
             _authEntitiesCleaner.CleanAsync().GetAwaiter().GetResult();
+            _authEntitiesCleaner.StartAutoCleaner();
         }
 
         public SignInContext Login(LoginParams loginParams)

@@ -9,8 +9,8 @@ using SignInManagement.AuthStorage;
 using SignInManagement.RefreshToken;
 using SignInManagement.Session;
 
-using LanroLia.Common.Data.Model.Mapper;
-using LanroLia.Common.Log;
+using DraroVia.Common.Data.Model.Mapper;
+using DraroVia.Common.Log;
 using LanroLia.Common.SignInManagement;
 using LanroLia.Core.Common.Authorization;
 
@@ -54,7 +54,7 @@ namespace SignInManagement
             {
                 cfg.AddProfile(new AuthMapperProfile());
                 cfg.AllowNullCollections = true;
-            }, NullLoggerFactory.Instance));
+            }));
             var sessionsRepository = new SessionsRepository(authStorage, mapper);
 
             _sessionsManager = new SessionsManager(sessionsRepository);

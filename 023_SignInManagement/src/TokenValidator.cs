@@ -7,7 +7,7 @@ using TokenManagement;
 
 using IdentityModelTokenValidationResult = Microsoft.IdentityModel.Tokens.TokenValidationResult;
 using LanroLia.Common.SignInManagement;
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 
 namespace SignInManagement
 {

@@ -7,8 +7,9 @@ using System.Security.Cryptography.X509Certificates;
 using Authentication;
 using AccountProvider;
 using AccountProvider.Models;
-using LanroLia.Common.Security;
+using DraroVia.Common.Security;
 using UserManagement.DTO;
+using IAuthenticationData = Authentication.IAuthenticationData;
 
 using Microsoft.IdentityModel.Tokens;
 

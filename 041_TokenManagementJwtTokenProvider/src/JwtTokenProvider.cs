@@ -4,7 +4,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using Microsoft.IdentityModel.Tokens;
 using NLog;
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 
 namespace TokenManagement.JwtTokenProvider
 {

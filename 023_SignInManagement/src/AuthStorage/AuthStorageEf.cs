@@ -1,7 +1,7 @@
 using System;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Design;
-using LanroLia.Common.Storage.EF;
+using DraroVia.Common.Storage.EF;
 
 namespace SignInManagement.AuthStorage;
 

@@ -65,6 +65,13 @@ namespace SignInManagement.RefreshToken
                     tokenFamilies.Where(tokenFamily => !tokenFamily.RefreshTokens.Any()));
         }
 
+        public Task<int> CleanDeadRefreshTokens()
+        {
+            var now = DateTime.UtcNow;
+            return _authStorage.RemoveAsync<RefreshTokenManagement.RefreshToken, string>(
+                (context, refreshTokens) => refreshTokens.Where(token => token.ExpirationTime < now));
+        }
+
         public void UpdateTokenFamily(TokenFamily tokenFamily)
         {
             _authStorage.UpdateObject(tokenFamily);

@@ -1,5 +1,5 @@
 using NLog;
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 using System.Security.Claims;
 using Common.SignInManagement.Dto;
 using UserManagement.DTO;

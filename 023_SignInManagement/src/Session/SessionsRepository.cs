@@ -1,6 +1,6 @@
 using SignInManagement.AuthStorage;
 using SignInManagement.AuthStorage.Entities;
-using LanroLia.Common.Data.Model.Mapper;
+using DraroVia.Common.Data.Model.Mapper;
 using UserManagement.DTO;
 
 namespace SignInManagement.Session
@@ -48,6 +48,15 @@ namespace SignInManagement.Session
             _authStorage.RemoveObject<AuthStorage.Entities.Session>(session.SessionUid);
 
             TryRemoveUnusedUser(session.User.Id);
+        }
+
+        public async Task<int> CleanDeadSessionsAsync()
+        {
+            var now = DateTime.UtcNow;
+            var count = await _authStorage.RemoveAsync<AuthStorage.Entities.Session, string>((context, sessions) => sessions.Where(session =>
+                !context.Set<RefreshTokenManagement.RefreshToken>().Any(token => token.SessionId == session.Uid && token.ExpirationTime > now)));
+            await _authStorage.RemoveAsync<User, string>((context, users) => users.Where(user => !user.Sessions.Any()));
+            return count;
         }
 
         private void TryRemoveUnusedUser(string userId)

@@ -1,7 +1,7 @@
 using AccountProvider;
 using AccountProvider.Models;
 using Common.SignInManagement.Dto;
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 using LanroLia.Common.SignInManagement;
 using LanroLia.Common.SignInManagement.Dto;
 using TokenManagement;

@@ -3,7 +3,7 @@ namespace SignInManagement.AuthStorage.Entities;
 /// <summary>
 /// Claim - any identity param specified for user or session. For example can specify - ClientIP, login from application server, email confirmed and other.
 /// </summary>
-public class Claim : LanroLia.DTO.DtoBase
+public class Claim : DraroVia.DTO.DtoBase
 {
     /// <summary>
     /// Gets or sets session - related to current claim.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
-using LanroLia.DTO;
+using DraroVia.DTO;
 
 namespace SignInManagement.AuthStorage.Entities;
 

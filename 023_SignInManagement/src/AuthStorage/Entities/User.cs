@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LanroLia.DTO;
+using DraroVia.DTO;
 
 namespace SignInManagement.AuthStorage.Entities;
 

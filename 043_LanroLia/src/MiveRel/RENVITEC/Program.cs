@@ -1,14 +1,14 @@
-using LanroLia.Common.Authentication;
-using LanroLia.Common.Authentication.DTO;
-using LanroLia.Common.Authentication.Identity;
-using LanroLia.Common.Authentication.Identity.Stores;
-using LanroLia.Common.Configuration;
+using DraroVia.Common.Authentication;
+using DraroVia.Common.Authentication.DTO;
+using DraroVia.Common.Authentication.Identity;
+using DraroVia.Common.Authentication.Identity.Stores;
+using DraroVia.Common.Configuration;
 using LanroLia.Common.SignInManagement;
-using LanroLia.Common.Storage;
-using LanroLia.Common.Security;
-using LanroLia.Core;
+using DraroVia.Common.Storage;
+using DraroVia.Common.Security;
+using DraroVia.Core;
 using LanroLia.Core.Common.Authorization;
-using LanroLia.Core.WindowsService;
+using DraroVia.Core.WindowsService;
 using LanroLia.Platform.InterfaceProvider.RENVITECManagement;
 using System;
 using AccountsController = AccountProvidersManagement.AccountsController;
@@ -20,11 +20,11 @@ using Authentication.CommonAccountProviders;
 using Authentication.Orchestration;
 using Microsoft.Extensions.Configuration;
 using Miverel.LanroLia.Common.Security.Plugin;
-using LanroLia.Common.Storage.JsonStorage;
+using DraroVia.Common.Storage.JsonStorage;
 using LanroLia.Platform.Plugin.RENVITECManagement;
 using LanroLia.Platform.Plugin.RENVITECManagement.Security;
 using LanroLia.Platform.Plugin.RENVITECManagement.UserManagement.UserManagementConfiguration;
-using LanroLia.Core.Services;
+using DraroVia.Core.Services;
 using SignInManagement;
 using TokenAuthentication;
 using TokenManagement.CertificateBasedTokenManager;
@@ -62,18 +62,18 @@ namespace MiveRel.RENVITEC
 			try
 			{
 				DebugUtils.WaitDebuggerIfRequested(args);
-				LanroLia.Core.IPlatformRunner platformRunner;
+				DraroVia.Core.IPlatformRunner platformRunner;
 
 				if (!Array.Exists(args, x =>
 				{
 					return x == RunAsServiceParameter;
 				}))
 				{
-					platformRunner = new LanroLia.Core.PlatformRunner();
+					platformRunner = new DraroVia.Core.PlatformRunner();
 				}
 				else
 				{
-					platformRunner = new LanroLia.Core.WindowsService.WinServicePlatformRunner();
+					platformRunner = new DraroVia.Core.WindowsService.WinServicePlatformRunner();
 				}
 
 				platformRunner.Run(Program.AppName,

@@ -1,0 +1,9 @@
+namespace AccountProvider.Exceptions
+{
+    public class UserNameDuplicateException : Exception
+    {
+        public UserNameDuplicateException(string message) : base(message)
+        {
+        }
+    }
+}
