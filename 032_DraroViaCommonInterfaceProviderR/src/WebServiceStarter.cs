@@ -267,9 +267,10 @@ namespace DraroVia.Common.InterfaceProvider.Rest
             _ = services.AddMvc(options =>
             {
                 options.EnableEndpointRouting = false;
+                options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
                 options.SslPort = _settings.API_SSL_port;
                 if (_settings.RedirectToHTTPS) options.Filters.Add(new Microsoft.AspNetCore.Mvc.RequireHttpsAttribute());
-            }).AddNewtonsoftJson();
+            }).AddNewtonsoftJson().AddApplicationPart(typeof(WebServiceStarter).Assembly);
 
             _ = services.AddControllers().AddNewtonsoftJson();
 
