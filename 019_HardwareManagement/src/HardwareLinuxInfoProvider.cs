@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
-using LanroLia.Utils.Linux;
+using DraroVia.Utils.Linux;
 
 namespace HardwareManagement
 {
@@ -45,8 +45,8 @@ namespace HardwareManagement
             {
                 var rawCpuMhz = await GetCpuMhzAsync();
                 var rawCPUCore = await GetCpuNumberAsync();
-                currentSpeed = Math.Round(decimal.Parse(rawCpuMhz),0);
                 processorNumber = int.Parse(rawCPUCore);
+                currentSpeed = Math.Round(decimal.Parse(rawCpuMhz),0);
             }
             catch (Exception ex)
             {

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using LanroLia.Utils;
+using DraroVia.Utils;
 
 namespace HardwareManagement
 {

@@ -1,9 +1,9 @@
 using Microsoft.AspNetCore.WebUtilities;
 using Newtonsoft.Json;
 using NLog;
-using LanroLia.Common.Data.Model;
-using LanroLia.Common.Log;
-using LanroLia.Common.Log.Extenssions;
+using DraroVia.Common.Data.Model;
+using DraroVia.Common.Log;
+using DraroVia.Common.Log;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -640,7 +640,7 @@ namespace RemoteNodeClient
         {
             var command = "/api/v1/virtualDisks/swhanvmf/prepareSpdkEnvironment";
 
-            return _taskTracker.ExecutePostWithTaskValidationAsync(command, _slowOperationRequestTimeoutMs);
+            return _taskTracker.ExecutePostWithTaskValidationAsync(command, null, _slowOperationRequestTimeoutMs);
         }
 
         public Task SetNvmfHaHeartbeatPolicyAsync(NvmfHaSetHeartbeatPolicyParams heartbeatParams)
@@ -734,7 +734,7 @@ namespace RemoteNodeClient
         public Task ReleaseLockAsync(string lockUid)
         {
             var command = $"/api/v1/managedAppliances/releaseLock/{lockUid}";
-            return _remoteHostClient.ExecuteDeleteCommandAsync(command, requestTimeoutMs: _defaultTimeoutMs);
+            return _remoteHostClient.ExecuteDeleteCommandAsync(command, null, timeoutMs: _defaultTimeoutMs);
         }
 
         public Task PutCommunicationEventAsync(EventMessage eventMessage)

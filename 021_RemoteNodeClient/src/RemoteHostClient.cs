@@ -6,15 +6,15 @@ using Newtonsoft.Json;
 using System.Text;
 using System.Threading.Tasks;
 using NLog;
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Sockets;
 using RemoteNodeClient.Exceptions;
-using ClientCommon;
+using ClientCommon = RemoteNodeClient;
 using RestSharp;
 using RENVITEC.InterfaceProvider.Rest.Api.Models.Attributes;
-using LanroLia.Utils;
-using LanroLia.Utils.Communication;
+using DraroVia.Utils;
+using DraroVia.Utils.Communication;
 using System.Diagnostics;
 
 namespace RemoteNodeClient
@@ -23,7 +23,7 @@ namespace RemoteNodeClient
     {
         #region private fields
         private ClientCommon.ITokenGenerator _authTokenGenerator;
-        private ILogger _logger = LanroLia.Common.Log.PlatformLogManager.GetDefaultLogger();
+        private ILogger _logger = DraroVia.Common.Log.PlatformLogManager.GetDefaultLogger();
         private string _remoteHostAddress;
         #endregion
         #region public properties

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using NLog;
-using LanroLia.Common.Log;
-using LanroLia.Utils.Linux;
+using DraroVia.Common.Log;
+using DraroVia.Utils.Linux;
 
 namespace SshManagement;
 

@@ -1,5 +1,5 @@
 using NLog;
-using LanroLia.Common.Log;
+using DraroVia.Common.Log;
 
 namespace SshManagement;
 

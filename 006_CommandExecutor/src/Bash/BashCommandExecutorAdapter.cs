@@ -1,8 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using NLog;
-using LanroLia.Utils;
-using LanroLia.Utils.Linux;
+using DraroVia.Utils;
+using DraroVia.Utils.Linux;
 
 namespace CommandExecutor.Bash
 {

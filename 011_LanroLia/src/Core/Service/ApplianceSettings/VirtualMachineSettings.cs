@@ -2,7 +2,7 @@ namespace LanroLia.Core.Service.ApplianceSettings
 {
     using NLog;
     using LanroLia.Common.Appliance;
-    using LanroLia.Utils.Linux;
+    using DraroVia.Utils.Linux;
     using System;
     using System.Runtime.InteropServices;
 

@@ -1,4 +1,4 @@
-using LanroLia.Utils;
+using DraroVia.Utils;
 using System.Runtime.Serialization;
 
 namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Storage.Pool.Profiles

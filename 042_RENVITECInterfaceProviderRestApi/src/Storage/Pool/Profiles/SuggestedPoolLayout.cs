@@ -1,4 +1,4 @@
-using LanroLia.Common.Data.Model;
+using DraroVia.Common.Data.Model;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

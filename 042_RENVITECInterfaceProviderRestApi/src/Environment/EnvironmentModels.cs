@@ -1,0 +1,7 @@
+using System.Runtime.Serialization;
+
+namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Environment
+{
+    [DataContract] public class EnvironmentInfo { }
+    [DataContract] public class HostTimeZoneSettingsModel { }
+}

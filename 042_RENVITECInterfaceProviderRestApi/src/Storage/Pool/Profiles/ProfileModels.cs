@@ -1,0 +1,7 @@
+using System.Runtime.Serialization;
+
+namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Storage.Pool.Profiles
+{
+    [DataContract] public class AvailabilityProfilesInfo { }
+    [DataContract] public class PoolProfile { }
+}

@@ -1,0 +1,5 @@
+using System.Runtime.Serialization;
+
+namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Volumes;
+
+[DataContract] public class VirtualVolume { }
