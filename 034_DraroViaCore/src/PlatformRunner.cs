@@ -36,7 +36,7 @@ namespace DraroVia.Core
         {
             using var instanceLock = AcquireInstanceLock(appName);
             var platform = Singleton<PlatformService>.Instance;
-            platform.Name = serviceName ?? appName;
+            platform.Name = appName;
             using var sigInt = PosixSignalRegistration.Create(PosixSignal.SIGINT, OnStopSignal);
             using var sigTerm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, OnStopSignal);
             try
@@ -50,6 +50,8 @@ namespace DraroVia.Core
                 return PlatformExitCodes.InitializationFailed;
             }
 
+            if (serviceName != null)
+                PlatformLogManager.GetDefaultLogger().Info("'{0}' runs as service '{1}'", appName, serviceName);
             if (HostType == ComponentHostType.Console)
                 Console.WriteLine($"'{appName}' is running. Press Ctrl+C to stop.");
             platform.Run();

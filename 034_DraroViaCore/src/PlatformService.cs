@@ -62,7 +62,7 @@ namespace DraroVia.Core
             _stopRequested.Reset();
 
             var parameters = Singleton<PlatformParametersRepository>.Instance;
-            parameters.Initialize();
+            parameters.Initialize(args);
             parameters.ImportCommandLineArguments(args);
 
             PlatformLogManager.Initialize(parameters.AppConfig);

@@ -17,7 +17,7 @@ using DraroVia.Utils.Linux;
 
 namespace DraroVia.Core.ApplianceSettings
 {
-    internal class LogServiceManager : Singleton<LogServiceManager>, ILogServiceExtension
+    internal partial class LogServiceManager : Singleton<LogServiceManager>, ILogServiceExtension
     {
         public const string ConfigZipFileNamePrefix = "config";
         public const string LogsZipFileNamePrefix = "logs";

@@ -29,6 +29,8 @@ namespace DraroVia.Core.Environment
             IConfigurationBuilder builder = new ConfigurationBuilder()
                                        .SetBasePath(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory))
                                        .AddJsonFile("appsettings.json", optional: true);
+            if (data is string[] args)
+                builder.AddCommandLine(args);
 
             _appConfiguration = builder.Build();
 
