@@ -1,12 +1,5 @@
 namespace RoleBasedAccessControlProvider
 {
-    public enum RoleType
-    {
-        GlobalAdministrator,
-        ConsoleUser,
-        CylenoService
-    }
-
     public enum MemberType
     {
         User,

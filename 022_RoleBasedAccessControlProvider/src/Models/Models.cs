@@ -1,11 +1,5 @@
 namespace RoleBasedAccessControlProvider.Models
 {
-    public enum AccessType
-    {
-        Read,
-        Write
-    }
-
     /// <summary>
     /// Access modes granted on a resource.
     /// </summary>

@@ -12,5 +12,5 @@ public enum RoleType
 {
     [EnumMember(Value = "globalAdmin")]  GlobalAdministrator, 
     [EnumMember(Value = "consoleUser")]  ConsoleUser,
-    [EnumMember(Value = "veeamService")] VeeamService,
+    [EnumMember(Value = "cylenoService")] CylenoService,
 }

@@ -9,6 +9,7 @@ using DraroVia.Common.Log;
 using DraroVia.Common.Security;
 using DraroVia.Core;
 using LanroLia.Common.SignInManagement;
+using LanroLia.Platform.Plugin.RENVITECManagement.Security;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -71,6 +72,7 @@ namespace LanroLia.Platform.InterfaceProvider.RENVITECManagement
                         authentication.AddJwtBearer(parameters.AuthenticationType, o => o.TokenValidationParameters = parameters);
                     services.AddAuthorization(o => o.DefaultPolicy = new AuthorizationPolicyBuilder(schemes).RequireAuthenticatedUser().Build());
                     services.AddSingleton(cfg.GetServiceInstance<ISignInManager>());
+                    services.AddSingleton(cfg.GetServiceInstance<IUserDataProvider<DtoUserIdentity>>());
                     services.AddControllers().AddNewtonsoftJson();
                 })
                 .Configure(app =>
