@@ -47,8 +47,16 @@ public sealed class ProgramHost : IDisposable
 
   public string Assembly { get; }
 
+  /// <summary>Environment of <see cref="Start"/>; TMPDIR is the program's folder, so instance locks of parallel tests don't collide.</summary>
+  public Dictionary<string, string> Env { get; } = new();
+
   /// <summary>Starts `dotnet {assembly}.dll args` in <see cref="Dir"/>.</summary>
-  public ProgramHost Start(params string[] args) => Run("dotnet", new[] { Path.Combine(Dir, Assembly + ".dll") }.Concat(args), null);
+  public ProgramHost Start(params string[] args) => Run("dotnet", new[] { Path.Combine(Dir, Assembly + ".dll") }.Concat(args), new Dictionary<string, string>(Env) { ["TMPDIR"] = Env.GetValueOrDefault("TMPDIR", Dir) });
+
+  private ProgramHost(string dir) => Dir = dir;
+
+  /// <summary>Starts any command in a new empty folder, e.g. a stand-in from stubs/ or a server.</summary>
+  public static ProgramHost RunIn(string file, IEnumerable<string> args, IDictionary<string, string> env = null) => new ProgramHost(Directory.CreateTempSubdirectory("cmd_").FullName).Run(file, args, env);
 
   /// <summary>Starts any command, e.g. a stand-in from stubs/.</summary>
   public ProgramHost Run(string file, IEnumerable<string> args, IDictionary<string, string> env)
@@ -96,11 +104,11 @@ public sealed class ProgramHost : IDisposable
     return Output.Contains(text);
   }
 
-  /// <summary>Sends SIGTERM and returns the exit code.</summary>
-  public int Stop(int seconds = 30)
+  /// <summary>Sends SIGTERM (or <paramref name="signal"/>) and returns the exit code.</summary>
+  public int Stop(int seconds = 30, int signal = 15)
   {
     if (!Process.HasExited) {
-      kill(Process.Id, 15);
+      kill(Process.Id, signal);
     }
     if (!Process.WaitForExit(seconds * 1000)) {
       Process.Kill(true);
@@ -134,7 +142,9 @@ public sealed class ProgramHost : IDisposable
     foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) {
       var target = Path.Combine(to, Path.GetRelativePath(from, file));
       Directory.CreateDirectory(Path.GetDirectoryName(target));
-      File.Copy(file, target, true);
+      if (!File.Exists(target)) {
+        File.Copy(file, target); // never overwrite: a program running in the folder has its native libraries mapped
+      }
     }
   }
 
