@@ -172,8 +172,7 @@ namespace DraroVia.Core.Services
         /// <returns>True if user was added otherwise False</returns>
         public bool AddSystemUser(string username, string password)
         {
-            _systemAccountManager.TryAddUser(username, password, out DtoUser newUser);
-            return newUser != null;
+            return _systemAccountManager.TryAddUser(username, password, out DtoUser newUser) && newUser != null;
         }
 
         /// <summary>
