@@ -47,6 +47,7 @@ namespace DraroVia.Core
             {
                 PlatformLogManager.GetDefaultLogger().Error(e, "Failed to initialize '{0}': {1}", appName, e.Message);
                 platform.Shutdown();
+                NLog.LogManager.Flush();
                 return PlatformExitCodes.InitializationFailed;
             }
 
@@ -56,6 +57,7 @@ namespace DraroVia.Core
                 Console.WriteLine($"'{appName}' is running. Press Ctrl+C to stop.");
             platform.Run();
             platform.Shutdown();
+            NLog.LogManager.Flush();
             return PlatformExitCodes.Success;
         }
 
