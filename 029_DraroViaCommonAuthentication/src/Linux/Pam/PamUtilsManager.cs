@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using DraroVia.Utils.Linux.Pam.Interop;
 
 namespace DraroVia.Utils.Linux.Pam

@@ -1,3 +1,5 @@
+using System;
+using System.Net.Http;
 using System.Collections.Specialized;
 using System.Net;
 using Newtonsoft.Json;

@@ -1,3 +1,7 @@
+using System.Threading.Tasks;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Collections.Concurrent;
 
 namespace DraroVia.Utils
