@@ -27,9 +27,10 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
   /// <summary>The InfluxDB stand-in and a Metrics Store writing to it, fed with 9 hours of one-minute samples ending at <see cref="End"/>.</summary>
   public sealed class Service : IDisposable
   {
-    public readonly int InfluxPort = ProgramHost.FreePort(), Port = ProgramHost.FreePort();
+    public readonly int InfluxPort = ProgramHost.FreePort();
     public readonly long End = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 3600 * 3600;
-    public readonly ProgramHost Influx, Store;
+    public readonly ProgramHost Influx;
+    public readonly MetricsStoreServiceTests.Service Store;
     public readonly HttpClient Client;
     public readonly HttpStatusCode Ingested;
 
@@ -37,14 +38,14 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
     {
       Influx = ProgramHost.RunIn("python3", new[] { Path.Combine(ProgramHost.RepoRoot, "stubs/influxdb/influxdb2.py"), "--port", InfluxPort.ToString(), "--token", "t" });
       Assert.True(Influx.WaitForPort(InfluxPort, 20), Influx.Output);
-      Store = StartStore(Port, new JObject { ["Type"] = "InfluxDB", ["InfluxDB"] = new JObject { ["Url"] = $"http://127.0.0.1:{InfluxPort}", ["Token"] = "t" } });
-      Client = ProgramHost.Client($"http://127.0.0.1:{Port}");
+      Store = StartStore(new JObject { ["Type"] = "InfluxDB", ["InfluxDB"] = new JObject { ["Url"] = $"http://127.0.0.1:{InfluxPort}", ["Token"] = "t" } });
+      Client = Store.Client();
       Ingested = Post(Client, "api/v1/metrics", Batch(End)).StatusCode;
     }
 
     public void Dispose()
     {
-      Store.Stop();
+      Store.Host.Stop();
       Store.Dispose();
       Influx.Dispose();
     }
@@ -110,7 +111,7 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
       Directory.CreateDirectory(dir);
       File.WriteAllText(uuidFile, Guid.NewGuid() + "\n");
     }
-    int proxyPort = ProgramHost.FreePort(), port = ProgramHost.FreePort();
+    int proxyPort = ProgramHost.FreePort();
     string auth = null;
     using var proxy = new HttpListener { Prefixes = { $"http://127.0.0.1:{proxyPort}/" } };
     proxy.Start();
@@ -124,9 +125,9 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
         ctx.Response.Close();
       }
     });
-    using var remote = StartStore(port, new JObject { ["Type"] = "RemoteStore", ["RemoteStore"] = new JObject { ["IpAddress"] = "127.0.0.1", ["Port"] = proxyPort } });
+    using var remote = StartStore(new JObject { ["Type"] = "RemoteStore", ["RemoteStore"] = new JObject { ["IpAddress"] = "127.0.0.1", ["Port"] = proxyPort } });
     try {
-      var client = ProgramHost.Client($"http://127.0.0.1:{port}");
+      var client = remote.Client();
       var items = Query(client, "cpu", 36000, 5, 1);
       Assert.Equal(108, items.Count);
       Assert.True(JToken.DeepEquals(Query(_s.Client, "cpu", 36000, 5, 1), items));
@@ -137,7 +138,7 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
       Assert.Equal(HttpStatusCode.OK, client.Send(get).StatusCode);
     }
     finally {
-      remote.Stop();
+      remote.Host.Stop();
       if (created) {
         File.Delete(uuidFile);
       }
@@ -150,12 +151,11 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
   [Fact]
   public void StubStore_TakesMetricsAndAnswersAnEmptyList()
   {
-    int port = ProgramHost.FreePort();
-    using var stub = StartStore(port, new JObject { ["Type"] = "Stub" });
-    var client = ProgramHost.Client($"http://127.0.0.1:{port}");
+    using var stub = StartStore(new JObject { ["Type"] = "Stub" });
+    var client = stub.Client();
     Assert.Equal(HttpStatusCode.OK, Post(client, "api/v1/metrics", Batch(_s.End)).StatusCode);
     Assert.Equal("{\"items\":[]}", Post(client, "api/v1/metrics/query", QueryBody("cpu", 3600, 1, 1, _s.End)).Content.ReadAsStringAsync().Result);
-    stub.Stop();
+    stub.Host.Stop();
   }
 
   [Fact]
@@ -238,14 +238,11 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
     Assert.Equal(new object[] { 97.0, 3L }, new[] { typed.Fields["usage_idle"], typed.Fields["usage_user"] });
   }
 
-  private static ProgramHost StartStore(int port, JObject store)
+  private static MetricsStoreServiceTests.Service StartStore(JObject store)
   {
-    var host = new ProgramHost("MiveRel.MetricsStore", "037_MiveRel", j => {
-      j["MetricsStoreInterfaceProvider"]["WebHost"] = new JObject { ["HttpPort"] = port, ["HttpsPort"] = ProgramHost.FreePort() };
-      ((JObject)j["MetricsStoreInterfaceProvider"]["PerformanceStore"]).Merge(store);
-    }).Start();
-    Assert.True(host.WaitForPort(port), host.Output);
-    return host;
+    var service = new MetricsStoreServiceTests.Service(j => ((JObject)j["MetricsStoreInterfaceProvider"]["PerformanceStore"]).Merge(store), certificates: false);
+    Assert.True(service.Start(), service.Host.Output);
+    return service;
   }
 
   /// <summary>9 hours of cpu, mem, net and diskio samples a minute apart, instant metrics, and a metric of another host.</summary>

@@ -200,7 +200,7 @@ public class PlatformServicesTests
   [Fact]
   public async Task ExpiredTokenIsRefused()
   {
-    var valid = Get<IAuthenticationService>().GetTokenValidationParameters();
+    var valid = PlatformServices.Host.Get<IAuthenticationService>().GetTokenValidationParameters();
     string Jwt(int minutes) => new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(valid.ValidIssuer, valid.ValidAudience,
       new[] { new Claim("sub", F.User) }, DateTime.UtcNow.AddMinutes(-10), DateTime.UtcNow.AddMinutes(minutes),
       new SigningCredentials(new RsaSecurityKey(PlatformServices.Host.Platform.GetSecurityProvider().GetAuthCertificates()[0].GetRSAPrivateKey()), SecurityAlgorithms.RsaSha512)));
@@ -314,8 +314,6 @@ public class PlatformServicesTests
     Assert.Throws<NotImplementedException>(Appliance.ShutdownHost);
     Assert.Throws<NotImplementedException>(Appliance.RebootHost);
   }
-
-  private static T Get<T>() where T : class, DraroVia.Common.IPlatformService => PlatformServices.Host.Get<T>();
 
   private static bool WaitFor(Func<bool> condition)
   {

@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.Net.Sockets;
 using AccountProvider.Exceptions;
 using AccountProvider.Models;
 using Authentication.CommonAccountProviders;
@@ -49,40 +47,21 @@ public class RenvitecAccountsTests
   public void VCenterAccountsRefuseChanges()
   {
     var port = ProgramHost.FreePort();
-    using var sso = Process.Start("python3", new[] { Path.Combine(ProgramHost.RepoRoot, "stubs/vcenter/vcenter_sso.py"), "--port", port.ToString(), "--session", @"s1=VSPHERE.LOCAL\vcadmin" });
-    try {
-      WaitForPort(port);
-      using var r = new RbacSetup(j => j["Integration"]["VCenter"]["PluginEndpoint"] = $"http://127.0.0.1:{port}");
-      var sessionData = new SSOData { LoginData = new Dictionary<string, string> { ["vmware-api-session-id"] = "s1" } };
-      var auth = r.Accounts.Authenticate(new AuthenticationData(null, null, "vCenter", sessionData));
-      var user = auth.User;
-      Assert.Equal((true, "vcadmin@VSPHERE.LOCAL"), (auth.Successfully, user.Name));
-      Assert.Contains(r.Accounts.GetUsers(), p => p.Id == user.Id);
-      Assert.Equal("ConsoleUser", r.Authorization.GetUserRole(user));
-      Assert.Throws<NotImplementedException>(() => r.Accounts.CreateUser(new UserCreationContext { Username = "x", Password = "x", OriginSystem = "vCenter" }));
-      Assert.Throws<NotImplementedException>(() => r.Accounts.ChangePassword(user, "a", "b"));
-      Assert.Throws<NotImplementedException>(() => r.Accounts.ChangePassword(user, "b"));
-      Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeUsername(user, "other", null));
-      Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeEmail(user, "a@mail.example"));
-      Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeFullName(user, "A"));
-      Assert.Throws<NotImplementedException>(() => r.Accounts.RemoveUser(user));
-    }
-    finally {
-      sso.Kill();
-      sso.WaitForExit();
-    }
-  }
-
-  private static void WaitForPort(int port)
-  {
-    for (var i = 0; i < 100; i++) {
-      try {
-        using var client = new TcpClient("127.0.0.1", port);
-        return;
-      }
-      catch (SocketException) {
-        Thread.Sleep(100);
-      }
-    }
+    using var sso = ProgramHost.RunIn("python3", new[] { Path.Combine(ProgramHost.RepoRoot, "stubs/vcenter/vcenter_sso.py"), "--port", port.ToString(), "--session", @"s1=VSPHERE.LOCAL\vcadmin" });
+    Assert.True(sso.WaitForPort(port), sso.Output);
+    using var r = new RbacSetup(j => j["Integration"]["VCenter"]["PluginEndpoint"] = $"http://127.0.0.1:{port}");
+    var sessionData = new SSOData { LoginData = new Dictionary<string, string> { ["vmware-api-session-id"] = "s1" } };
+    var auth = r.Accounts.Authenticate(new AuthenticationData(null, null, "vCenter", sessionData));
+    var user = auth.User;
+    Assert.Equal((true, "vcadmin@VSPHERE.LOCAL"), (auth.Successfully, user.Name));
+    Assert.Contains(r.Accounts.GetUsers(), p => p.Id == user.Id);
+    Assert.Equal("ConsoleUser", r.Authorization.GetUserRole(user));
+    Assert.Throws<NotImplementedException>(() => r.Accounts.CreateUser(new UserCreationContext { Username = "x", Password = "x", OriginSystem = "vCenter" }));
+    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangePassword(user, "a", "b"));
+    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangePassword(user, "b"));
+    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeUsername(user, "other", null));
+    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeEmail(user, "a@mail.example"));
+    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeFullName(user, "A"));
+    Assert.Throws<NotImplementedException>(() => r.Accounts.RemoveUser(user));
   }
 }

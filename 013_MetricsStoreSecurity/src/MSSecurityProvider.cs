@@ -80,13 +80,7 @@ namespace MetricsStore.Security
             return new X509Certificate2[] { authCert };
         }
 
-        public bool AddCertificate(byte[] certificateRawData)
-        {
-            using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(new X509Certificate2(certificateRawData));
-            return true;
-        }
+        public bool AddCertificate(byte[] certificateRawData) => OpenSSLHelper.AddCertificateToStore(certificateRawData);
 
         public PemCertificate GetHttpsCertificate()
         {

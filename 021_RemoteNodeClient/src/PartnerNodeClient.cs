@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using NLog;
 using DraroVia.Common.Data.Model;
 using DraroVia.Common.Log;
-using DraroVia.Common.Log;
+using DraroVia.Utils.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,12 +16,10 @@ namespace RemoteNodeClient
         private const int _slowOperationRequestTimeoutMs = 1000 * 60;  // one minute
 
         private IRemoteHostClient _remoteHostClient;
-        private IRemoteTaskTracker _taskTracker;
 
         public PartnerNodeFileSharesClient(IRemoteHostClient remoteHostClient, IRemoteTaskTracker taskTracker)
         {
             _remoteHostClient = remoteHostClient;
-            _taskTracker = taskTracker;
         }
 
         public IEnumerable<UserInfoSMB> GetAvailableUsersSMB(string nodeId) =>

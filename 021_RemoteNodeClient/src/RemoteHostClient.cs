@@ -15,6 +15,7 @@ using RestSharp;
 using RENVITEC.InterfaceProvider.Rest.Api.Models.Attributes;
 using DraroVia.Utils;
 using DraroVia.Utils.Communication;
+using DraroVia.Utils.Serialization;
 using System.Diagnostics;
 
 namespace RemoteNodeClient

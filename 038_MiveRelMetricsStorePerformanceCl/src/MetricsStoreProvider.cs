@@ -14,7 +14,7 @@ namespace MiveRel.MetricsStore.Performance.Client
 
         public MetricsStoreProvider(MetricsStoreOptions options)
         {
-            Options = options ?? new MetricsStoreOptions();
+            Options = options;
         }
 
         public MetricsStoreOptions Options { get; }

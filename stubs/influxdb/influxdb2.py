@@ -167,7 +167,7 @@ def query(q, now):
                   for (m, tags, f), rows in DB.get(bucket, {}).items()]
     tables = [t for t in tables if t[2]]
     pivot = False
-    for i, (name, a) in enumerate(ops[2:]):
+    for name, a in ops[2:]:
         if pivot: raise Bad('pivot() must be the last call')
         if name == 'last':
             if a.get('column', '"_value"') not in ('"_time"', '"_value"'): raise Bad('last: unsupported column')

@@ -84,29 +84,16 @@ namespace DraroVia.Core.Services
         }
 
         public DtoStatus Login(string username, string password, bool autologin = false)
-        {
-            if (IsLockedOut(username, out DateTimeOffset lockedUntil))
-                return LockedOut(username, lockedUntil, false);
-
-            return CountAttempt(username, ManagerFor(username).Login(username, password, autologin));
-        }
+            => CountAttempt(username, m => m.Login(username, password, autologin));
 
         public DtoStatus Login(DtoLoginParams loginParams)
-        {
-            if (IsLockedOut(loginParams.Username, out DateTimeOffset lockedUntil))
-                return LockedOut(loginParams.Username, lockedUntil, false);
-
-            return CountAttempt(loginParams.Username, ManagerFor(loginParams.Username).Login(loginParams));
-        }
+            => CountAttempt(loginParams.Username, m => m.Login(loginParams));
 
         public DtoStatus LoginOTP(DtoLoginOTPParams loginParams)
         {
-            if (IsLockedOut(loginParams.Username, out DateTimeOffset lockedUntil))
-                return LockedOut(loginParams.Username, lockedUntil, false);
-
             try
             {
-                return CountAttempt(loginParams.Username, ManagerFor(loginParams.Username).LoginOTP(loginParams));
+                return CountAttempt(loginParams.Username, m => m.LoginOTP(loginParams));
             }
             catch (NotSupportedException)
             {
@@ -231,8 +218,15 @@ namespace DraroVia.Core.Services
 
         #endregion
 
-        private DtoStatus CountAttempt(string username, DtoStatus res)
+        /// <summary>
+        /// Refuses a locked out user, otherwise signs in through the user's account manager and counts a failure.
+        /// </summary>
+        private DtoStatus CountAttempt(string username, Func<UserAccountManager, DtoStatus> login)
         {
+            if (IsLockedOut(username, out DateTimeOffset lockedUntil))
+                return LockedOut(username, lockedUntil, false);
+
+            DtoStatus res = login(ManagerFor(username));
             if (res.IsSuccess || username == null)
             {
                 if (username != null)
@@ -240,7 +234,7 @@ namespace DraroVia.Core.Services
                 return res;
             }
 
-            return IncrementFailedLoginAttempts(username, out DateTimeOffset lockedUntil, out bool justLocked)
+            return IncrementFailedLoginAttempts(username, out lockedUntil, out bool justLocked)
                 ? LockedOut(username, lockedUntil, justLocked)
                 : res;
         }

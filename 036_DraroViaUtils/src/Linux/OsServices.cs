@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -98,8 +97,7 @@ namespace DraroVia.Utils.Linux
         /// </summary>
         public static IEnumerable<string> GetExistingUsers()
         {
-            return ShellHelper.ExecuteCommand("getent", "passwd").Output
-                .Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(':')[0]).ToList();
+            return Pam.PamUtils.GetUsersInfo().Select(p => p.Username).ToList();
         }
 
         private static bool IsServiceActive(string serviceName)

@@ -23,12 +23,7 @@ namespace DraroVia.Common.Authentication.Identity.Stores
         {
             var user = new DtoUser { Id = id ?? Guid.NewGuid().ToString(), Name = userName };
             user.PasswordHash = _passwordHasher.HashPassword(user, password ?? string.Empty);
-            lock (_syncObj)
-            {
-                if (FindByName(userName) != null || !_users.TryAdd(user.Id, user))
-                    return null;
-            }
-            return user;
+            return TryAdd(user) ? user : null;
         }
 
         public DtoUser UpdateUser(string id, string newUserName, string newPassword)
@@ -48,12 +43,8 @@ namespace DraroVia.Common.Authentication.Identity.Stores
             if (user == null)
                 throw new ArgumentNullException(nameof(user));
             user.Id ??= Guid.NewGuid().ToString();
-            lock (_syncObj)
-            {
-                if (FindByName(user.Name) != null || !_users.TryAdd(user.Id, user))
-                    return Task.FromResult(IdentityResult.Failed(new IdentityError { Code = "DuplicateUser", Description = $"User '{user.Name}' already exists." }));
-            }
-            return Task.FromResult(IdentityResult.Success);
+            return Task.FromResult(TryAdd(user) ? IdentityResult.Success
+                : IdentityResult.Failed(new IdentityError { Code = "DuplicateUser", Description = $"User '{user.Name}' already exists." }));
         }
 
         public Task<IdentityResult> UpdateAsync(DtoUser user, CancellationToken cancellationToken)
@@ -124,6 +115,17 @@ namespace DraroVia.Common.Authentication.Identity.Stores
 
         public void Dispose()
         {
+        }
+
+        /// <summary>
+        /// Adds the user unless its id or (case-insensitive) name is taken.
+        /// </summary>
+        private bool TryAdd(DtoUser user)
+        {
+            lock (_syncObj)
+            {
+                return FindByName(user.Name) == null && _users.TryAdd(user.Id, user);
+            }
         }
 
         private DtoUser FindByName(string userName)

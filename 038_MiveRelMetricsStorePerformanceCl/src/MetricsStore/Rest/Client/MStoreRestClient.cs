@@ -19,11 +19,10 @@ public sealed class MStoreRestClient : IMStoreRestClient
 {
     private readonly IMStoreRestClientSettings _settings;
     private readonly Logger _logger = PlatformLogManager.GetDefaultLogger();
-    private string _token;
 
     public MStoreRestClient(IMStoreRestClientSettings settings)
     {
-        _settings = settings ?? new IMStoreRestClientSettings();
+        _settings = settings;
     }
 
     public T ExecuteRequest<T>(MSRestRequest request)
@@ -47,7 +46,7 @@ public sealed class MStoreRestClient : IMStoreRestClient
             options.Timeout = _settings.Timeout;
 
         using var client = new RestClient(options);
-        SetToken(request, false);
+        SetToken(request);
 
         while (true)
         {
@@ -58,7 +57,7 @@ public sealed class MStoreRestClient : IMStoreRestClient
             {
                 _logger.Info(Messages.Info.AttemptingLoginWithNewToken, request.Resource, requestId);
                 tokenReissued = true;
-                SetToken(request, true);
+                SetToken(request);
                 continue;
             }
 
@@ -82,15 +81,10 @@ public sealed class MStoreRestClient : IMStoreRestClient
         }
     }
 
-    private void SetToken(MSRestRequest request, bool reissue)
+    private void SetToken(MSRestRequest request)
     {
-        if (_settings.LoginTokenFactory == null)
-            return;
-
-        if (reissue || _token == null)
-            _token = _settings.LoginTokenFactory();
-
-        request.AddOrUpdateHeader("Authorization", "Bearer " + _token);
+        if (_settings.LoginTokenFactory != null)
+            request.AddOrUpdateHeader("Authorization", "Bearer " + _settings.LoginTokenFactory());
     }
 
     private static Exception CreateException(RestResponse response)
