@@ -91,13 +91,7 @@ public class PlatformServices : ICollectionFixture<PlatformServices.Host>
       }
     }
 
-    public static string Sh(string command)
-    {
-      var process = Process.Start(new ProcessStartInfo("bash", new[] { "-c", command }) { RedirectStandardOutput = true })!;
-      var output = process.StandardOutput.ReadToEnd();
-      process.WaitForExit();
-      return output;
-    }
+    public static string Sh(string command) => ProgramHost.Sh(command);
 
     public void Dispose()
     {

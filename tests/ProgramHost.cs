@@ -125,6 +125,18 @@ public sealed class ProgramHost : IDisposable
     }
   }
 
+  /// <summary>Runs a bash command line and returns its standard output.</summary>
+  public static string Sh(string command)
+  {
+    var psi = new ProcessStartInfo("bash") { RedirectStandardOutput = true };
+    psi.ArgumentList.Add("-c");
+    psi.ArgumentList.Add(command);
+    using var process = Process.Start(psi);
+    var output = process.StandardOutput.ReadToEnd();
+    process.WaitForExit();
+    return output;
+  }
+
   public static int FreePort()
   {
     var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -263,16 +263,7 @@ public sealed class RenvitecLibrariesTests
 
   private static string Stub(string path) => Path.Combine(ProgramHost.RepoRoot, "stubs", path);
 
-  private static string Sh(string command)
-  {
-    var psi = new ProcessStartInfo("bash") { RedirectStandardOutput = true };
-    psi.ArgumentList.Add("-c");
-    psi.ArgumentList.Add(command);
-    using var process = Process.Start(psi);
-    var output = process.StandardOutput.ReadToEnd();
-    process.WaitForExit();
-    return output;
-  }
+  private static string Sh(string command) => ProgramHost.Sh(command);
 
   private static X509Certificate2 AuthCert() => new CertificateRequest("CN=auth", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
     .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));

@@ -87,7 +87,7 @@ public sealed class RenvitecSignInConsole : IDisposable
 
   public void ExpireRefreshTokens(JToken session) => Sql($"UPDATE RefreshTokens SET ExpirationTime = '2000-01-01 00:00:00' WHERE SessionId = '{session}'");
 
-  private static void Sh(string command) => System.Diagnostics.Process.Start("bash", new[] { "-c", command })!.WaitForExit();
+  private static void Sh(string command) => ProgramHost.Sh(command);
 
   public void Dispose()
   {
