@@ -220,10 +220,11 @@ public sealed class RenvitecLibrariesTests
         await ssh.ChangeSshSettingsAsync(new SshConfig { StateAction = ServiceStateAction.Enable });
         Assert.Equal(ServiceState.Enabled, (await ssh.GetSshSettingsAsync()).State);
         await ssh.ChangeSshSettingsAsync(new SshConfig { AllowNewUsers = new[] { user } });
-        Assert.Contains(user, await ssh.GetSshAccessAllowedUsersAsync());
+        Assert.Equal(new[] { user }, await ssh.GetSshAccessAllowedUsersAsync());
         Assert.Contains($"allowusers {user}\n", Sh("mkdir -p /run/sshd && /usr/sbin/sshd -T"));
         await ssh.ChangeSshSettingsAsync(new SshConfig { ForbidUsers = new[] { user } });
         Assert.False(File.Exists(dropIn));
+        Assert.Empty(await ssh.GetSshAccessAllowedUsersAsync());
         Assert.DoesNotContain("allowusers", Sh("/usr/sbin/sshd -T"));
         await ssh.ChangeSshSettingsAsync(new SshConfig { StateAction = ServiceStateAction.Disable });
         Assert.Equal(ServiceState.Disabled, (await ssh.GetSshSettingsAsync()).State);

@@ -34,7 +34,7 @@ namespace DraroVia.Utils.Linux
             return Task.Run(() =>
             {
                 var cmd = ShellHelper.ExecuteBashCommand(command, null, false);
-                return new BashCommandResult { Result = cmd.Output, ErrorMessage = cmd.Error };
+                return new BashCommandResult { Result = cmd.Output.TrimEnd(), ErrorMessage = cmd.Error };
             });
         }
 
