@@ -158,7 +158,7 @@ public sealed class OpenSslService
 
         if (createRootOnly)
         {
-            cli.CreateCertAuthority(session.caConfigPath, session.caCertPath, session.caKeyPath);
+            cli.CreateCertAuthority(session.caConfigPath, session.caCertPath, session.caKeyPath, session.certParams.CALifetimeInDays);
             return;
         }
 
@@ -329,9 +329,9 @@ public sealed class OpenSslService
         private const int DefaultTimeout = 5000;
         private const string PrivateKeyValidationSuccess = "RSA key ok";
 
-        public void CreateCertAuthority(string inConfigPath, string outCertPath, string outKeyPath)
+        public void CreateCertAuthority(string inConfigPath, string outCertPath, string outKeyPath, int validityInDays)
         {
-            string command = $"req -config {Quote(inConfigPath)} -x509 -out {Quote(outCertPath)} -newkey rsa:2048 -keyout {Quote(outKeyPath)} -nodes";
+            string command = $"req -config {Quote(inConfigPath)} -x509 -days {validityInDays} -out {Quote(outCertPath)} -newkey rsa:2048 -keyout {Quote(outKeyPath)} -nodes";
             ExecuteCommand(command);
         }
 
