@@ -166,6 +166,7 @@ public class PlatformServicesTests
     Assert.Equal(HttpStatusCode.Unauthorized, await Rest(token));
     Assert.Null(Auth.FindUserByToken(renewed));
     Assert.Null(Auth.RenewJwt(token));
+    Assert.Null(Auth.RenewJwt("garbage"));
   }
 
   [Fact]

@@ -125,8 +125,16 @@ namespace DraroVia.Core.Services
 
         public string RenewJwt(string token)
         {
-            DtoStatus res = ManagerFor(TokenManager.ReadTokenClaims(token).Subject).RenewJwt(token);
-            return res.IsSuccess ? res.GetResult<string>(UserAccountManager.ParameterUserToken) : null;
+            try
+            {
+                DtoStatus res = ManagerFor(TokenManager.ReadTokenClaims(token).Subject).RenewJwt(token);
+                return res.IsSuccess ? res.GetResult<string>(UserAccountManager.ParameterUserToken) : null;
+            }
+            catch (ArgumentException ex)
+            {
+                _logger.Warn($"Token renewal failed: {ex.Message}");
+                return null;
+            }
         }
 
         public DtoUser RegisterUser(string username, string password)
