@@ -7,6 +7,9 @@ using MiveRel.MetricsStore.InterfaceProvider.Services.Processors;
 using MiveRel.MetricsStore.InterfaceProvider.Services.Resampling;
 using MiveRel.MetricsStore.InterfaceProvider.Services.Resampling.Options;
 using MiveRel.MetricsStore.InterfaceProvider.Utils;
+using MiveRel.MetricsStore.Performance.Client;
+using MiveRel.MetricsStore.Performance.Client.DTO.Rest;
+using MiveRel.MetricsStore.Performance.Client.Options;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -136,6 +139,11 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
       Assert.Contains(File.ReadAllText(uuidFile).Trim(), Encoding.UTF8.GetString(Convert.FromBase64String(payload.PadRight((payload.Length + 3) / 4 * 4, '='))));
       var get = new HttpRequestMessage(HttpMethod.Get, "api/v1/serviceHost/logSettings") { Headers = { { "Authorization", auth } } };
       Assert.Equal(HttpStatusCode.OK, client.Send(get).StatusCode);
+      // the same REST client in 038's collector: the node's answer to an unknown group is an HTTP error with its status
+      var collector = new MetricsStoreProvider(new MetricsStoreOptions { RemoteStore = new RemoteMetricsStoreOptions { Port = _s.Store.Http } }).GetMetricsCollector();
+      var request = new GetTelegrafMetricsRequest { TimestampFrom = _s.End - 3600, TimestampTo = _s.End, SamplingFactor = 1, ResourceGroup = "nosuchgroup", Host = "localhost" };
+      var error = Assert.Throws<HttpRequestException>(() => collector.GetMetricsFromHost(request, "127.0.0.1", Uuid));
+      Assert.Equal((HttpStatusCode.BadRequest, true), (error.StatusCode, error.Message.Contains("'nosuchgroup' is unknown")));
     }
     finally {
       remote.Host.Stop();

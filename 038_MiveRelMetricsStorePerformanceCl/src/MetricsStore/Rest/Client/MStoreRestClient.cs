@@ -93,7 +93,7 @@ public sealed class MStoreRestClient : IMStoreRestClient
         {
             ResponseStatus.TimedOut => new TimeoutException(Messages.Error.TimeOutError, response.ErrorException),
             ResponseStatus.Aborted => new OperationCanceledException(Messages.Error.RequestAborted, response.ErrorException),
-            ResponseStatus.Error => new HttpRequestException(Messages.Error.TransportError, response.ErrorException),
+            ResponseStatus.Error when response.StatusCode == 0 => new HttpRequestException(Messages.Error.TransportError, response.ErrorException),
             _ => new HttpRequestException($"{Messages.Error.RemoteServerHttpError} [status: '{(int)response.StatusCode}', content: '{response.Content}']", response.ErrorException, response.StatusCode)
         };
     }
