@@ -60,6 +60,16 @@ public sealed class RbacSetup : IDisposable
     Authorization = new RBACAuthProviderFactory(Builder.AccessControlProvider).Create();
   }
 
+  /// <summary>Changes the settings, then restarts.</summary>
+  public void Restart(Action<JObject> settings)
+  {
+    var json = JObject.Parse(File.ReadAllText(Path.Combine(Dir, "appsettings.json")));
+    settings(json);
+    File.WriteAllText(Path.Combine(Dir, "appsettings.json"), json.ToString());
+    Config.Reload();
+    Restart();
+  }
+
   /// <summary>What a plug-in registers for its commands.</summary>
   public void RegisterRules() => Authorization.RegisterResourceAccessRules(new[] {
     Rule("ReadStorage", false, "Storage"), Rule("WriteStorage", true, "Storage"), Rule("ReadUsers", false, "UserManagement"), Rule("Ping", true) });
@@ -75,8 +85,8 @@ public sealed class RbacSetup : IDisposable
     return name;
   }
 
-  public IUserIdentity NewUser() => Accounts.CreateUser(new UserCreationContext {
-    Username = NewName(), Password = Password, OriginSystem = "linux", FullName = "Test User", Email = "test@mail.example" });
+  public IUserIdentity NewUser(string name = null) => Accounts.CreateUser(new UserCreationContext {
+    Username = name ?? NewName(), Password = Password, OriginSystem = "linux", FullName = "Test User", Email = "test@mail.example" });
 
   public bool SignIn(string name, string password) => Accounts.Authenticate(new AuthenticationData(name, password, "linux", null)).Successfully;
 
@@ -235,6 +245,24 @@ public class RenvitecAccessTests
     Assert.True(r.Can(user, "ReadUsers"));
     var stored = JObject.Parse(File.ReadAllText(Path.Combine(r.Dir, "PlatformStorage.json")));
     Assert.Contains(stored["UserRolesAccessData"], p => (string)p["InternalMemberId"] == user.Id);
+  }
+
+  [Fact]
+  public void ListedUsersGetTheirListedRolesAtEveryStartAndWhenTheirAccountAppears()
+  {
+    using var r = new RbacSetup();
+    var seen = r.NewUser().Name; // registered with the default role, editable
+    var later = r.NewName();     // listed before its account exists
+    string Of(string name) => string.Join(" ", r.Rbac.GetUsers().Where(p => p.Name == name).Select(p => $"{string.Join(",", p.RolesLinkedToUser.Select(x => x.Role))} {p.IsEditable}"));
+    void List(params (string Name, string Role)[] users)
+      => r.Restart(j => j["UsersPermission"]["Users"] = JArray.FromObject(users.Select(u => new { u.Name, Origin = "linux", Roles = new[] { u.Role } })));
+
+    List((seen, "GlobalAdministrator"), (later, "CylenoService"));
+    Assert.Equal("GlobalAdministrator False", Of(seen));
+    r.NewUser(later);
+    Assert.Equal("CylenoService False", Of(later));
+    List((seen, "CylenoService"));
+    Assert.Equal(("CylenoService False", "", ""), (Of(seen), Of(later), Of("root")));
   }
 
   [Fact]

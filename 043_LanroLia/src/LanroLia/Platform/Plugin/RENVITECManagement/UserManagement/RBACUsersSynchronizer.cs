@@ -8,14 +8,15 @@ using RbacUser = RoleBasedAccessControlProvider.Models.User;
 namespace LanroLia.Platform.Plugin.RENVITECManagement.UserManagement.UserManagementConfiguration
 {
     /// <summary>
-    /// Keeps RBAC in step with the accounts: registers the preconfigured members and the users the account systems add
-    /// (with the configured default roles), renames and unregisters them as their accounts change.
+    /// Keeps RBAC in step with the accounts and the settings: registers the users the account systems add (listed members with
+    /// their listed roles, others with the configured default roles), renames and unregisters them as their accounts change.
     /// </summary>
     internal class RBACUsersSynchronizer
     {
         private readonly NLog.ILogger _logger = PlatformLogManager.GetDefaultLogger();
         private readonly AccountsController _accountsController;
         private readonly IRBACProvider _rbacProvider;
+        private ILookup<(string OriginSystem, string Name), IEnumerable<RoleType>> _listedRoles;
 
         public RBACUsersSynchronizer(AccountsController accountsController, IRBACProvider rbacProvider)
         {
@@ -25,12 +26,30 @@ namespace LanroLia.Platform.Plugin.RENVITECManagement.UserManagement.UserManagem
 
         public void Start(IEnumerable<AccountPermissionsConfigurator> configurators, IEnumerable<RoleType> defaultRoles)
         {
-            foreach (var configurator in configurators)
-                foreach (var member in configurator.GetPreconfiguredUserRoles())
-                    TryRun(() => Register(_accountsController.GetUser(member.Name, configurator.OriginSystem), false,
-                        member.MemberOf.Select(p => Enum.Parse<RoleType>(p.Name, true))));
+            _listedRoles = configurators.SelectMany(configurator => configurator.GetPreconfiguredUserRoles().Select(member => (configurator.OriginSystem, member)))
+                .ToLookup(p => (p.OriginSystem, p.member.Name), p => p.member.MemberOf.Select(r => Enum.Parse<RoleType>(r.Name, true)));
 
-            _accountsController.UserAdded += e => TryRun(() => Register(e.User, true, defaultRoles));
+            // Registered members follow the list: listed ones get their listed roles again, preconfigured ones no longer listed are
+            // removed (RBAC removes editable members only, so they are made editable first).
+            foreach (var user in _rbacProvider.GetUsers().ToList())
+            {
+                var listedRoles = GetListedRoles(user);
+                if (listedRoles == null && user.IsEditable)
+                    continue;
+
+                TryRun(() =>
+                {
+                    _rbacProvider.UpdateUserProperties(new RbacUser(user.Id, user.Name, user.OriginSystem, listedRoles == null, user.AccessModifiersType),
+                        listedRoles ?? user.RolesLinkedToUser.Select(p => p.Role));
+                    if (listedRoles == null)
+                        _rbacProvider.UnregisterUser(user);
+                });
+            }
+
+            foreach (var listed in _listedRoles)
+                TryRun(() => Register(_accountsController.GetUser(listed.Key.Name, listed.Key.OriginSystem), defaultRoles));
+
+            _accountsController.UserAdded += e => TryRun(() => Register(e.User, defaultRoles));
             _accountsController.UserRemoved += e => TryRun(() =>
             {
                 if (IsRegistered(e.User))
@@ -47,12 +66,22 @@ namespace LanroLia.Platform.Plugin.RENVITECManagement.UserManagement.UserManagem
             });
         }
 
-        private void Register(IUserIdentity user, bool isEditable, IEnumerable<RoleType> roles)
+        /// <summary>
+        /// Registers a new user: a listed member with its listed roles, not editable; any other user with the default roles.
+        /// </summary>
+        private void Register(IUserIdentity user, IEnumerable<RoleType> defaultRoles)
         {
             if (user == null || IsRegistered(user))
                 return;
 
-            _rbacProvider.RegisterUser(new RbacUser(user.Id, user.Name, user.OriginSystem, isEditable, AccessModifiersType.Regular), roles.ToList(), null);
+            var listedRoles = GetListedRoles(user);
+            _rbacProvider.RegisterUser(new RbacUser(user.Id, user.Name, user.OriginSystem, listedRoles == null, AccessModifiersType.Regular),
+                (listedRoles ?? defaultRoles).ToList(), null);
+        }
+
+        private IEnumerable<RoleType> GetListedRoles(IUserIdentity user)
+        {
+            return _listedRoles[(user.OriginSystem, user.Name)].FirstOrDefault();
         }
 
         private bool IsRegistered(IUserIdentity user)
