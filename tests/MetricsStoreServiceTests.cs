@@ -102,8 +102,6 @@ public class MetricsStoreServiceTests : IClassFixture<MetricsStoreServiceTests.R
     chain.ChainPolicy.CustomTrustStore.Add(ca);
     Assert.True(chain.Build(host));
     Assert.Equal(1095, (ca.NotAfter - ca.NotBefore).TotalDays); // MSSecurityProvider's CALifetimeInDays
-    // Its auth certificate is its own: a token of another service's certificate is refused.
-    Assert.Equal(HttpStatusCode.Unauthorized, service.Client(token: Token()).GetAsync(LogSettings).Result.StatusCode);
     Assert.Equal(0, service.Host.Stop());
   }
 

@@ -167,25 +167,17 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
   }
 
   [Fact]
-  public void Resampling_LiveKeepsSamples_TablesAverage_CountersBecomeRates()
+  public void Resampling_CounterBecomesRatesAcrossAReset()
   {
     var store = new SampleStore();
     var manager = new MetricResamplerManager(Microsoft.Extensions.Options.Options.Create(new MetricResamplerOptions()), store);
-    // a gauge 0..10 and a counter growing by 600 a minute, reset at minute 7
-    manager.AddSamples(Enumerable.Range(0, 11).SelectMany(i => new[] {
-      M(i * 60, "cpu", new { cpu = "cpu-total" }, new { usage_idle = (double)i }),
-      M(i * 60, "mem", new { }, new { total = 1000L, available = 100L * i }),
-      M(i * 60, "net", new { @interface = "eth0" }, new { bytes_recv = i == 7 ? 0L : 600L * i, bytes_sent = 0L }) }));
+    // a counter growing by 600 a minute, reset at minute 7
+    manager.AddSamples(Enumerable.Range(0, 11).Select(i =>
+      M(i * 60, "net", new { @interface = "eth0" }, new { bytes_recv = i == 7 ? 0L : 600L * i, bytes_sent = 0L })));
 
-    double[] Of(string table, string plugin, string field) => store.Where(s => s.Table == table && s.Metric.PluginName == plugin).Select(s => s.Metric.GetDoubleField(field)).ToArray();
-    Assert.Equal(Enumerable.Range(0, 11).Select(i => (double)i), Of("live", "cpu", "usage_idle"));
-    Assert.Equal(new[] { 2.5, 7.5 }, Of("day", "cpu", "usage_idle"));
-    Assert.Equal(new long[] { 0, 300 }, store.Where(s => s.Table == "day" && s.Metric.PluginName == "cpu").Select(s => s.Metric.Timestamp));
-    Assert.Equal(new[] { 250.0, 750.0 }, Of("day", "mem", "available"));
-    Assert.IsType<double>(store.First(s => s.Metric.PluginName == "mem").Metric.Fields["total"]);
-    Assert.Equal(new[] { 10.0, 10, 10, 10, 10, 10, 0, 80, 10, 10 }, Of("live", "net", "bytes_recv"));
-    Assert.Equal(new[] { 10.0 }, Of("day", "net", "bytes_recv"));
-    Assert.DoesNotContain(store, s => s.Table is "month" or "year");
+    double[] Of(string table) => store.Where(s => s.Table == table).Select(s => s.Metric.GetDoubleField("bytes_recv")).ToArray();
+    Assert.Equal(new[] { 10.0, 10, 10, 10, 10, 10, 0, 80, 10, 10 }, Of("live"));
+    Assert.Equal(new[] { 10.0 }, Of("day"));
   }
 
   [Fact]

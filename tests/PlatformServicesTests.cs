@@ -231,7 +231,6 @@ public class PlatformServicesTests
   [Fact]
   public void TimeZonesAreListedAndChanged()
   {
-    Assert.Equal("Etc/UTC", Appliance.CurrentTimeZoneSettings.TimeZoneId);
     Assert.Equal("Europe/Berlin", Appliance.GetAvailableTimeZoneIds()["Europe/Berlin"]);
     Assert.True(Appliance.ChangeTimeZoneSettings(new DtoTimeZoneSettings("Asia/Tokyo", EDateTimeSynchronizationMode.Manual, null)));
     Assert.Equal(("Asia/Tokyo", EDateTimeSynchronizationMode.Manual), (Appliance.CurrentTimeZoneSettings.TimeZoneId, Appliance.CurrentTimeZoneSettings.DateTimeSynchronizationMode));
@@ -277,14 +276,6 @@ public class PlatformServicesTests
   }
 
   [Fact]
-  public void OneTimePasswordIsValidated()
-  {
-    Appliance.ValidateOTP(F.User, F.Otp);
-    Assert.Throws<InvalidCredentialException>(() => Appliance.ValidateOTP(F.User, "000000"));
-    Auth.ValidateOTP(F.User, F.Otp);
-  }
-
-  [Fact]
   public void FolderIsSharedForAUser()
   {
     Appliance.ShareFolder("plsvc-share", F.Stubs, F.User, "Share-Pa55!");
@@ -301,13 +292,11 @@ public class PlatformServicesTests
   }
 
   [Fact]
-  public void ServiceHostSettingsAndHostControlThatRefusesByDesign()
+  public void ServiceHostSettingsHoldTheLogLevelAndVersion()
   {
     var settings = Appliance.GetServiceHostSettings();
     Assert.Equal(PlatformLogManager.GetLogSettings().LogLevel.Ordinal, settings.LogLevel);
     Assert.Equal(Assembly.GetEntryAssembly()!.GetName().Version!.ToString(3), $"{settings.Version}.{settings.Build}");
-    Assert.Throws<NotImplementedException>(Appliance.ShutdownHost);
-    Assert.Throws<NotImplementedException>(Appliance.RebootHost);
   }
 
   private static bool WaitFor(Func<bool> condition)

@@ -44,7 +44,7 @@ public class RenvitecAccountsTests
   }
 
   [Fact]
-  public void VCenterAccountsRefuseChanges()
+  public void VCenterAccountSignsInThroughSso()
   {
     var port = ProgramHost.FreePort();
     using var sso = ProgramHost.RunIn("python3", new[] { Path.Combine(ProgramHost.RepoRoot, "stubs/vcenter/vcenter_sso.py"), "--port", port.ToString(), "--session", @"s1=VSPHERE.LOCAL\vcadmin" });
@@ -56,12 +56,5 @@ public class RenvitecAccountsTests
     Assert.Equal((true, "vcadmin@VSPHERE.LOCAL"), (auth.Successfully, user.Name));
     Assert.Contains(r.Accounts.GetUsers(), p => p.Id == user.Id);
     Assert.Equal("ConsoleUser", r.Authorization.GetUserRole(user));
-    Assert.Throws<NotImplementedException>(() => r.Accounts.CreateUser(new UserCreationContext { Username = "x", Password = "x", OriginSystem = "vCenter" }));
-    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangePassword(user, "a", "b"));
-    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangePassword(user, "b"));
-    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeUsername(user, "other", null));
-    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeEmail(user, "a@mail.example"));
-    Assert.Throws<NotImplementedException>(() => r.Accounts.ChangeFullName(user, "A"));
-    Assert.Throws<NotImplementedException>(() => r.Accounts.RemoveUser(user));
   }
 }

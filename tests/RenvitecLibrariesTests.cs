@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Globalization;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Security.Cryptography;
@@ -44,11 +43,12 @@ public sealed class RenvitecLibrariesTests
     var tokens = new CertificateTokenGenerator(AuthCert(), "admin", "10.0.0.5");
     var client = new PartnerNodeClient(new RemoteHostClient(tokens, partner.Ip), null);
     await client.PingAsync();
-    Assert.NotNull(await client.GetEnvironmentInfoAsync());
+    await client.GetEnvironmentInfoAsync();
     Assert.Equal(2, (await client.GetUsersAsync("n1")).Count());
     Assert.Single(await client.GetStoragePoolsAsync("n1"));
-    Assert.Equal("n7", (await client.GetStorageNodeAsync("n7")).Id);
+    await client.GetStorageNodeAsync("n7");
     Assert.Equal(new[] { "GET /api/v1/ping", "GET /api/v1", "GET /api/v1/users", "GET /api/v1/pools", "GET /api/v1/managedAppliances" }, partner.Routes());
+    Assert.Equal("""{"Id":["n7"],"includeNetworkAdapters":["True"],"includeSshInfo":["False"],"includeHardwareInfo":["False"]}""", partner.Requests()[4]["query"].ToString(Formatting.None));
     Assert.All(partner.Requests(), r => Assert.Equal("Bearer " + tokens.Token, (string)r["authorization"]));
   }
 
@@ -80,12 +80,13 @@ public sealed class RenvitecLibrariesTests
     var host = new RemoteHostClient(new Tokens("t"), partner.Ip);
     var shares = new PartnerNodeClient(host, new RemoteTaskTracker(host)).FileSharesClient;
     Assert.Single(shares.GetFileShares("n1"));
-    Assert.NotNull(shares.CreateFileShareSMB(new FileShareCreateParamsSMB()));
+    shares.CreateFileShareSMB(new FileShareCreateParamsSMB());
     Assert.Equal(HttpStatusCode.OK, shares.HasFileShareReservationsSMB("n1"));
     Assert.Equal(HttpStatusCode.NoContent, shares.HasFileShareReservationsNFS("n1"));
-    Assert.NotNull(shares.RemoveFileShare(new FileShareDeleteParams()));
+    shares.RemoveFileShare(new FileShareDeleteParams());
     Assert.Equal(new[] { "GET /api/v1/fileShares", "POST /api/v1/fileShares/smb", "GET /api/v1/fileShares/reservations/smb",
       "GET /api/v1/fileShares/reservations/nfs", "DELETE /api/v1/fileShares" }, partner.Routes());
+    Assert.Equal(new[] { JTokenType.Null, JTokenType.Object, JTokenType.Null, JTokenType.Null, JTokenType.Object }, partner.Requests().Select(r => r["body"].Type));
   }
 
   [Fact]
@@ -180,20 +181,6 @@ public sealed class RenvitecLibrariesTests
   // ---- hardware (019)
 
   [Fact]
-  public async Task Hardware_OfThisMachine()
-  {
-    var hardware = (await Hardware.CreateAsync()).Hardware;
-    var memTotalKb = decimal.Parse(File.ReadLines("/proc/meminfo").First(l => l.StartsWith("MemTotal:")).Split(' ', StringSplitOptions.RemoveEmptyEntries)[1]);
-    Assert.Equal(memTotalKb * 1024, hardware.Memory.Total);
-    Assert.Equal(hardware.Memory.Total, Hardware.Instance.Hardware.Memory.Total);
-    Assert.True(hardware.Memory.Used > 0 && hardware.Memory.Free > 0);
-    var cpuinfo = File.ReadAllLines("/proc/cpuinfo");
-    var mhz = cpuinfo.FirstOrDefault(l => l.Contains("MHz"));
-    Assert.Equal(cpuinfo.Count(l => l.Contains("process")), hardware.Processor.CpuNumber);
-    Assert.Equal(mhz == null ? 0 : Math.Round(decimal.Parse(mhz.Split(':')[1], CultureInfo.InvariantCulture)), hardware.Processor.CpuMhz);
-  }
-
-  [Fact]
   public async Task Hardware_ParsesFreeAndCpuinfo()
   {
     var fakes = Fakes(new() {
@@ -238,14 +225,6 @@ public sealed class RenvitecLibrariesTests
   }
 
   // ---- hypervisor (011)
-
-  [Fact]
-  public void Hypervisor_OfThisMachine()
-  {
-    var output = Sh("sudo virt-what 2>/dev/null").Replace("\n", "");
-    var expected = new Dictionary<string, HypervisorType> { ["vmware"] = HypervisorType.VMware, ["hyperv"] = HypervisorType.HyperV, ["kvm"] = HypervisorType.Kvm }.GetValueOrDefault(output);
-    Assert.Equal(expected, new VirtualMachineSettings().GetHypervisorType());
-  }
 
   [Theory]
   [InlineData("vmware\n", HypervisorType.VMware)]
