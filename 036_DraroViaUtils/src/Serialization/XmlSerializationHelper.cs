@@ -1,6 +1,7 @@
 using DraroVia.DTO;
 
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -11,6 +12,9 @@ namespace DraroVia.Utils.Serialization
 {
     public static class XmlSerializationHelper
     {
+        private static readonly ConcurrentDictionary<string, XmlSerializer> s_serializers = new ConcurrentDictionary<string, XmlSerializer>();
+        private static Tuple<int, Type[]> s_dtoSupportedTypes;
+
         public static T FromElement<T>(XElement xElement, Type[] supportedTypes)
         {
             if (xElement == null)
@@ -18,7 +22,7 @@ namespace DraroVia.Utils.Serialization
                 throw new ArgumentNullException(nameof(xElement));
             }
 
-            var serializer = new XmlSerializer(typeof(T), supportedTypes);
+            var serializer = GetSerializer(typeof(T), supportedTypes);
 
             return (T)serializer.Deserialize(xElement.CreateReader());
         }
@@ -45,11 +49,11 @@ namespace DraroVia.Utils.Serialization
             using (MemoryStream ms = new MemoryStream())
             using (TextWriter tw = new StreamWriter(ms))
             {
-                var serializer = new XmlSerializer(typeof(T), supportedTypes);
+                var serializer = GetSerializer(typeof(T), supportedTypes);
 
                 serializer.Serialize(tw, obj);
 
-                return XElement.Parse(System.Text.Encoding.ASCII.GetString(ms.ToArray()));
+                return XElement.Parse(System.Text.Encoding.UTF8.GetString(ms.ToArray()));
             }
         }
 
@@ -62,7 +66,7 @@ namespace DraroVia.Utils.Serialization
 
             using (var fs = new FileStream(fileName, FileMode.Create))
             {
-                var serializer = new XmlSerializer(obj.GetType(), supportedTypes);
+                var serializer = GetSerializer(obj.GetType(), supportedTypes);
 
                 serializer.Serialize(fs, obj);
             }
@@ -107,7 +111,7 @@ namespace DraroVia.Utils.Serialization
                     xmlWriter.Flush();
                     xmlWriter.Close();
                 }
-                return System.Text.Encoding.ASCII.GetString(memoryStream.ToArray());
+                return System.Text.Encoding.Default.GetString(memoryStream.ToArray());
             }
         }
 
@@ -149,9 +153,9 @@ namespace DraroVia.Utils.Serialization
                 throw new ArgumentNullException(nameof(fileName));
             }
 
-            using (var fs = new FileStream(fileName, FileMode.Open))
+            using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
-                var serializer = new XmlSerializer(typeof(T), supportedTypes);
+                var serializer = GetSerializer(typeof(T), supportedTypes);
 
                 return (T)serializer.Deserialize(fs);
             }
@@ -164,7 +168,7 @@ namespace DraroVia.Utils.Serialization
                 throw new ArgumentNullException(nameof(fileName));
             }
 
-            using (var fs = new FileStream(fileName, FileMode.Open))
+            using (var fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 var serializer = new XmlSerializer(typeof(T));
 
@@ -174,9 +178,29 @@ namespace DraroVia.Utils.Serialization
 
         #endregion
 
+        /// <summary>
+        /// Gets the DTO types of the loaded assemblies; they are scanned again only once more assemblies are loaded.
+        /// </summary>
         public static Type[] GetDtoSupportedTypes()
         {
-            return TypesHelper.GetTypesWithBase<DtoBase>(null).ToArray();
+            var assemblyCount = AppDomain.CurrentDomain.GetAssemblies().Length;
+            var cached = s_dtoSupportedTypes;
+            if (cached == null || cached.Item1 != assemblyCount)
+            {
+                s_dtoSupportedTypes = cached = Tuple.Create(assemblyCount, TypesHelper.GetTypesWithBase<DtoBase>(null).ToArray());
+            }
+
+            return cached.Item2;
+        }
+
+        /// <summary>
+        /// A serializer with extra types is not cached by the runtime and builds a new assembly: one is kept per type and extra types.
+        /// </summary>
+        private static XmlSerializer GetSerializer(Type type, Type[] supportedTypes)
+        {
+            var key = string.Join(";", new[] { type }.Concat(supportedTypes).Select(t => t.AssemblyQualifiedName));
+
+            return s_serializers.GetOrAdd(key, _ => new XmlSerializer(type, supportedTypes));
         }
 
         public static Type[] GetTypesSupportedSerialization<T>()
