@@ -14,6 +14,8 @@ namespace DraroVia.Common.Data.Model.Platform
         public ApiCollection(string uid = null, string name = null, string description = null) :
             base(uid)
         {
+            Name = name;
+            Description = description;
         }
 
         /// <summary>

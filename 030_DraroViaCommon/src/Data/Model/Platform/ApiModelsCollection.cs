@@ -25,7 +25,7 @@ namespace DraroVia.Common.Data.Model.Platform
         {
             get
             {
-                return this.MembersObjects.FirstOrDefault(entry => entry.Id.Equals(id));
+                return this.MembersObjects?.FirstOrDefault(entry => entry.Id.Equals(id));
             }
         }
     }
