@@ -4,13 +4,13 @@ using Newtonsoft.Json;
 namespace DraroVia.Utils.Serialization
 {
     /// <summary>
-    /// Object to bytes and back (JSON with type names, as BinaryFormatter no longer exists).
+    /// Object to bytes and back (JSON, as BinaryFormatter no longer exists; type names in the bytes are not followed).
     /// </summary>
     public static class BinarySerializationHelper
     {
         private static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings
         {
-            TypeNameHandling = TypeNameHandling.All,
+            TypeNameHandling = TypeNameHandling.None,
             PreserveReferencesHandling = PreserveReferencesHandling.Objects
         };
 
