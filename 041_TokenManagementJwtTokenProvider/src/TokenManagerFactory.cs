@@ -44,7 +44,10 @@ namespace TokenManagement.JwtTokenProvider
         private static byte[] GenerateSecretKey(int saltLenght)
         {
             byte[] salt = new byte[saltLenght];
-            RandomNumberGenerator.Create().GetNonZeroBytes(salt);
+            using (var generator = RandomNumberGenerator.Create())
+            {
+                generator.GetNonZeroBytes(salt);
+            }
             return salt;
         }
     }

@@ -45,7 +45,8 @@ namespace AccountProvider.Windows
         {
             using var context = new PrincipalContext(ContextType.Machine);
             using var searcher = new PrincipalSearcher(new UserPrincipal(context));
-            return searcher.FindAll().OfType<UserPrincipal>().Select(Convert).ToList();
+            using var results = searcher.FindAll();
+            return results.OfType<UserPrincipal>().Select(p => { using (p) return Convert(p); }).ToList();
         }
 
         public User CreateUser(UserCreationContext creationContext)

@@ -131,45 +131,51 @@ namespace RoleBasedAccessControlProvider.Groups
         {
             Group group;
             bool changed;
+            List<UserIdentity> users;
             lock (_syncObj)
             {
                 group = GetGroup(groupId);
                 var roles = group.Roles.Union(newRoles.OrEmpty()).Except(rolesToRemove.OrEmpty()).ToList();
                 changed = !roles.ToHashSet().SetEquals(group.Roles);
                 group.Roles = roles;
+                users = group.Users.ToList();
                 Save();
             }
 
-            RaiseGroupChanged(group, new UserEventArgs { Users = group.Users.ToList() }, changed);
+            RaiseGroupChanged(group, new UserEventArgs { Users = users }, changed);
         }
 
         public void AddUserToGroup(string groupId, UserIdentity user)
         {
             Group group;
+            List<UserIdentity> users;
             lock (_syncObj)
             {
                 group = GetGroup(groupId);
                 if (group.Users.Contains(user))
                     return;
                 group.Users.Add(user);
+                users = group.Users.ToList();
                 Save();
             }
 
-            RaiseGroupChanged(group, new UserEventArgs { AddedUsers = new[] { user }, Users = group.Users.ToList() }, false);
+            RaiseGroupChanged(group, new UserEventArgs { AddedUsers = new[] { user }, Users = users }, false);
         }
 
         public void RemoveUserFromGroup(string groupId, UserIdentity user)
         {
             Group group;
+            List<UserIdentity> users;
             lock (_syncObj)
             {
                 group = GetGroup(groupId);
                 if (!group.Users.Remove(user))
                     return;
+                users = group.Users.ToList();
                 Save();
             }
 
-            RaiseGroupChanged(group, new UserEventArgs { RemovedUsers = new[] { user }, Users = group.Users.ToList() }, false);
+            RaiseGroupChanged(group, new UserEventArgs { RemovedUsers = new[] { user }, Users = users }, false);
         }
 
         private void RaiseGroupChanged(Group group, UserEventArgs usersData, bool rolesChanged)
