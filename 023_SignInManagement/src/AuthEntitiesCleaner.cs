@@ -72,19 +72,27 @@ namespace SignInManagement
         {
             while (!token.IsCancellationRequested)
             {
+                await _cleaningSemaphore.WaitAsync();
                 try
                 {
                     await CleanAsync();
+                }
+                catch (Exception e)
+                {
+                    _logger.Error(e);
+                }
+                finally
+                {
+                    _cleaningSemaphore.Release();
+                }
+                try
+                {
                     await Task.Delay(_cleanInterval, token)
                             .ConfigureAwait(false);
                 }
                 catch (TaskCanceledException)
                 {
                     break;
-                }
-                catch (Exception e)
-                {
-                    _logger.Error(e);
                 }
             }
         }
