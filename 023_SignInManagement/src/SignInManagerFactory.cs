@@ -98,7 +98,7 @@ namespace SignInManagement
         {
             var secretKey = new byte[saltLenght];
 
-            var rngCspProvider = RandomNumberGenerator.Create();
+            using var rngCspProvider = RandomNumberGenerator.Create();
 
             rngCspProvider.GetNonZeroBytes(secretKey);
 
