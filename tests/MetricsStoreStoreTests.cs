@@ -178,6 +178,9 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
     double[] Of(string table) => store.Where(s => s.Table == table).Select(s => s.Metric.GetDoubleField("bytes_recv")).ToArray();
     Assert.Equal(new[] { 10.0, 10, 10, 10, 10, 10, 0, 80, 10, 10 }, Of("live"));
     Assert.Equal(new[] { 10.0 }, Of("day"));
+    // after a gap in a gauge, its first sample starts the next 5-minute window
+    manager.AddSamples(new[] { 0, 1, 2, 3, 4, 10, 11, 12, 13, 14, 15 }.Select(i => M(i * 60, "cpu", new { }, new { usage_idle = (double)i })));
+    Assert.Equal(new[] { 2.0, 12.5 }, store.Where(s => s.Table == "day" && s.Metric.PluginName == "cpu").Select(s => s.Metric.GetDoubleField("usage_idle")));
   }
 
   [Fact]

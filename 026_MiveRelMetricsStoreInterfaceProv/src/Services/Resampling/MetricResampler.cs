@@ -114,11 +114,8 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Services.Resampling
 
                 Reset();
 
-                if (flushIntervalReached)
-                {
-                    _timestampFrom = metric.Timestamp;
-                    AddSampleInternal(metric);
-                }
+                _timestampFrom = metric.Timestamp;
+                AddSampleInternal(metric);
             }
             else
             {
