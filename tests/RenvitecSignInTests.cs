@@ -130,11 +130,12 @@ public class RenvitecSignInTests(RenvitecSignInConsole F) : IClassFixture<Renvit
     foreach (var (id, status) in new[] { ("s-ok", "Ok"), ("s-expired", "Expired") }) {
       (await stub.PostAsync("/_stub/sessions", new StringContent(JsonConvert.SerializeObject(new { id, user = @"VSPHERE.LOCAL\operator", status })))).EnsureSuccessStatusCode();
     }
+    (await stub.PostAsync("/_stub/sessions", new StringContent("""{"id": "s-nouser", "user": null}"""))).EnsureSuccessStatusCode();
     var (code, tokens) = await F.Login(Sso("s-ok"));
     Assert.Equal(OK, code);
     Assert.Equal(("operator@VSPHERE.LOCAL", "vCenter", "ConsoleUser"), Who((await F.WhoAmI(tokens["accessToken"])).Body));
 
-    foreach (var session in new[] { "s-expired", "unknown" }) {
+    foreach (var session in new[] { "s-expired", "unknown", "s-nouser" }) {
       var (refused, error) = await F.Login(Sso(session));
       Assert.Equal((Unauthorized, "SSO validation failed."), (refused, (string)error["error"]));
     }

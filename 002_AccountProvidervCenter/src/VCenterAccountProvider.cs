@@ -102,7 +102,7 @@ namespace AccountProvider.vCenter
 
 			lock (_userLock)
 			{
-				if (validationResponse.Status != ESessionValidationStatus.Ok)
+				if (validationResponse.Status != ESessionValidationStatus.Ok || string.IsNullOrEmpty(validationResponse.User))
 				{
 					if (string.IsNullOrEmpty(validationResponse.User))
 					{
