@@ -190,6 +190,9 @@ public sealed class RenvitecLibrariesTests
     var info = await WithPath(fakes, null, async () => (await Hardware.CreateAsync()).Hardware);
     Assert.Equal((8326123520m, 2147483648m, 4294967296m), (info.Memory.Total, info.Memory.Used, info.Memory.Free));
     Assert.Equal((2600m, 2, 5200m), (info.Processor.CpuMhz, info.Processor.CpuNumber, info.Processor.CurrentSpeed));
+    // a culture with a decimal comma reads the same speed
+    System.Globalization.CultureInfo.CurrentCulture = new("de-DE");
+    Assert.Equal(2600m, (await WithPath(fakes, null, async () => (await Hardware.CreateAsync()).Hardware)).Processor.CpuMhz);
   }
 
   // ---- SSH management (025)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
@@ -46,7 +47,7 @@ namespace HardwareManagement
                 var rawCpuMhz = await GetCpuMhzAsync();
                 var rawCPUCore = await GetCpuNumberAsync();
                 processorNumber = int.Parse(rawCPUCore);
-                currentSpeed = Math.Round(decimal.Parse(rawCpuMhz),0);
+                currentSpeed = Math.Round(decimal.Parse(rawCpuMhz, CultureInfo.InvariantCulture),0);
             }
             catch (Exception ex)
             {
