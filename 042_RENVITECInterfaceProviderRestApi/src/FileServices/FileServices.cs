@@ -19,7 +19,7 @@ namespace RENVITEC.InterfaceProvider.Rest.Api.Models.FileServices
         /// <summary>
         /// File share is being created
         /// </summary>
-        [EnumMember(Value = "сreating")]
+        [EnumMember(Value = "creating")]
         Creating,
         /// <summary>
         /// File share was created but is unavailable
