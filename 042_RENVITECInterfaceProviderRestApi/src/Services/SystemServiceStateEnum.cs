@@ -7,11 +7,11 @@ namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Services
     [JsonConverter(typeof(StringEnumConverter))]
     public enum SystemServiceStateEnum
     {
-        [DataMember(Name = "start")]
+        [EnumMember(Value = "start")]
         Start,
-        [DataMember(Name = "stop")]
+        [EnumMember(Value = "stop")]
         Stop,
-        [DataMember(Name = "restart")]
+        [EnumMember(Value = "restart")]
         Restart
     }
 }
