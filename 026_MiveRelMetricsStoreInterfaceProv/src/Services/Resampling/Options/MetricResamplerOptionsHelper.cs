@@ -47,7 +47,7 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Services.Resampling.Options
 
             var fieldType = fieldsOptions[0].Type;
             var fieldDataType = fieldsOptions[0].DataType;
-            if (fieldsOptions.Any(i => i.Type != fieldType && i.TagValue != null))
+            if (fieldsOptions.Any(i => i.Type != fieldType))
             {
                 throw new InvalidOperationException(
                     $"All defined fields must be of the same type '{fieldType}'.");
