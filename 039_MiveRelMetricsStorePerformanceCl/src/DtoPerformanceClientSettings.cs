@@ -11,7 +11,7 @@ namespace MiveRel.MetricsStore.Performance.Client.DTO
         }
 
         public string Ip { get; set; }
-        public short Port { get; set; }
+        public int Port { get; set; }
         public string NameSpace { get; set; }
         public string Set { get; set; }
         public DtoWriteTimeoutSettings WriteTimeoutSettings { get; set; }
