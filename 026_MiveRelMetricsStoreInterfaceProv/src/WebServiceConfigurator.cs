@@ -94,7 +94,8 @@ namespace MiveRel.MetricsStore.InterfaceProvider
 
             ConfigureMetricsStore(services);
 
-            RootServiceLoader.Load(services.BuildServiceProvider());
+            using var serviceProvider = services.BuildServiceProvider();
+            RootServiceLoader.Load(serviceProvider);
         }
 
         private void ConfigureMetricsStore(IServiceCollection services)
