@@ -68,7 +68,7 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Services.Resampling
                     }
                     catch (Exception ex)
                     {
-                        _logger.DebugContext("Failed to resample metric!")
+                        _logger.WarnContext("Failed to resample metric!")
                             .Bind("table", table.Key)
                             .BindAsJson("metric", metric)
                             .BindAsJson("exception", ex)
