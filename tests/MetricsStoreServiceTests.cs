@@ -39,8 +39,15 @@ public class MetricsStoreServiceTests : IClassFixture<MetricsStoreServiceTests.R
   public void Job1_RunsUntilSigintOrSigtermAndExitsWithSuccess()
   {
     using var service = new Service();
+    var log = Path.Combine(service.Host.Dir, "Logs", "MiveRel.MetricsStore.log");
     foreach (var signal in new[] { 2, 15 }) {
       Assert.True(service.Start() && service.Host.WaitForOutput("'MiveRel.MetricsStore' is running"), service.Host.Output);
+      if (signal == 2) { // a log renamed by rotation keeps its lines and the log file is made anew
+        Assert.True(SpinWait.SpinUntil(() => service.Log.Contains("Starting 'MiveRel"), 10000));
+        File.Move(log, log + ".1");
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(log), 10000));
+        Assert.Contains("Starting 'MiveRel", File.ReadAllText(log + ".1"));
+      }
       Assert.Equal(0, service.Host.Stop(signal: signal));
     }
     Assert.Contains("'MiveRel.MetricsStore' stopped", service.Log);

@@ -74,13 +74,14 @@ namespace DraroVia.Common.Log.Internal
         {
             if ((e.ChangeType & (WatcherChangeTypes.Deleted | WatcherChangeTypes.Renamed)) != 0)
             {
+                string logFilePath = e is RenamedEventArgs renamed ? renamed.OldFullPath : e.FullPath;
                 try
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(e.FullPath));
-                    FileStream fs = File.Create(e.FullPath);
+                    Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
+                    FileStream fs = File.Create(logFilePath);
                     fs.Close();
 
-                    _logger.Warn("Log file at logFilePath was re-created. [logFilePath: '{0}']", e.FullPath);
+                    _logger.Warn("Log file at logFilePath was re-created. [logFilePath: '{0}']", logFilePath);
                 }
                 catch (Exception ex)
                 {
