@@ -53,7 +53,6 @@ namespace DraroVia.Common.Log.Internal
             catch
             {
                 serializer.Serialize(writer, SimplifyException(value));
-                throw;
             }
         }
 
