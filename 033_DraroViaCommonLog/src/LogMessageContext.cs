@@ -127,7 +127,7 @@ namespace DraroVia.Common.Log
                         builder.Append($"{{\"{item.name}\":");
                 }
 
-                if (!jsonConverter.SerializeObject(item.value, builder, formatting))
+                if (!item.serialize || !jsonConverter.SerializeObject(item.value, builder, formatting))
                     builder.Append($"\"{item.value}\"");
 
                 if (hasName)
@@ -154,11 +154,13 @@ namespace DraroVia.Common.Log
         {
             public readonly string name;
             public readonly object value;
+            public readonly bool serialize;
 
             public LogItem(string name, object value, bool serialize = false)
             {
                 this.name = name;
                 this.value = value;
+                this.serialize = serialize;
             }
         }
 
