@@ -12,8 +12,10 @@ namespace DraroVia.Common.DTO
         {
         }                        
 
+        [DataMember]
         public string ValueType { get; set; }
 
+        [DataMember]
         public string Description { get; set; }
     }
 }

@@ -54,14 +54,18 @@ namespace DraroVia.Common.DTO
     public class DtoStatus: DraroVia.DTO.DtoBase
     {
         private const string DEFAULT_RESULT_KEY = "-";   
+        [DataMember(Name = "Results")]
         private Dictionary<string, object> _results;
 
+        [DataMember]
         public EStatus EStatus { get; set; }
 
         private string _message;
+        [DataMember]
         public string Message
         {
             get { return _message; }
+            private set { _message = value; }
         }
 
 
