@@ -33,6 +33,7 @@ namespace DraroVia.Common.DTO
         /// В этом случае свойство Value содержит полезные данные.
         /// Код операций >=10000 - ошибки
         /// </summary>
+        [DataMember]
         public int StatusCode { get; set; } = (int)EStatus.Success;
         public const string MessageSuccess = "success";
         public const string MessageCanceled = "canceled";
@@ -42,18 +43,21 @@ namespace DraroVia.Common.DTO
         /// Если операция завершилась ошибкой, то там будет сообщение об ошибке
         /// Если операция была отменена, то - "canceled"
         /// </summary>
+        [DataMember]
         public string Message { get; set; }
 
         /// <summary>
         /// Сообщение, содержащее подробное объяснение причины ошибки.
         /// Имеет смысл, когда StatusCode >=10000 (т.е. операция выполнилась с ошибкой).
         /// </summary>
+        [DataMember]
         public string DetailedMessage { get; set; }
 
         /// <summary>
         /// Значение, возвращаемое в случае успешного выполнения операции. Если операция выполнилась с ошибкой, должно быть равно null
         /// </summary>
-        public DtoBase Value { get; }
+        [DataMember]
+        public DtoBase Value { get; private set; }
 
         /// <summary>
         /// true если возвращается только единичное значение результата операции.Используется для коллекций значений (DtoEntity или DtoList)
