@@ -30,7 +30,7 @@ namespace DraroVia.Common.DTO
         public override bool Equals(object obj)
         {
             DtoNamedParameter dtoNamedParameter = obj as DtoNamedParameter;
-            if (dtoNamedParameter == null) throw new ArgumentException("Provided object has incompatible type", "obj");
+            if (dtoNamedParameter == null) return false;
 
             if (Value == null || dtoNamedParameter.Value == null)
                 return this.Name.Equals(dtoNamedParameter.Name) && this.Value == dtoNamedParameter.Value;
