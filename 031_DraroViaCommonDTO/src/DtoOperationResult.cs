@@ -114,7 +114,7 @@ namespace DraroVia.Common.DTO
             where T : class, new()
         {
             if (value is DtoBase)            
-                return CompleteDto(value as DtoBase);            
+                return CompleteDto(message, value as DtoBase);            
 
             return new DtoOperationResult(message, new DtoContainer<T>(value));
         }
@@ -133,9 +133,9 @@ namespace DraroVia.Common.DTO
         /// Завершение успешным результатом (StatusCode=OperationStatusCode.Success)
         /// </summary>
         /// <returns></returns>
-        private static DtoOperationResult CompleteDto(DtoBase value)
+        private static DtoOperationResult CompleteDto(string message, DtoBase value)
         {
-            return new DtoOperationResult(DtoOperationResult.MessageSuccess, value);
+            return new DtoOperationResult(message, value);
         }
 
         /// <summary>
