@@ -94,7 +94,7 @@ namespace DraroVia.Common.DTO.Events
             DtoEventSourceIdentity en = obj as DtoEventSourceIdentity;
             if (en == null) return false;
 
-            return en.Uid.Equals(this.Uid);
+            return string.Equals(en.Uid, this.Uid);
         }        
 
         public override int GetHashCode()
