@@ -56,16 +56,21 @@ namespace DraroVia.Common.Log.Configuration
 
         public void SetLogRotateOption(string option, string value)
         {
+            _logRotate.RemoveAll(item => item.Key == option);
             _logRotate.Add(new KeyValuePair<string, string>(option, value));
         }
 
         public void SetLogRotateOptions(IEnumerable<KeyValuePair<string, string>> options)
         {
-            _logRotate.AddRange(options);
+            foreach (var item in options)
+            {
+                SetLogRotateOption(item.Key, item.Value);
+            }
         }
 
         public void SetProfileConfiguration(string name, LogLevel logLevel)
         {
+            _profileConfigs.RemoveAll(item => item.Name == name);
             _profileConfigs.Add(new LogProfileConfiguration(name, logLevel));
         }
 
