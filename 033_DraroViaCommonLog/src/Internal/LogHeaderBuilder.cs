@@ -85,7 +85,7 @@ namespace DraroVia.Common.Log.Internal
 
         private void AddProcessInfo()
         {
-            Process proc = Process.GetCurrentProcess();
+            using Process proc = Process.GetCurrentProcess();
             
             AddProperty("Id", proc.Id);
             AddProperty("SessionId", proc.SessionId);
