@@ -89,8 +89,8 @@ namespace DraroVia.Core.Appliance.Network
             ValidateDefaultInterfaceName();
 
             ValidateHostName(networkSettings.HostName);
-            ValidateIpAddress(networkSettings.IpAddress, "IpAddress");
-            ValidateIpAddress(networkSettings.SubnetMask, "SubnetMask");
+            ValidateIpAddress(networkSettings.IpAddress, "IpAddress", networkSettings.EnableDHCP);
+            ValidateIpAddress(networkSettings.SubnetMask, "SubnetMask", networkSettings.EnableDHCP);
             ValidateIpAddress(networkSettings.DefaultGateway, "DefaultGateway", true);
             ValidateIpAddress(networkSettings.DNSServer, "DNSServer", true);
 
@@ -169,6 +169,7 @@ namespace DraroVia.Core.Appliance.Network
             catch (Exception e)
             {
                 _logger.Error("Rewrite file /etc/network/interfaces was failed. Error: " + e.Message);
+                throw;
             }
         }
 
