@@ -188,6 +188,7 @@ namespace DraroVia.Core.Appliance.Network
             catch (Exception e)
             {
                 _logger.Error("Apply network settings was failed " + e.Message);
+                throw;
             }
         }
 
