@@ -80,6 +80,7 @@ namespace DraroVia.Core.ApplianceSettings
                     var dmesgFilePath = Path.Combine(tempDestinationDirPath, "dmesg.txt");
                     DraroVia.Utils.ShellHelper
                         .ExecuteCommand("dmesg -H").WriteOutputToFile(dmesgFilePath, encoding: null);
+                    sourceDirectories.Add(tempDestinationDirPath);
                 }
 
                 var fullFileName = destinationDirPath + "/" + archiveFileName;
