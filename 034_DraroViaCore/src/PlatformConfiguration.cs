@@ -45,6 +45,8 @@ namespace DraroVia.Core
                 {
                     lock(_syncObj)
                     {
+                        if (_instances.TryGetValue(typeof(T), out instance))
+                            return instance.Instance as T;
                         var instanceCreated = factory.ImplementationFactory(this) as T;
                         if (_instances.TryAdd(typeof(T), new PlatformConfigurationItemDescriptor(typeof(T), instanceCreated)))
                             return instanceCreated;
@@ -56,6 +58,8 @@ namespace DraroVia.Core
                 {
                     lock(_syncObj)
                     {
+                        if (_instances.TryGetValue(typeof(T), out instance))
+                            return instance.Instance as T;
                         var instanceCreated = factory.ImplementationFactory(this);
                         if (_instances.TryAdd(typeof(T), new PlatformConfigurationItemDescriptor(typeof(T), instanceCreated)))
                             return instanceCreated as T;
