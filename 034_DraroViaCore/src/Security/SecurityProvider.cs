@@ -70,6 +70,11 @@ namespace DraroVia.Core.Security
                 pfxCertificate = OpenSSLHelper.GetCertificateFromStore(_platformCertThumbprint);
             }
 
+            if (pfxCertificate != null)
+            {
+                return pfxCertificate;
+            }
+
             OpenSSLHelper.GetValidCertificate(ipForSertificate, (sslCertificateSettings ?? _defaultSslParams), true,
                 _rootCertificatePath, _hostCertificatePath, _hostCertPrivateKeyPath);
 
