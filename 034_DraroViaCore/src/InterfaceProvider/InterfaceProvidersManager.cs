@@ -63,7 +63,7 @@ namespace DraroVia.Core.InterfaceProvider
             initializedInterfaceProviders.RemoveAll(i => !i.Instance.Initialized);
 
             //Save the initialized plugins
-            initializedInterfaceProviders.ForEach(p => Items.TryAdd(p.Name, p as InterfaceProviderDescriptor));
+            initializedInterfaceProviders.ForEach(p => Items.TryAdd(p.Uid, p as InterfaceProviderDescriptor));
 
             foreach (var provider in initializedInterfaceProviders)
             {
