@@ -117,8 +117,13 @@ namespace DraroVia.Core.ComponentModel.Loader
 
         Assembly CurrentDomain_ReflectionOnlyAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            string plouginFolder = args.RequestingAssembly.Location;
-            var assemblyInfo = AssemblyLoader.LoadFromAssemblyPath($"{plouginFolder}{Path.DirectorySeparatorChar}{args.Name}");
+            if (args.RequestingAssembly == null)
+            {
+                return null;
+            }
+
+            string plouginFolder = Path.GetDirectoryName(args.RequestingAssembly.Location);
+            var assemblyInfo = AssemblyLoader.LoadFromAssemblyPath(new AssemblyName(args.Name), plouginFolder, useCulture: false);
 
             return assemblyInfo;
 
