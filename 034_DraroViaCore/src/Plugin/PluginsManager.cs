@@ -43,24 +43,24 @@ namespace DraroVia.Core.Plugin
         public override void Reset()
         {
             base.Reset();
-            try
+
+            if (Items.Values.Count == 0)
             {
+                return;
+            }
 
-                if (Items.Values.Count == 0)
-                {
-                    return;
-                }
-
-                //unload all loaded plugins
-                foreach (var pluginInfo in Items.Values)
+            //unload all loaded plugins
+            foreach (var pluginInfo in Items.Values)
+            {
+                try
                 {
                     pluginInfo.Instance.Dispose();
                 }
-            }
-            catch (System.Exception e)
-            {
-                _logger.Error("PluginsManager error : " + e.Message + ".");
-                _logger.Trace("PluginsManager error : " + e.StackTrace);
+                catch (System.Exception e)
+                {
+                    _logger.Error("PluginsManager error : " + e.Message + ".");
+                    _logger.Trace("PluginsManager error : " + e.StackTrace);
+                }
             }
             Items.Clear();
         }
