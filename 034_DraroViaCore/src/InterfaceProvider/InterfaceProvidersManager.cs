@@ -77,24 +77,24 @@ namespace DraroVia.Core.InterfaceProvider
         public override void Reset()
         {
             base.Reset();
-            try
+
+            if (Items.Values.Count == 0)
             {
+                return;
+            }
 
-                if (Items.Values.Count == 0)
-                {
-                    return;
-                }
-
-                //unload all loaded plugins
-                foreach (var pluginInfo in Items.Values)
+            //unload all loaded plugins
+            foreach (var pluginInfo in Items.Values)
+            {
+                try
                 {
                     pluginInfo.Instance.Reset(null);
                 }
-            }
-            catch (System.Exception e)
-            {
-                _logger.Error("InterfaceProvidersManager error : " + e.Message + ".");
-                _logger.Trace("InterfaceProvidersManager error : " + e.StackTrace);
+                catch (System.Exception e)
+                {
+                    _logger.Error("InterfaceProvidersManager error : " + e.Message + ".");
+                    _logger.Trace("InterfaceProvidersManager error : " + e.StackTrace);
+                }
             }
             Items.Clear();
         }
