@@ -49,7 +49,7 @@ namespace AccountProvider.Linux
             {
                 var pamUtils = Singleton<PamUtilsManager>.Instance;
                 var usersInfo = pamUtils.GetUsersInfo();
-                var users = usersInfo?.Select(p => ConvertAccountInfoToUser(p)) ?? Enumerable.Empty<User>();
+                var users = usersInfo?.Select(p => ConvertAccountInfoToUser(p)).ToList() ?? Enumerable.Empty<User>();
 
                 return users;
             }
