@@ -22,7 +22,7 @@ namespace DraroVia.Core
             {
                 return Run(appName, null, cmdArgs, runCfgAction);
             }
-            catch (UnauthorizedAccessException e)
+            catch (InstanceRunningException e)
             {
                 PlatformLogManager.GetDefaultLogger().Error(e.Message);
                 if (HostType == ComponentHostType.Console)
@@ -83,7 +83,17 @@ namespace DraroVia.Core
             }
             catch (IOException e)
             {
-                throw new UnauthorizedAccessException($"'{appName}' is already running: only one instance is allowed.", e);
+                throw new InstanceRunningException($"'{appName}' is already running: only one instance is allowed.", e);
+            }
+        }
+
+        /// <summary>
+        /// The refusal of a second instance, told apart from other access errors.
+        /// </summary>
+        private sealed class InstanceRunningException : UnauthorizedAccessException
+        {
+            public InstanceRunningException(string message, Exception innerException) : base(message, innerException)
+            {
             }
         }
     }
