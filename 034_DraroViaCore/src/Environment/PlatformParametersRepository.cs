@@ -62,7 +62,7 @@ namespace DraroVia.Core.Environment
 
         public void SetParamValue(string paramName, string paramValue)
         {
-            AddItem(paramName, new PlatformParameter(paramName, paramValue));
+            Items[paramName] = new PlatformParameter(paramName, paramValue);
         }
 
         public IConfigurationRoot AppConfig => _appConfiguration;
