@@ -22,7 +22,7 @@ namespace DraroVia.Core
             {
                 return Run(appName, null, cmdArgs, runCfgAction);
             }
-            catch (InstanceRunningException e)
+            catch (UnauthorizedAccessException e) when (e.InnerException is IOException)
             {
                 PlatformLogManager.GetDefaultLogger().Error(e.Message);
                 if (HostType == ComponentHostType.Console)
@@ -83,17 +83,7 @@ namespace DraroVia.Core
             }
             catch (IOException e)
             {
-                throw new InstanceRunningException($"'{appName}' is already running: only one instance is allowed.", e);
-            }
-        }
-
-        /// <summary>
-        /// The refusal of a second instance, told apart from other access errors.
-        /// </summary>
-        private sealed class InstanceRunningException : UnauthorizedAccessException
-        {
-            public InstanceRunningException(string message, Exception innerException) : base(message, innerException)
-            {
+                throw new UnauthorizedAccessException($"'{appName}' is already running: only one instance is allowed.", e);
             }
         }
     }

@@ -81,7 +81,7 @@ namespace MiveRel.RENVITEC
 					args,
 					DoPlatformConfiguration);
 			}
-			catch (UnauthorizedAccessException)
+			catch (UnauthorizedAccessException e) when (e.InnerException is IOException)
 			{
 				Console.WriteLine(AppDomain.CurrentDomain.FriendlyName +
 					" is already running as service!");
