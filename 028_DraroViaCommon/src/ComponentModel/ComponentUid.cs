@@ -40,7 +40,7 @@ namespace DraroVia.Common.ComponentModel
         {
             var otherUid = obj as ComponentUid;
             if(otherUid == null)
-                throw new ArgumentException("Supplied object has incompatible type", nameof(obj));
+                return false;
             if (_uid == null || otherUid._uid == null)
                 return _uid == null && otherUid._uid == null;
             return this.Equals(otherUid);
@@ -48,7 +48,7 @@ namespace DraroVia.Common.ComponentModel
 
         public override int GetHashCode()
         {
-            return _uid.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(_uid);
         }
 
     }
