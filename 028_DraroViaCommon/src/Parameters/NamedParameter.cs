@@ -38,7 +38,7 @@ namespace DraroVia.Common.Parameters
             if (otherParam?.Value is string otherValueStr && Value is string strValue)
                 return strValue.Equals(otherValueStr, StringComparison.OrdinalIgnoreCase);
 
-            return Value.ToString().Equals(otherParam?.Value.ToString());
+            return string.Equals(Value?.ToString(), otherParam?.Value?.ToString());
         }
 
         public virtual DtoNamedParameter GetDtoObject()

@@ -17,7 +17,7 @@ namespace DraroVia.Common.Parameters
         public static NamedParameters CreateFrom(IEnumerable<DtoNamedParameter> parameters)
         {
             return new NamedParameters(
-                parameters.Select(param => new NamedParameter(param.Name, param)));
+                parameters.Select(param => new NamedParameter(param.Name, param.Value)));
         }
 
         public List<DtoNamedParameter> GetDtoParameters()
