@@ -83,7 +83,7 @@ namespace DraroVia.Common.Progress
         public virtual IOperationsProgressReporter BuildNestedOperations(ProgressStageBuilder stageBuilder)
         {
             List<ProgressStage> builtStages = stageBuilder.Build(_stdMessagesProvider);
-            return InitializeNestedOperationsReporter();
+            return InitializeNestedOperationsReporter(builtStages);
         }
 
         public IOperationProgress StartOperation(string id, string description, int progressWeight)

@@ -33,6 +33,7 @@ namespace DraroVia.Common.Progress
         public ProgressReporter(IOperationMessagesProvider stdMessagesProvider)
         {
             _stdMessagesProvider = stdMessagesProvider;
+            _builtStages = new List<ProgressStage>();
         }
 
         public event ReporterProgressHandler OnProgressChanged;
@@ -66,9 +67,12 @@ namespace DraroVia.Common.Progress
             ECurrentStageAction stageOperation = ECurrentStageAction.CompleteIfNotFailed)
         {
             ProgressStage stage;
+            var current = CurrentOperation;
+            if (stageOperation == ECurrentStageAction.CompleteIfNotFailed && current?.ProgressValue < 100)
+                current.Completed();
             lock(this)
             {
-                stage = _builtStages[++_currentStage];
+                stage = _currentStage + 1 < _builtStages.Count ? _builtStages[++_currentStage] : null;
                 if (!string.IsNullOrEmpty(logMessage))
                 {
                     stage?.Operation.MessageLog?.Info(logMessage);
@@ -86,7 +90,7 @@ namespace DraroVia.Common.Progress
                     Id = id, 
                     Description = description, 
                     PercentageValue = percentageValue,
-                    Operation = new OperationProgress(id, _stdMessagesProvider, ParentContext.CancellationToken)
+                    Operation = new OperationProgress(id, _stdMessagesProvider, ParentContext?.CancellationToken ?? default)
                 };
                 _builtStages.Add(stage);
                 BindToNestedStage(stage);
@@ -120,12 +124,12 @@ namespace DraroVia.Common.Progress
                     _totalProgress = 100;
 
             }
-            OnProgressChanged.Invoke(_totalProgress);
+            OnProgressChanged?.Invoke(_totalProgress);
         }
 
         protected void OnOperationLogAdded(MessageLogItem item)
         {
-            OnLogAdded.Invoke(item);
+            OnLogAdded?.Invoke(item);
         }
 
         private void BindToNestedStage(ProgressStage stage)
