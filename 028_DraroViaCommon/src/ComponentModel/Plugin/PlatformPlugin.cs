@@ -30,7 +30,8 @@ public abstract class PlatformPlugin : IPlatformPlugin
 
     protected PlatformPlugin(ComponentInfo pluginInfo)
     {
-        _info = pluginInfo ?? PluginInfoProvider.GetInstance().ReadPluginInfo(this);
+        _info = pluginInfo ?? PluginInfoProvider.GetInstance().ReadPluginInfo(this)
+            ?? throw new InvalidOperationException($"Plugin info [Type:'{GetType().FullName}'] not found: pass it or give the assembly a title, description and guid.");
         _logProfiles = new List<ILogProfile>
             { LogProfile.CreateDefault(GetType().Namespace) };
     }
