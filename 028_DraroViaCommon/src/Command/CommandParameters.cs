@@ -122,7 +122,10 @@ public sealed class CommandParameters : IEnumerable<KeyValuePair<string, object>
 
     public ICommandParameters Add(object value)
     {
-        _items.Add(_items.Count.ToString(), value);
+        var index = _items.Count;
+        while (_items.ContainsKey(index.ToString()))
+            index++;
+        _items.Add(index.ToString(), value);
         return this;
     }
 

@@ -34,6 +34,7 @@ public class CommandProgress : TaskProgress
 
     public CommandProgress(string? currentOperation)
     {
+        _currentOperation = currentOperation;
         if (!string.IsNullOrEmpty(currentOperation))
         {
             _messageLog = new MessageLogItem(currentOperation);
