@@ -12,6 +12,7 @@ using DraroVia.Common.Log;
 using Common.Authentication.OneTimePassword.TOTP;
 using DraroVia.Common.Authentication.AccountProviders;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.IdentityModel.Tokens;
 
 
 namespace DraroVia.Common.Authentication.Identity
@@ -60,6 +61,8 @@ namespace DraroVia.Common.Authentication.Identity
             // renew token
             if (loginParams.IsRenew)
             {
+                if (ReadSignedToken(loginParams.RefreshToken) == null)
+                    return DtoStatus.InvalidParameter("Failed to renew token. Invalid token.");
                 authRes = _tokenManager.RenewToken(loginParams.RefreshToken, userInfo.Uid);
             }
             // first logging
@@ -155,9 +158,9 @@ namespace DraroVia.Common.Authentication.Identity
 
         public DtoStatus LoginUpdater(string updaterToken)
         {
-            var decToken = new JwtSecurityToken(updaterToken);
+            var decToken = ReadSignedToken(updaterToken);
             if (decToken == null)
-                throw new InvalidOperationException("Failed to parse JWT");
+                throw new InvalidOperationException("Failed to parse or validate JWT");
 
             var claims = decToken.Claims;
 
@@ -232,6 +235,28 @@ namespace DraroVia.Common.Authentication.Identity
             }
             user.IsAuthenticated = isLoggedIn;
             return DtoStatus.Successed(user);
+        }
+
+        /// <summary>
+        /// Reads a token signed with the platform's sign-in key and not expired, otherwise returns null.
+        /// </summary>
+        protected JwtSecurityToken ReadSignedToken(string token)
+        {
+            var validationParameters = new TokenValidationParameters
+            {
+                ValidateIssuer = false,
+                ValidateAudience = false,
+                IssuerSigningKey = _tokenManager.TokenGenerator.SignInKey
+            };
+            try
+            {
+                new JwtSecurityTokenHandler().ValidateToken(token, validationParameters, out SecurityToken validatedToken);
+                return validatedToken as JwtSecurityToken;
+            }
+            catch (Exception ex) when (ex is ArgumentException || ex is SecurityTokenException)
+            {
+                return null;
+            }
         }
 
         protected virtual void CheckIsInitialized()
