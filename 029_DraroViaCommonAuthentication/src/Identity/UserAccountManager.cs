@@ -54,7 +54,7 @@ namespace DraroVia.Common.Authentication.Identity
             }
 
             // find user in user store
-            var userInfo = _systemAccountProvider.GetUserInfo(loginParams.Username);
+            var userInfo = FindUserByName(loginParams.Username);
 
             // use ad credentials or renew token
             DtoAuthResult authRes = null;
