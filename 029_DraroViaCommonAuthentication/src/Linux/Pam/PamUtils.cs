@@ -80,7 +80,13 @@ namespace DraroVia.Utils.Linux.Pam
         }
 
         private static void SetPassword(string username, string password)
-            => ShellHelper.CreateCommand("chpasswd").AddInput($"{username}:{password}").Execute();
+        {
+            // chpasswd reads one "name:password" line per account
+            if (username?.Contains(':') == true || $"{username}{password}".Contains('\n'))
+                throw new ArgumentException($"User name or password of user '{username}' holds a character chpasswd can't take");
+
+            ShellHelper.CreateCommand("chpasswd").AddInput($"{username}:{password}").Execute();
+        }
 
         private static AccountInfo ReadPasswd(IntPtr entry)
         {
