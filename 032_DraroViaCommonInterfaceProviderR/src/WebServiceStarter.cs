@@ -127,7 +127,7 @@ namespace DraroVia.Common.InterfaceProvider.Rest
                         builder
                             .AllowAnyMethod()
                             .AllowAnyHeader()
-                            .SetIsOriginAllowed(origin => true)
+                            .WithOrigins(_settings.CorsOrigins)
                             .AllowCredentials());
                 }
 
@@ -192,6 +192,7 @@ namespace DraroVia.Common.InterfaceProvider.Rest
             catch (Exception ex)
             {
                 LogWebServiceStartupExceptions(ex, "Configuration HTTP request error.");
+                throw;
             }
         }
 

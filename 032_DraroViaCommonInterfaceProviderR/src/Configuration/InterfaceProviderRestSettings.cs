@@ -46,6 +46,11 @@ namespace DraroVia.Common.InterfaceProvider.Rest.Configuration
         /// <value><c>true</c> if [configure cors]; otherwise, <c>false</c>.</value>
         public bool ConfigureCors { get; set; }
 
+        /// <summary>
+        /// Gets or sets the origins allowed to make cross-origin requests with credentials when <see cref="ConfigureCors"/> is set
+        /// </summary>
+        public string[] CorsOrigins { get; set; } = System.Array.Empty<string>();
+
         public bool CreateMODTFile { get; set; } = true;
 
         /// <summary>
