@@ -34,6 +34,7 @@ public class DtoContainer<T> : DtoContainer where T : class, new()
 
     public override object Value => _value;
 
+    [DataMember(Name = "value")]
     private T? _value = default(T);
 
     public DtoContainer(T value)
