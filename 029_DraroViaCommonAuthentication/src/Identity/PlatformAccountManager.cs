@@ -54,7 +54,7 @@ namespace DraroVia.Common.Authentication.Identity
 
             // verify password
             var hashVerRes = _signInManager?.PasswordSignInAsync(username, password, false, false).Result;
-            if (!hashVerRes.Succeeded)
+            if (hashVerRes == null || !hashVerRes.Succeeded)
             {
                 return DtoStatus.InvalidParameter($"User '{username}' failed to login')");
             }

@@ -31,7 +31,12 @@ namespace DraroVia.Common.Authentication.Identity.Stores
             if (id == null || !_users.TryGetValue(id, out DtoUser user))
                 return null;
 
-            user.Name = newUserName ?? user.Name;
+            lock (_syncObj)
+            {
+                if (newUserName != null && FindByName(newUserName) is DtoUser holder && holder != user)
+                    return null;
+                user.Name = newUserName ?? user.Name;
+            }
             if (newPassword != null)
                 user.PasswordHash = _passwordHasher.HashPassword(user, newPassword);
             return user;
