@@ -79,6 +79,8 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
     var smart = Points("instant", "smart").Single();
     Assert.Equal(("5000c500a1b2c3d4", "S1"), (smart["wwn"], smart["serial_no"]));
     Assert.Equal("true", Points("instant", "mdstatraid").Single()["active"]);
+    // the store's options are logged with the token hidden
+    Assert.Contains("\"Token\": \"*****\"", _s.Store.Log);
   }
 
   [Fact]

@@ -320,6 +320,7 @@ namespace MiveRel.MetricsStore.Performance.Client.Stores
             options = global::MetricsStore.Utils.JsonHelper.DeepClone(options);
             options.Username = PlatformLogManager.SensitiveDataPlaceholder;
             options.Password = PlatformLogManager.SensitiveDataPlaceholder;
+            options.Token = PlatformLogManager.SensitiveDataPlaceholder;
             return options;
         }
         
