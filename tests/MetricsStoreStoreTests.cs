@@ -95,6 +95,8 @@ public sealed class MetricsStoreStoreTests : IClassFixture<MetricsStoreStoreTest
     Assert.Equal(Enumerable.Repeat(4.3548, 18), Values(Query(_s.Client, "cpu", 3 * 86400, 30, 1), "UsageIdle"));
     Assert.Equal(new[] { 4.4906 }, Values(Query(_s.Client, "cpu", 40 * 86400, 8, 2), "UsageIdle"));
     Assert.Equal(Enumerable.Repeat(10.0, 107), Values(Query(_s.Client, "net", 36000, 5, 1), "BytesRecv"));
+    // no sampling range: the table's own values
+    Assert.Equal(60, Query(_s.Client, "cpu", 3600, 1, 0).Count);
     // a step finer than the table's interval is refused; instant groups come from the instant table
     Assert.False(Post(_s.Client, "api/v1/metrics/query", QueryBody("cpu", 36000, 1, 1, _s.End)).IsSuccessStatusCode);
     Assert.Equal(1, (int)Query(_s.Client, "procstat", 3600, 1, 1).Single()["fields"]["Running"]);

@@ -141,7 +141,7 @@ namespace MiveRel.MetricsStore.Performance.Client.Stores
             }
             builder.Append($"|> filter(fn: (r) =>  r._measurement == \"{resourceGroup}\") ");
 
-            if (!isInstant && !query.OnlyCurrentValues)
+            if (!isInstant && !query.OnlyCurrentValues && query.SamplingRange != EDataSamplingRange.Instant)
             {
                 var samplingStep = GetSamplingStepInSeconds(query.SamplingRange, query.SamplingFactor);
                 builder.Append($"|> aggregateWindow(every: {samplingStep}s, fn: mean, createEmpty: false) ");
