@@ -257,7 +257,7 @@ namespace MiveRel.MetricsStore.Performance.Client.Stores
                 {
                     var _ = client.GetQueryApi().QueryAsync(dummyQuery, organization).Result;
                 }
-                catch (Exception e) when (e is not InfluxException && (retries -= 1) > 0)
+                catch (Exception e) when (e.GetBaseException() is not InfluxException && (retries -= 1) > 0)
                 {
                     // catch an exception which is not derived from InfluxException, as currently the QueryAsync returns an error when the bucket does not exist
                     var delay = retrayDelay ?? default(TimeSpan);
