@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using AutoMapper;
@@ -23,7 +24,7 @@ internal sealed class MetricsInfoToDtoMetricConverter<TTags, TFields> : ITypeCon
 
         destination ??= (DtoMetricBase<TTags, TFields>)Activator.CreateInstance(s_dtoType.Value);
         destination.Timestamp = source.Timestamp;
-        destination.Tags = context.Mapper.Map<TTags>(new TagsWrapper(source.Tags));
+        destination.Tags = context.Mapper.Map<TTags>(new TagsWrapper(source.Tags ?? new Dictionary<string, string>()));
         destination.Tags.PluginName = source.ResourceGroup;
         destination.Fields = context.Mapper.Map<TFields>(source.Fields);
 
