@@ -143,6 +143,7 @@ public sealed class RenvitecLibrariesTests
     Assert.Equal((3, "out", "err"), (result.ExitCode, result.StdOut.Trim(), result.StdError.Trim()));
     result = await bash.ExecuteAsync(new CommandDescriptor { Command = "printf", CommandArguments = new[] { "%s|", "a b", "c" } });
     Assert.Equal((0, "a b|c|"), (result.ExitCode, result.StdOut.Trim()));
+    Assert.Equal("a b|c|", bash.Execute(new CommandDescriptor { Command = "printf", CommandArguments = new[] { "%s|", "a b", "c" } }).StdOut.Trim());
   }
 
   [Fact]

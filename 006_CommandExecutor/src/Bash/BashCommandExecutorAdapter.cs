@@ -12,6 +12,11 @@ namespace CommandExecutor.Bash
 
         public CommandResult Execute(CommandDescriptor commandDescriptor)
         {
+            if (commandDescriptor.CommandArguments?.Length > 0)
+            {
+                return ExecuteBashCommandResultStringAsync(commandDescriptor.Command, null, commandDescriptor.CommandArguments).GetAwaiter().GetResult();
+            }
+
             return ExecuteBashCommandResultString(commandDescriptor.Command);
         }
 
