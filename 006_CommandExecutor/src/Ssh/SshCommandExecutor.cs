@@ -118,6 +118,11 @@ namespace CommandExecutor.Ssh
                         shellStream.WriteLine(commandDescriptor.SudoPassword);
                         output = shellStream.Expect(new Regex(@"[$#>]"), TimeSpan.FromMinutes(ShellTimeoutMin))?.Trim().Split("\r\n")[0];
                     }
+                    else
+                    {
+                        // no password asked: the output follows the echoed command, before the prompt
+                        output = expectResult?.Trim().Split("\r\n").SkipLast(1).ElementAtOrDefault(1);
+                    }
 
                     shellStream.WriteLine(" echo $?");
                     Regex exitCodeExpectPattern = new Regex("[0-9]+");
