@@ -124,9 +124,10 @@ namespace CommandExecutor.Ssh
                         output = expectResult?.Trim().Split("\r\n").SkipLast(1).ElementAtOrDefault(1);
                     }
 
-                    shellStream.WriteLine(" echo $?");
-                    Regex exitCodeExpectPattern = new Regex("[0-9]+");
-                    exitStatus = int.Parse(exitCodeExpectPattern.Match(shellStream.Expect(exitCodeExpectPattern, TimeSpan.FromMinutes(ShellTimeoutMin)) ?? string.Empty).Value);
+                    shellStream.WriteLine(" echo exitcode=$?");
+                    Regex exitCodeExpectPattern = new Regex("exitcode=([0-9]+)");
+                    var exitCodeMatch = exitCodeExpectPattern.Match(shellStream.Expect(exitCodeExpectPattern, TimeSpan.FromMinutes(ShellTimeoutMin)) ?? string.Empty);
+                    exitStatus = exitCodeMatch.Success ? int.Parse(exitCodeMatch.Groups[1].Value) : DefaultExitCode;
                     _logger.Debug($"Exit code: '{exitStatus}'.");
                 }
 
