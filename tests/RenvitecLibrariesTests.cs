@@ -151,8 +151,11 @@ public sealed class RenvitecLibrariesTests
   {
     var user = $"rlssh{Environment.ProcessId % 10000}";
     const string password = "Ss-Pa55word!";
-    Sh($"userdel -f -r {user} 2>/dev/null; useradd -m -G sudo {user} && echo '{user}:{password}' | chpasswd && mkdir -p /run/sshd && ssh-keygen -A");
+    Sh($"userdel -f -r {user} 2>/dev/null; useradd -m -G sudo {user} && echo '{user}:{password}' | chpasswd && mkdir -p /run/sshd && ssh-keygen -A && echo '{user} ALL=(root) NOPASSWD: /usr/bin/whoami' > /etc/sudoers.d/{user}");
     try {
+      // started before sshd listens: the connection is tried again
+      var early = new SshCommandExecutor("127.0.0.1", user, password).ExecuteAsync(new CommandDescriptor { Command = "true" });
+      await Task.Delay(2000);
       using var sshd = ProgramHost.RunIn("/usr/sbin/sshd", new[] { "-D", "-e", "-p", "22", "-o", "ListenAddress=127.0.0.1" });
       Assert.True(sshd.WaitForPort(22), sshd.Output);
       var ssh = new SshCommandExecutor("127.0.0.1", user, password);
@@ -161,9 +164,13 @@ public sealed class RenvitecLibrariesTests
       result = ssh.Execute(new CommandDescriptor { Command = "id -u", ElevantPriveleges = true, SudoPassword = password });
       Assert.Equal((0, "0"), (result.ExitCode, result.StdOut));
       Assert.Equal(1, ssh.Execute(new CommandDescriptor { Command = "false", ElevantPriveleges = true, SudoPassword = password }).ExitCode);
+      // sudo without a password prompt
+      result = ssh.Execute(new CommandDescriptor { Command = "whoami", ElevantPriveleges = true });
+      Assert.Equal((0, "root"), (result.ExitCode, result.StdOut));
+      Assert.Equal(0, (await early).ExitCode);
     }
     finally {
-      Sh($"userdel -f -r {user}");
+      Sh($"userdel -f -r {user}; rm -f /etc/sudoers.d/{user}");
     }
   }
 

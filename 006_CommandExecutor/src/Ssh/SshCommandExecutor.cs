@@ -157,7 +157,15 @@ namespace CommandExecutor.Ssh
                 do
                 {
                     i++;
-                    sshClient.Connect();
+                    try
+                    {
+                        sshClient.Connect();
+                    }
+                    catch (Exception ex) when (ex is not SshAuthenticationException && i < ConnectServerAttempts)
+                    {
+                        // not connected: the next attempt follows below
+                    }
+
                     if (sshClient.IsConnected)
                     {
                         _logger.Debug("Connect to SSH server is successfully");
