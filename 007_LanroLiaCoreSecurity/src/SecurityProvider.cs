@@ -39,7 +39,11 @@ namespace LanroLia.Core.Security
             if (!String.IsNullOrEmpty(_platformCertThumbprint))
             {
                 _logger.Trace($"Searching certificate [Thumbprint: '{_platformCertThumbprint}']...");
-                OpenSSLHelper.GetCertificateFromStore(_platformCertThumbprint);
+                var certificate = OpenSSLHelper.GetCertificateFromStore(_platformCertThumbprint);
+                if (certificate != null)
+                {
+                    return certificate;
+                }
             }
             return OpenSSLHelper.GetValidCertificate(ipForSertificate, sslCertificateSettings ?? _defaultSslParams, true);
         }
