@@ -74,8 +74,8 @@ namespace MetricsStore.Utils.IO
 		public int RotationRate { get; internal set; }
 
 		/// <summary>
-		/// Gets remaining rated write endurance value for SSD and NVMe types.
+		/// Gets remaining rated write endurance value for SSD and NVMe types, or <see langword="null"/> when the device does not report it.
 		/// </summary>
-		public double RemainingRatedWriteEndurance { get; internal set; }
+		public double? RemainingRatedWriteEndurance { get; internal set; }
 	}
 }

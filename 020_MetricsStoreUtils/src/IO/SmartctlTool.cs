@@ -78,7 +78,7 @@ namespace MetricsStore.Utils.IO
             if (res.Type == SmartDiskType.NVMe)
             {
                 var nvmeHealthInfo = diskInfo["nvme_smart_health_information_log"];
-                var pcUsed = GetValueOrDefault<double>(nvmeHealthInfo, "percentage_used");
+                var pcUsed = GetValueOrDefault<double?>(nvmeHealthInfo, "percentage_used");
 
                 res.RemainingRatedWriteEndurance = 100 - pcUsed;
 
@@ -93,7 +93,7 @@ namespace MetricsStore.Utils.IO
                 var devStats = diskInfo["ata_device_statistics"]?["pages"];
                 var ssdStatsInfo = devStats?.FirstOrDefault(i => GetValueOrDefault<string>(i, "name") == "Solid State Device Statistics");
                 var peuIndicatoTableInfo = ssdStatsInfo?["table"]?.FirstOrDefault(i => GetValueOrDefault<string>(i, "name") == "Percentage Used Endurance Indicator");
-                var pcUsed = GetValueOrDefault<double>(peuIndicatoTableInfo, "value");
+                var pcUsed = GetValueOrDefault<double?>(peuIndicatoTableInfo, "value");
 
                 res.RemainingRatedWriteEndurance = 100 - pcUsed;
             }
