@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using DraroVia.Common.Log;
 
@@ -52,7 +53,7 @@ namespace MetricsStore.Utils.Helpers
 
                 metricValue = _unitNamesVariants[metricValue];
 
-                if (!double.TryParse(memoryValue, out var value))
+                if (!double.TryParse(memoryValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value))
                 {
                     throw new ArgumentException($"Unrecognized memory value - could not parse to a number! [value: '{memoryValue}']");
                 }
