@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using NLog;
 using DraroVia.Common.Log;
@@ -43,7 +44,7 @@ public static class BashHelper
         {
             s_logger.Debug("GetSystemUptime started. Executing 'cat /proc/uptime' command");
             string bashOutput = ShellHelper.ExecuteBashCommand("cat /proc/uptime").Output;
-            var uptimeSpan = TimeSpan.FromSeconds(double.Parse(bashOutput.Split()[0]));
+            var uptimeSpan = TimeSpan.FromSeconds(double.Parse(bashOutput.Split()[0], CultureInfo.InvariantCulture));
             s_logger.Debug("GetSystemUptime finished [time: '{0}']", uptimeSpan);
             return uptimeSpan;
         }
