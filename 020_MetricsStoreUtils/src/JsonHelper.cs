@@ -64,8 +64,9 @@ public static class JsonHelper
             string json = SerializeToJson(obj);
             return DeserializeJson<T>(json);
         }
-        catch
+        catch (Exception e)
         {
+            _logger.Error(e, "Failed to deep clone object [type: '{0}']", typeof(T).FullName);
             return default;
         }
     }
