@@ -16,7 +16,15 @@ public sealed class EmptyBodyModelBinder<T> : IModelBinder
         Stream stream = bindingContext.HttpContext.Request.Body;
         using StreamReader reader = new StreamReader(stream);
         string jsonbody = await reader.ReadToEndAsync();
-        T obj = JsonConvert.DeserializeObject<T>(jsonbody);
-        bindingContext.Result = ModelBindingResult.Success(obj);
+        try
+        {
+            T obj = JsonConvert.DeserializeObject<T>(jsonbody);
+            bindingContext.Result = ModelBindingResult.Success(obj);
+        }
+        catch (JsonException e)
+        {
+            bindingContext.ModelState.TryAddModelError(bindingContext.ModelName, e, bindingContext.ModelMetadata);
+            bindingContext.Result = ModelBindingResult.Failed();
+        }
     }
 }
