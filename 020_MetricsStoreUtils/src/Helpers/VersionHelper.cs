@@ -29,6 +29,7 @@ namespace MetricsStore.Utils.Helpers
                 if (comp != 0) return comp;
             }
 
+            if (vers1Array.Length == vers2Array.Length) return 0; // e.g. "1.2" and "1.02"
             if (vers1Array.Length < vers2Array.Length) return -1;
 
             return 1;
