@@ -59,6 +59,7 @@ public class MetricsStoreServiceTests : IClassFixture<MetricsStoreServiceTests.R
     using var second = new ProgramHost("MiveRel.MetricsStore", "037_MiveRel",
       j => j.Merge(JObject.Parse(File.ReadAllText(Path.Combine(_service.Host.Dir, "appsettings.json")))), _service.Host.Dir).Start();
     Assert.True(second.Process.WaitForExit(30000));
+    second.Process.WaitForExit(); // all output read
     Assert.Equal(2, second.Process.ExitCode);
     Assert.Contains("already running", second.Output);
     Assert.Equal(HttpStatusCode.OK, _service.Client().GetAsync("/").Result.StatusCode);

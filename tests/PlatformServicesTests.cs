@@ -231,7 +231,8 @@ public class PlatformServicesTests
     });
     Assert.Equal(hostname, File.ReadAllText("/etc/hostname"));
     Assert.Matches("hostname plsvc-host\nip addr flush dev \\w+\nnetworking restart\n", F.Calls);
-    Assert.True(WaitFor(() => F.Calls.Contains($"restart {Assembly.GetEntryAssembly()!.GetName().Name!.Replace(".", "")}.service")), F.Calls);
+    var restart = $"restart {Assembly.GetEntryAssembly()!.GetName().Name!.Replace(".", "")}.service";
+    Assert.True(WaitFor(() => F.Calls.Split(restart).Length == 3), F.Calls); // once for each applied change
   }
 
   [Fact]
