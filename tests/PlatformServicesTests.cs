@@ -222,12 +222,12 @@ public class PlatformServicesTests
       Assert.Throws<DirectoryNotFoundException>(() => Appliance.ChangeNetworkSettings(new DtoNetworkSettings("plsvc-dhcp", null, null, null, null, true)));
       Assert.DoesNotContain("hostname", F.Calls);
       Directory.CreateDirectory("/etc/network");
-      Appliance.ChangeNetworkSettings(new DtoNetworkSettings("plsvc-dhcp", null, null, null, null, true));
-      Assert.EndsWith(" inet dhcp\n", File.ReadAllText("/etc/network/interfaces"));
       Appliance.ChangeNetworkSettings(new DtoNetworkSettings("plsvc-host", "10.9.8.7", "255.255.255.0", "10.9.8.1", "10.9.8.2", false));
       Assert.Contains("inet static\naddress 10.9.8.7\nnetmask 255.255.255.0\ngateway 10.9.8.1\ndns-nameservers 10.9.8.2\n", File.ReadAllText("/etc/network/interfaces"));
       Assert.Equal("plsvc-host", File.ReadAllText("/etc/hostname"));
       Assert.Equal("plsvc-host", Appliance.CurrentNetworkSettings.HostName);
+      Appliance.ChangeNetworkSettings(new DtoNetworkSettings("plsvc-dhcp", null, null, null, null, true));
+      Assert.EndsWith(" inet dhcp\n", File.ReadAllText("/etc/network/interfaces"));
     });
     Assert.Equal(hostname, File.ReadAllText("/etc/hostname"));
     Assert.Matches("hostname plsvc-host\nip addr flush dev \\w+\nnetworking restart\n", F.Calls);
