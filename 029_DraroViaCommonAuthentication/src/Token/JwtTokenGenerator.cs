@@ -267,7 +267,7 @@ namespace DraroVia.Common.Authentication.Token
         {
             byte[] randBytes = new byte[byteSize];
             
-            RandomNumberGenerator randGen = RandomNumberGenerator.Create();
+            using RandomNumberGenerator randGen = RandomNumberGenerator.Create();
             randGen.GetNonZeroBytes(randBytes);
 
             return randBytes;
