@@ -56,7 +56,7 @@ public class MetricsStoreServiceTests : IClassFixture<MetricsStoreServiceTests.R
   [Fact]
   public void Rule_SecondInstanceEndsWithAlreadyRunning()
   {
-    using var second = new ProgramHost("MiveRel.MetricsStore", "037_MiveRel",
+    using var second = new ProgramHost("MiveRel.MetricsStore", "MetricsStore",
       j => j.Merge(JObject.Parse(File.ReadAllText(Path.Combine(_service.Host.Dir, "appsettings.json")))), _service.Host.Dir).Start();
     Assert.True(second.Process.WaitForExit(30000));
     second.Process.WaitForExit(); // all output read
@@ -174,7 +174,7 @@ public class MetricsStoreServiceTests : IClassFixture<MetricsStoreServiceTests.R
 
     public Service(Action<JObject> settings = null, bool certificates = true)
     {
-      Host = new ProgramHost("MiveRel.MetricsStore", "037_MiveRel", j => {
+      Host = new ProgramHost("MiveRel.MetricsStore", "MetricsStore", j => {
         j["MetricsStoreInterfaceProvider"]["WebHost"] = new JObject { ["HttpPort"] = Http, ["HttpsPort"] = Https };
         j["MetricsStoreInterfaceProvider"]["PerformanceStore"]["Type"] = "Stub";
         settings?.Invoke(j);

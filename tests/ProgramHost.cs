@@ -20,7 +20,7 @@ public sealed class ProgramHost : IDisposable
   public string Output { get { lock (_output) return _output.ToString(); } }
 
   /// <param name="assembly">Program assembly name, e.g. MiveRel.MetricsStore.</param>
-  /// <param name="part">Folder holding the program's appsettings.json, e.g. 037_MiveRel.</param>
+  /// <param name="part">Folder holding the program's appsettings.json, e.g. MetricsStore.</param>
   /// <param name="settings">Changes to appsettings.json.</param>
   public ProgramHost(string assembly, string part, Action<JObject> settings, string dir = null)
   {
