@@ -34,7 +34,7 @@ public sealed class RbacSetup : IDisposable
 
   public RbacSetup(Action<JObject> settings = null)
   {
-    var json = JObject.Parse(File.ReadAllText(Path.Combine(ProgramHost.RepoRoot, "043_LanroLia", "appsettings.json")));
+    var json = JObject.Parse(File.ReadAllText(Path.Combine(ProgramHost.RepoRoot, "RENVITEC", "appsettings.json")));
     settings?.Invoke(json);
     File.WriteAllText(Path.Combine(Dir, "appsettings.json"), json.ToString());
     Config = new ConfigurationBuilder().AddJsonFile(Path.Combine(Dir, "appsettings.json")).Build();
@@ -271,7 +271,7 @@ public class RenvitecAccessTests
     using var r = new RbacSetup();
     var user = r.NewUser();
     var port = ProgramHost.FreePort();
-    using var host = new ProgramHost("MiveRel.RENVITEC", "043_LanroLia", j => {
+    using var host = new ProgramHost("MiveRel.RENVITEC", "RENVITEC", j => {
       j["WebHost"]["HttpsPort"] = port;
       ((JArray)j["UsersPermission"]["Users"]).Add(JObject.FromObject(new { user.Name, Origin = "linux", Roles = new[] { "GlobalAdministrator" } }));
     }).Start();

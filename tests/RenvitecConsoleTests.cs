@@ -6,7 +6,7 @@ namespace Tests;
 /// <summary>Issue 6: the RENVITEC console starts from the built program, serves HTTPS, runs one instance, stops on SIGTERM.</summary>
 public class RenvitecConsoleTests
 {
-  private static ProgramHost Console(int port, string dir = null) => new("MiveRel.RENVITEC", "043_LanroLia", s => s["WebHost"]["HttpsPort"] = port, dir);
+  private static ProgramHost Console(int port, string dir = null) => new("MiveRel.RENVITEC", "RENVITEC", s => s["WebHost"]["HttpsPort"] = port, dir);
 
   private static async Task<JObject> GetRoot(int port) => JObject.Parse(await ProgramHost.Client($"https://127.0.0.1:{port}").GetStringAsync("/"));
 

@@ -31,7 +31,7 @@ public sealed class RenvitecSignInConsole : IDisposable
   public RenvitecSignInConsole()
   {
     Sh($"userdel {User} 2>/dev/null; useradd -M {User} && echo '{User}:{Password}' | chpasswd");
-    Console = new ProgramHost("MiveRel.RENVITEC", "043_LanroLia", s => {
+    Console = new ProgramHost("MiveRel.RENVITEC", "RENVITEC", s => {
       s["WebHost"]["HttpsPort"] = Port;
       s["Auth"]["CleaningUnusedSessionsIntervalInMinutes"] = 1;
       s["Integration"]["VCenter"]["PluginEndpoint"] = $"http://127.0.0.1:{VcPort}";
