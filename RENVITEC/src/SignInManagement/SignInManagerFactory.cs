@@ -94,9 +94,9 @@ namespace SignInManagement
             return new RefreshTokenManagement.RefreshTokenManager(tokenManager, refreshTokenRepository);
         }
 
-        private byte[] GenerateSecretKey(int saltLenght)
+        private byte[] GenerateSecretKey(int keyLength)
         {
-            var secretKey = new byte[saltLenght];
+            var secretKey = new byte[keyLength];
 
             using var rngCspProvider = RandomNumberGenerator.Create();
 
