@@ -165,14 +165,13 @@ namespace SignInManagement
         private AccessToken CreateUserToken(UserSession session)
         {
             _logger.Info($"Access token creation. [Username: {session.User.Name}, SessionId: {session.SessionUid}]");
-            var lifeTimeInMinutes = AccessTokenLifeTimeMinutes;
             var tokenClaims = new TokenClaims
             {
                 Username = session.User.Name,
                 UserHost = session.User.HostName,
                 UserRole = session.User.Role,
                 AuthenticationMethod = session.AuthenticationMethod,
-                LifeTimeInMinutes = lifeTimeInMinutes,
+                LifeTimeInMinutes = AccessTokenLifeTimeMinutes,
                 SessionId = session.SessionUid
             };
             return new AccessToken(_tokenManager.CreateToken(tokenClaims));
