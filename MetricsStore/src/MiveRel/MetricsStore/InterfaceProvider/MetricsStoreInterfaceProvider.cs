@@ -12,13 +12,9 @@ using Microsoft.AspNetCore.Server.Kestrel.Core;
 using DraroVia.Common;
 using DraroVia.Common.InterfaceProvider.Rest;
 using DraroVia.Common.InterfaceProvider.Rest.Configuration;
-using DraroVia.Common.Interfaces.DQE.DataServices;
-using DraroVia.Common.Interfaces.DQE.DataServices.Distributed;
 using DraroVia.Common.ComponentModel;
 
 using MetricsStore.Utils;
-using MetricsStore.Utils.Ip.Parsing;
-using MetricsStore.Utils.Ip.Network;
 using MetricsStore.Utils.Configuration;
 using MetricsStore.Utils.Rest;
 
