@@ -15,7 +15,7 @@ namespace DraroVia.Platform.InterfaceProvider.MStore.Mappers
                 {
                     TimeStamp = m.Timestamp,
                     Tags = m.Tags,
-                    Fields = (Dictionary<string, object>)m.Fields
+                    Fields = m.Fields
                 });
 
             CreateMap<GetTelegrafMetricsRequest, DtoMetricsQuery>();

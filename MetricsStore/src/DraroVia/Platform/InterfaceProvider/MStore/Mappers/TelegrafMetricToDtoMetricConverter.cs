@@ -49,7 +49,7 @@ namespace DraroVia.Platform.InterfaceProvider.MStore.Mappers
                 }
             }
 
-            foreach (var field in (Dictionary<string, object>)source.Fields)
+            foreach (var field in source.Fields)
             {
                 if (field.Value is object fieldValue
                     && s_fieldsMap.Value.TryGetValue(field.Key, out var prop))
