@@ -36,7 +36,7 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Utils
 
         public bool IsInvalid(TelegrafMetric metric)
         {
-            var result = IsValid(metric);
+            var result = Validate(metric);
             if (result == ValidationResult.Success)
             {
                 return false;
@@ -52,7 +52,7 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Utils
             return true;
         }
 
-        private ValidationResult IsValid(TelegrafMetric metric)
+        private ValidationResult Validate(TelegrafMetric metric)
         {
             if (metric == null)
             {
