@@ -17,8 +17,7 @@ namespace MiveRel.MetricsStore.InterfaceProvider.Services.Resampling
 
         public double Resample()
         {
-            var valueNew = _samples.Average();
-            return valueNew;
+            return _samples.Average();
         }
 
         public void Clear()
