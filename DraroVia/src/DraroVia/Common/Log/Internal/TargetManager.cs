@@ -6,6 +6,7 @@ using NLog.Config;
 using NLog.Layouts;
 using NLog.Targets;
 using NLog.Targets.Wrappers;
+using DraroVia.Common.Log.Configuration;
 using DraroVia.Common.Log.Configuration.Settings;
 using DraroVia.Common.Log.Extensions.Internal;
 
@@ -20,9 +21,9 @@ namespace DraroVia.Common.Log.Internal
 
         public TargetManager()
         {
-            _file = LogManager.Configuration.FindTargetByName<AsyncTargetWrapper>("dbg_default");
+            _file = LogManager.Configuration.FindTargetByName<AsyncTargetWrapper>(LogConfigurationConstants.NLog.Targets.FileName);
             _fileWrapped = (FileTarget) _file.WrappedTarget;
-            _console = LogManager.Configuration.FindTargetByName<ConsoleTarget>("console_log");
+            _console = LogManager.Configuration.FindTargetByName<ConsoleTarget>(LogConfigurationConstants.NLog.Targets.ConsoleName);
 
             FileTargetWatcherManager.SetWatcherForTarget(_fileWrapped);
         }
@@ -47,7 +48,7 @@ namespace DraroVia.Common.Log.Internal
                 throw new ArgumentNullException(nameof(settings));
             }
 
-            _fileWrapped.FileName = (Layout) (string.IsNullOrWhiteSpace(settings.FileName) ? "Logs/LanroLia.log" : settings.FileName);
+            _fileWrapped.FileName = (Layout) (string.IsNullOrWhiteSpace(settings.FileName) ? LogConfigurationConstants.DefaultLogFileName : settings.FileName);
             _fileWrapped.ApplyLogRotate(settings.LogRotate);
 
             FileTargetWatcherManager.SetWatcherForTarget(_fileWrapped);
