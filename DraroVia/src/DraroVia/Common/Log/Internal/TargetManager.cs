@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NLog;
 using NLog.Config;
-using NLog.Layouts;
 using NLog.Targets;
 using NLog.Targets.Wrappers;
 using DraroVia.Common.Log.Configuration;
@@ -48,7 +47,7 @@ namespace DraroVia.Common.Log.Internal
                 throw new ArgumentNullException(nameof(settings));
             }
 
-            _fileWrapped.FileName = (Layout) (string.IsNullOrWhiteSpace(settings.FileName) ? LogConfigurationConstants.DefaultLogFileName : settings.FileName);
+            _fileWrapped.FileName = string.IsNullOrWhiteSpace(settings.FileName) ? LogConfigurationConstants.DefaultLogFileName : settings.FileName;
             _fileWrapped.ApplyLogRotate(settings.LogRotate);
 
             FileTargetWatcherManager.SetWatcherForTarget(_fileWrapped);
