@@ -9,10 +9,6 @@ using System.Runtime;
 using System.Runtime.InteropServices;
 using System.Text;
 
-using PI = System.Net.NetworkInformation.IPInterfaceProperties;
-using UI = System.Net.NetworkInformation.UnicastIPAddressInformation;
-using GI = System.Net.NetworkInformation.GatewayIPAddressInformation;
-
 namespace DraroVia.Common.Log.Internal
 {
     internal sealed class LogHeaderBuilder
@@ -154,7 +150,7 @@ namespace DraroVia.Common.Log.Internal
             AddProperty("SupportsMulticast", ni.SupportsMulticast);
             AddProperty("PhysicalAddress", ni.GetPhysicalAddress());
 
-            PI ipProperties = ni.GetIPProperties();
+            IPInterfaceProperties ipProperties = ni.GetIPProperties();
             AddProperty("UnicastAddresses", CollectionToString(ipProperties.UnicastAddresses.Select(i => i.Address)));
             AddProperty("GatewayAddresses", CollectionToString(ipProperties.GatewayAddresses.Select(i => i.Address)));
             AddProperty("DnsAddresses", CollectionToString(ipProperties.DnsAddresses));
