@@ -9,9 +9,9 @@ namespace DraroVia.Utils.Extensions
         public static void DebugThreadNumberInfo(this ILogger logger)
         {
             ThreadPool.GetMaxThreads(out var maxWorkerThreads, out int maxCompletionPortThreads);
-            ThreadPool.GetAvailableThreads(out var avaliableWorkerThreads, out int availableCompletionPortThreads);
+            ThreadPool.GetAvailableThreads(out var availableWorkerThreads, out int availableCompletionPortThreads);
 
-            logger.Debug($"Worker threads: {maxWorkerThreads - avaliableWorkerThreads}, I/O threads: {maxCompletionPortThreads - availableCompletionPortThreads}, " +
+            logger.Debug($"Worker threads: {maxWorkerThreads - availableWorkerThreads}, I/O threads: {maxCompletionPortThreads - availableCompletionPortThreads}, " +
                 $"total threads : {Process.GetCurrentProcess().Threads.Count}");
         }
     }
