@@ -97,9 +97,9 @@ namespace DraroVia.Utils.Serialization
                 settings.NewLineHandling = NewLineHandling.None;
             }
 
-            var namepaces = new XmlSerializerNamespaces();
+            var namespaces = new XmlSerializerNamespaces();
 
-            namepaces.Add("", "");
+            namespaces.Add("", "");
 
             var serializer = new XmlSerializer(objToSerialize.GetType());
 
@@ -107,7 +107,7 @@ namespace DraroVia.Utils.Serialization
             {
                 using (var xmlWriter = XmlWriter.Create(memoryStream, settings))
                 {
-                    serializer.Serialize(xmlWriter, objToSerialize, namepaces);
+                    serializer.Serialize(xmlWriter, objToSerialize, namespaces);
                     xmlWriter.Flush();
                     xmlWriter.Close();
                 }
