@@ -63,7 +63,7 @@ namespace DraroVia.Common.Command
 					if (!string.IsNullOrEmpty(keyValue))
 					{
 						var bytes = Convert.FromBase64String(keyValue);
-						return BinarySerializationHelper.ByteArrayObjectTo<T>(bytes);
+						return BinarySerializationHelper.ByteArrayToObject<T>(bytes);
 					}
 				}
 			}

@@ -19,7 +19,7 @@ namespace DraroVia.Utils.Serialization
             return obj == null ? null : Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(obj, s_settings));
         }
 
-        public static T ByteArrayObjectTo<T>(byte[] bytes)
+        public static T ByteArrayToObject<T>(byte[] bytes)
         {
             return bytes == null || bytes.Length == 0
                 ? default
