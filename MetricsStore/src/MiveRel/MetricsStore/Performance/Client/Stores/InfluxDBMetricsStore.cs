@@ -15,7 +15,6 @@ using InfluxDB.Client.Core.Exceptions;
 using InfluxDB.Client.Writes;
 using NLog;
 using DraroVia.Utils;
-using System.Diagnostics;
 
 namespace MiveRel.MetricsStore.Performance.Client.Stores
 {
