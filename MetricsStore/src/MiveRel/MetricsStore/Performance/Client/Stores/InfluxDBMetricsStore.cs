@@ -244,7 +244,7 @@ namespace MiveRel.MetricsStore.Performance.Client.Stores
             _logger.Debug("End saving {0} metrics to bucket '{1}'", request.Metrics.Count(), request.TableName);
         }
 
-        private void EnsureConnection(InfluxDBClient client, string organization, int retries = 0, TimeSpan? retrayDelay = null)
+        private void EnsureConnection(InfluxDBClient client, string organization, int retries = 0, TimeSpan? retryDelay = null)
         {
             var bucket = "_tasks";
             // In flux query you need to get/query some data from bucket, otherwise you'll get an error that bucket cannot be found.
@@ -259,7 +259,7 @@ namespace MiveRel.MetricsStore.Performance.Client.Stores
                 catch (Exception e) when (e.GetBaseException() is not InfluxException && (retries -= 1) > 0)
                 {
                     // catch an exception which is not derived from InfluxException, as currently the QueryAsync returns an error when the bucket does not exist
-                    var delay = retrayDelay ?? default(TimeSpan);
+                    var delay = retryDelay ?? default(TimeSpan);
                     _logger.Error(e, "Failed to establish a connection to the InfluxDB [attemptsLeft: '{0}', nextAttemptIn: '{1}']", retries, delay.ToPrettyString());
                     Thread.Sleep(delay);
                     continue;
