@@ -17,10 +17,10 @@ namespace MetricsStore.Rest.Client;
 /// </summary>
 public sealed class MStoreRestClient : IMStoreRestClient
 {
-    private readonly IMStoreRestClientSettings _settings;
+    private readonly MStoreRestClientSettings _settings;
     private readonly Logger _logger = PlatformLogManager.GetDefaultLogger();
 
-    public MStoreRestClient(IMStoreRestClientSettings settings)
+    public MStoreRestClient(MStoreRestClientSettings settings)
     {
         _settings = settings;
     }

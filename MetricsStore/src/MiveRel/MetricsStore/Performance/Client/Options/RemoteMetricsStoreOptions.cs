@@ -64,7 +64,7 @@ namespace MiveRel.MetricsStore.Performance.Client.Options
             }.Uri;
         }
 
-        public IMStoreRestClientSettings GetRestClientSettings() => new IMStoreRestClientSettings()
+        public MStoreRestClientSettings GetRestClientSettings() => new MStoreRestClientSettings()
         {
             ApiVersion = ApiVersion,
             DelayBetweenRetries = DelayBetweenRetries,

@@ -5,7 +5,7 @@ namespace MetricsStore.Rest.Client.Settings;
 /// <summary>
 /// Settings of the <see cref="MStoreRestClient"/>.
 /// </summary>
-public class IMStoreRestClientSettings
+public class MStoreRestClientSettings
 {
     /// <summary>Gets or sets the URL prefix of the API version, e.g. api/v1/.</summary>
     public string ApiVersion { get; set; }
