@@ -6,7 +6,7 @@ namespace MiveRel.MetricsStore.Performance.Client.Options
     public class InfluxDBMetricsStoreOptions
     {
         /// <summary>
-        /// The URL of influxdb5 instance. Default: 127.0.0.1:8086"
+        /// The URL of InfluxDB instance. Default: 127.0.0.1:8086"
         /// </summary>
         public string Url { get; set; } = "http://127.0.0.1:8086";
 
