@@ -41,14 +41,14 @@ namespace TokenManagement.JwtTokenProvider
             };
         }
 
-        private static byte[] GenerateSecretKey(int saltLenght)
+        private static byte[] GenerateSecretKey(int keyLength)
         {
-            byte[] salt = new byte[saltLenght];
+            byte[] secretKey = new byte[keyLength];
             using (var generator = RandomNumberGenerator.Create())
             {
-                generator.GetNonZeroBytes(salt);
+                generator.GetNonZeroBytes(secretKey);
             }
-            return salt;
+            return secretKey;
         }
     }
 }
