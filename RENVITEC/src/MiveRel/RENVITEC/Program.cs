@@ -145,14 +145,14 @@ namespace MiveRel.RENVITEC
 			var usersManagementBuilder = UserManagementBuilder.CreateInstance
 				(cfg.PlatformParameters.AppConfig, persistStorage, hostDataProvider);
 
-			var tempAuthorizationProvider = new Authorization.RoleBasedAccessControlProvider.RBACAuthProviderFactory
+			var authorizationProvider = new Authorization.RoleBasedAccessControlProvider.RBACAuthProviderFactory
 				(usersManagementBuilder.AccessControlProvider).Create();
 
 			cfg.RegisterService<IAuthorizationProvider>
-				(o => tempAuthorizationProvider);
+				(o => authorizationProvider);
 
 			var signInManager = CreateSignInManager(securityProvider,
-				usersManagementBuilder.AccountsController, tempAuthorizationProvider, hostDataProvider,
+				usersManagementBuilder.AccountsController, authorizationProvider, hostDataProvider,
 				cfg.PlatformParameters.AppConfig);
 
 			cfg.RegisterService<IUserDataProvider<DtoUserIdentity>>
