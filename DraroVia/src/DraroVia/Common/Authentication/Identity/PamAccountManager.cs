@@ -121,8 +121,8 @@ namespace DraroVia.Common.Authentication.Identity
                 return DtoStatus.InvalidParameter("Failed to renew token. Invalid token.");
 
             // validate user credentials
-            var userIngo = FindUserById(claims.UserId);
-            if (userIngo == null)
+            var userInfo = FindUserById(claims.UserId);
+            if (userInfo == null)
             {
                 _logger?.Error($"User is not logged in [Id:'{claims.UserId}'].");
                 return DtoStatus.InvalidParameter($"User '{claims.UserId}' is not logged in.");
@@ -130,7 +130,7 @@ namespace DraroVia.Common.Authentication.Identity
 
             // renew token
             var authRes = _tokenManager.RenewToken(token, claims.UserId);
-            _logger?.Info($"User '{userIngo.Name}' logged in.");
+            _logger?.Info($"User '{userInfo.Name}' logged in.");
             return DtoStatus.Successed().AddResult(ParameterUserToken, authRes.AccessToken);
         }
 

@@ -93,8 +93,8 @@ namespace DraroVia.Common.Authentication.Identity
                 return DtoStatus.InvalidParameter("Failed to renew token. Invalid token.");
 
             // validate user credentials
-            var userIngo = FindUserById(claims.UserId);
-            if (userIngo == null)
+            var userInfo = FindUserById(claims.UserId);
+            if (userInfo == null)
             {
                 _logger?.Warn($"User '{claims.UserId}' failed to login.");
                 return DtoStatus.InvalidParameter($"User '{claims.UserId}' failed to login.");
@@ -103,7 +103,7 @@ namespace DraroVia.Common.Authentication.Identity
             // renew token
             var authRes = _tokenManager.RenewToken(token, claims.UserId);
             // done
-            _logger?.Info($"User '{userIngo.Name}' logged in.");
+            _logger?.Info($"User '{userInfo.Name}' logged in.");
             return DtoStatus.Successed().AddResult(ParameterUserToken, authRes.AccessToken);
         }
 
