@@ -59,7 +59,7 @@ namespace DraroVia.Common.Authentication
         /// <summary>
         /// Searches for a user by id
         /// </summary>
-        DtoUser FindUserById(string name);
+        DtoUser FindUserById(string id);
 
         /// <summary>
         /// Invokes, when a user was added, beeing the parameter

@@ -46,7 +46,7 @@ namespace DraroVia.Common.Authentication.Identity
         /// <summary>
         /// Searches for a user by id
         /// </summary>
-        DtoUser FindUserById(string name);
+        DtoUser FindUserById(string id);
 
         /// <summary>
         /// Invokes on new user creation event
