@@ -65,8 +65,7 @@ namespace DraroVia.Common.Authentication.SessionManagement
 
             lock (_syncObj)
             {
-                var session = _usersSessions.FirstOrDefault(p => p.SessionUid.Equals(sessionId));
-                return session;
+                return _usersSessions.FirstOrDefault(p => p.SessionUid.Equals(sessionId));
             }
         }
 
@@ -76,8 +75,7 @@ namespace DraroVia.Common.Authentication.SessionManagement
 
             lock (_syncObj)
             {
-                var res = _usersSessions.Any(p => p.SessionUid.Equals(sessionId) && p.UserUid.Equals(userId));
-                return res;
+                return _usersSessions.Any(p => p.SessionUid.Equals(sessionId) && p.UserUid.Equals(userId));
             }
         }
         #endregion Public members
