@@ -134,8 +134,7 @@ namespace DraroVia.Common.Authentication.Identity
 
             var userInfo = new DtoUser { Id = claims.UserId, Name = claims.Subject };
 
-            DtoStatus res = DtoStatus.Successed().AddResult(ParameterUserName, userInfo);
-            return res;
+            return DtoStatus.Successed().AddResult(ParameterUserName, userInfo);
         }
 
         protected void RaiseUserAddedEvent(IAccountManager sender, DtoUser user)
@@ -161,8 +160,6 @@ namespace DraroVia.Common.Authentication.Identity
             var decToken = ReadSignedToken(updaterToken);
             if (decToken == null)
                 throw new InvalidOperationException("Failed to parse or validate JWT");
-
-            var claims = decToken.Claims;
 
             string uniqueUserId = decToken.Claims.FirstOrDefault(c => c.Type.Equals(_updaterClaimId))?.Value;
             if (String.IsNullOrEmpty(uniqueUserId))
