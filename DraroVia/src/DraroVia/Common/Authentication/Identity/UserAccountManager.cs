@@ -9,7 +9,6 @@ using DraroVia.Common.Authentication.DTO;
 using DraroVia.Common.Authentication.SessionManagement;
 using DraroVia.Common.DTO;
 using DraroVia.Common.Log;
-using Common.Authentication.OneTimePassword.TOTP;
 using DraroVia.Common.Authentication.AccountProviders;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.IdentityModel.Tokens;
