@@ -92,8 +92,8 @@ namespace MetricsStore.Utils.IO
             {
                 var devStats = diskInfo["ata_device_statistics"]?["pages"];
                 var ssdStatsInfo = devStats?.FirstOrDefault(i => GetValueOrDefault<string>(i, "name") == "Solid State Device Statistics");
-                var peuIndicatoTableInfo = ssdStatsInfo?["table"]?.FirstOrDefault(i => GetValueOrDefault<string>(i, "name") == "Percentage Used Endurance Indicator");
-                var pcUsed = GetValueOrDefault<double?>(peuIndicatoTableInfo, "value");
+                var peuIndicatorTableInfo = ssdStatsInfo?["table"]?.FirstOrDefault(i => GetValueOrDefault<string>(i, "name") == "Percentage Used Endurance Indicator");
+                var pcUsed = GetValueOrDefault<double?>(peuIndicatorTableInfo, "value");
 
                 res.RemainingRatedWriteEndurance = 100 - pcUsed;
             }
