@@ -45,20 +45,20 @@ namespace MetricsStore.Utils.Helpers
                 }
 
                 var memoryValue = match.Groups[1].Value;
-                var metricValue = match.Groups[2].Value;
-                if (!_unitNamesVariants.ContainsKey(metricValue))
+                var memoryUnit = match.Groups[2].Value;
+                if (!_unitNamesVariants.ContainsKey(memoryUnit))
                 {
-                    throw new ArgumentException($"Unrecognized memory unit! [input: '{metricValue}']");
+                    throw new ArgumentException($"Unrecognized memory unit! [input: '{memoryUnit}']");
                 }
 
-                metricValue = _unitNamesVariants[metricValue];
+                memoryUnit = _unitNamesVariants[memoryUnit];
 
                 if (!double.TryParse(memoryValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value))
                 {
                     throw new ArgumentException($"Unrecognized memory value - could not parse to a number! [value: '{memoryValue}']");
                 }
 
-                var result = value * _unitsMultiplicator[metricValue];
+                var result = value * _unitsMultiplicator[memoryUnit];
 
                 return result;
             }
