@@ -58,9 +58,7 @@ namespace MetricsStore.Utils.Helpers
                     throw new ArgumentException($"Unrecognized memory value - could not parse to a number! [value: '{memoryValue}']");
                 }
 
-                var result = value * _unitsMultiplicator[memoryUnit];
-
-                return result;
+                return value * _unitsMultiplicator[memoryUnit];
             }
             catch (Exception ex)
             {
