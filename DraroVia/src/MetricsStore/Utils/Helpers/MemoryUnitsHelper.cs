@@ -26,8 +26,8 @@ namespace MetricsStore.Utils.Helpers
         {
             { "B", 1 },
             { "KB", 1024 },
-            { "MB", (double)1024 * 1024 },
-            { "GB", (double)1024 * 1024 * 1024 }
+            { "MB", 1024 * 1024 },
+            { "GB", 1024 * 1024 * 1024 }
         };
 
         public static double ConvertToBytes(string memorySizeString)
