@@ -108,11 +108,9 @@ public static class BashHelper
 
     public static bool ValidateUserExists(string username)
     {
-        bool isValid = ShellHelper.CreateCommand("id -u", username)
+        return ShellHelper.CreateCommand("id -u", username)
             .SetCheckExitCode(false)
             .Execute()
             .ExitCode == 0;
-
-        return isValid;
     }
 }
