@@ -26,7 +26,7 @@ namespace MetricsStore.Utils
             public const string CouldNotFindAuthForUser = "Could not find active influxDB auth for provided userName! [userName: '{0}']";
             public const string FailedToParseJsonStatus = "Failed to parse JsonStatus! [commandOutput: '{0}']";
 
-            public const string MFAIsAlreadConfigured =
+            public const string MFAIsAlreadyConfigured =
                 "MFA is already set as 'configured' in management.conf! Aborting initialization.";
 
             //CommandExecutor
