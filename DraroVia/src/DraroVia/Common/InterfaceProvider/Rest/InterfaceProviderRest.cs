@@ -65,7 +65,7 @@ namespace DraroVia.Common.InterfaceProvider.Rest
                 ModelsMapper = new ComponentsModelMapper();
 
 
-                InitilizeProviderEnv();
+                InitializeProviderEnv();
                 var webHost = WebHost.CreateDefaultBuilder();
 
                 try
@@ -115,7 +115,7 @@ namespace DraroVia.Common.InterfaceProvider.Rest
             DeleteServiceSummaryFile();
         }
 
-        protected virtual void InitilizeProviderEnv()
+        protected virtual void InitializeProviderEnv()
         { }
 
         protected virtual IWebHostBuilder ConfigureAspCore(IWebHostBuilder webHost, InterfaceProviderRestSettings settings)
