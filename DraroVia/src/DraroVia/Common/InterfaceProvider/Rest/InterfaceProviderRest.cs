@@ -134,7 +134,7 @@ namespace DraroVia.Common.InterfaceProvider.Rest
         protected virtual void UseKestrel(IWebHostBuilder hostBuilder,
             string contentRootPath,
             IPAddress ipAddress,
-            X509Certificate2 sslSert)
+            X509Certificate2 sslCert)
         {
             hostBuilder
                 .UseKestrel(options =>
@@ -143,7 +143,7 @@ namespace DraroVia.Common.InterfaceProvider.Rest
                 options.Listen(ipAddress, _settings.API_port);
                 options.Listen(ipAddress, _settings.API_SSL_port, listenOptions =>
                 {
-                    listenOptions.UseHttps(sslSert);
+                    listenOptions.UseHttps(sslCert);
                 });
             })
                 .UseContentRoot(contentRootPath);
@@ -194,10 +194,10 @@ namespace DraroVia.Common.InterfaceProvider.Rest
 
         protected IWebHostBuilder ConfigureAspSSL(IWebHostBuilder hostBuilder)
         {
-            X509Certificate2 sslSert = GetCertificate();
+            X509Certificate2 sslCert = GetCertificate();
             string contentRootPath = _settings.LocalPath;
 
-            UseKestrel(hostBuilder, contentRootPath, GetCurrentIp(), sslSert);
+            UseKestrel(hostBuilder, contentRootPath, GetCurrentIp(), sslCert);
 
             return hostBuilder;
         }
