@@ -41,10 +41,9 @@ namespace DraroVia.Common.InterfaceProvider.Rest
             {
                 var watchDogTask = _host?.RunAsync();
 
-                var task = watchDogTask;
-                if (task.IsFaulted)
+                if (watchDogTask.IsFaulted)
                 {
-                    task.Wait();
+                    watchDogTask.Wait();
                 }
 
                 Logger.Info("Host is now listening");
