@@ -8,7 +8,6 @@ namespace DraroVia.Common.InterfaceProvider.Rest.Controllers
     {
         public IActionResult Index(string url)
         {
-            var aa = url;
             return this.Ok();
         }
     }
