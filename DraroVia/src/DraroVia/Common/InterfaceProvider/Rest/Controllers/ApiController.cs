@@ -52,12 +52,12 @@ namespace DraroVia.Common.InterfaceProvider.Rest.Controllers
 
             if (this.HttpContext != null)
             {
-                var authorizationHeader = this.Request?.Headers;
+                var requestHeaders = this.Request?.Headers;
 
-                if (authorizationHeader != null)
+                if (requestHeaders != null)
                 {
                     StringValues authorizationValues;
-                    if ( authorizationHeader.TryGetValue("Authorization", out authorizationValues) )
+                    if ( requestHeaders.TryGetValue("Authorization", out authorizationValues) )
                     {
                         if ( authorizationValues.Count>0 )
                         {
