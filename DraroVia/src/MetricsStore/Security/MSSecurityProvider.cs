@@ -165,7 +165,7 @@ namespace MetricsStore.Security
             if (HasPrivateKeyFile)
             {
                 _openSslService.ValidatePemPrivateKey(privateKeyFilePath);
-                _logger.Debug(Messages.Debug.ImportedPrivateKeyValidatedSuccessully);
+                _logger.Debug(Messages.Debug.ImportedPrivateKeyValidatedSuccessfully);
             }
 
             byte[] pemCertificate;

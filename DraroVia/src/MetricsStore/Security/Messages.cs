@@ -50,7 +50,7 @@ namespace MetricsStore.Security
             public const string ParsingAsPfx = "Begin parsing PFX certificate to pem certificate file and private key file.";
             public const string ParsingAsPem = "Begin parsing PEM certificate to pem certificate file and private key file.";
 
-            public const string ImportedPrivateKeyValidatedSuccessully = "Imported PEM private key validated successfully.";
+            public const string ImportedPrivateKeyValidatedSuccessfully = "Imported PEM private key validated successfully.";
         }
     }
 }
