@@ -47,10 +47,10 @@ namespace MetricsStore.Security
             _certificateStore = new CertificateStore(certificatesOptions);
             _certificatesOptions = certificatesOptions;
 
-            var openssSettings = new OpenSslServiceOptions();
-            CleanTempFolder(openssSettings.WorkingFolder);
+            var openSslSettings = new OpenSslServiceOptions();
+            CleanTempFolder(openSslSettings.WorkingFolder);
 
-            _openSslService = new OpenSslService(openssSettings);
+            _openSslService = new OpenSslService(openSslSettings);
         }
 
         #region ISecurityProvider
