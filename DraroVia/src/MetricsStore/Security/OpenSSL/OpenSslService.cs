@@ -78,7 +78,7 @@ public sealed class OpenSslService
         catch (Exception ex)
         {
             _logger.Error(ex);
-            _logger.Error("Failed to validate private key! [error: '{0}'].", ex.Message);
+            _logger.Error(Messages.Error.FailedToValidatePrivateKey, ex.Message);
             throw new ArgumentException($"Failed to validate private key! [error: '{ex.Message}'].");
         }
     }
@@ -94,7 +94,7 @@ public sealed class OpenSslService
         }
         catch (Exception ex)
         {
-            _logger.Error(ex, "Failed to read certificate as PFX.");
+            _logger.Error(ex, Messages.Error.FailedToReadCertificateAsPfx);
             return false;
         }
     }
@@ -109,7 +109,7 @@ public sealed class OpenSslService
         }
         catch (Exception ex)
         {
-            _logger.Error(ex, "Failed to read certificate as PEM.");
+            _logger.Error(ex, Messages.Error.FailedToReadCertificateAsPem);
             return false;
         }
     }
