@@ -53,8 +53,7 @@ public sealed class OpenSslService
         using Session session = new(certParams, GetTempFolder(), _options.DeleteTempFiles);
         OpenSslTool cli = new();
         cli.ConvertPemToPfx(session.certPath, session.keyPath, session.pfxCertPath);
-        byte[] file = File.ReadAllBytes(session.pfxCertPath);
-        return file;
+        return File.ReadAllBytes(session.pfxCertPath);
     }
 
     public SslCertificateRequestInfo GenerateCertificateRequest(SslCertificateParameters certParams)
@@ -119,8 +118,7 @@ public sealed class OpenSslService
         using Session session = new(new SslCertificateParameters { PfxCertPath = pfxPath }, GetTempFolder(), _options.DeleteTempFiles);
         OpenSslTool cli = new();
         cli.GetCertificateFromPfx(session.pfxCertPath, password, session.certPath);
-        byte[] file = File.ReadAllBytes(session.certPath);
-        return file;
+        return File.ReadAllBytes(session.certPath);
     }
 
     public byte[] GetPrivateKeyFromPfx(string pfxPath, string password)
@@ -128,8 +126,7 @@ public sealed class OpenSslService
         using Session session = new(new SslCertificateParameters { PfxCertPath = pfxPath }, GetTempFolder(), _options.DeleteTempFiles);
         OpenSslTool cli = new();
         cli.GetPrivateKeyFromPfx(session.pfxCertPath, password, session.keyPath);
-        byte[] file = File.ReadAllBytes(session.keyPath);
-        return file;
+        return File.ReadAllBytes(session.keyPath);
     }
 
     public byte[] GetCertificateFromPem(string singleFilePemPath)
@@ -137,8 +134,7 @@ public sealed class OpenSslService
         using Session session = new(new SslCertificateParameters { SingleFilePemPath = singleFilePemPath }, GetTempFolder(), _options.DeleteTempFiles);
         OpenSslTool cli = new();
         cli.GetCertificateFromPem(session.singleFilePemPath, session.certPath);
-        byte[] file = File.ReadAllBytes(session.certPath);
-        return file;
+        return File.ReadAllBytes(session.certPath);
     }
 
     public byte[] GetPrivateKeyFromPem(string singleFilePemPath, string password)
@@ -146,8 +142,7 @@ public sealed class OpenSslService
         using Session session = new(new SslCertificateParameters { SingleFilePemPath = singleFilePemPath }, GetTempFolder(), _options.DeleteTempFiles);
         OpenSslTool cli = new();
         cli.GetPrivateKeyFromPem(session.singleFilePemPath, password, session.keyPath);
-        byte[] file = File.ReadAllBytes(session.keyPath);
-        return file;
+        return File.ReadAllBytes(session.keyPath);
     }
 
     private void CreateCertificateFiles(Session session, bool createRootOnly = false)
