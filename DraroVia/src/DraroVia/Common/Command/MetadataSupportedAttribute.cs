@@ -6,16 +6,16 @@ namespace DraroVia.Common.Command
 {
     public class MetadataSupportedAttribute : Attribute
     {
-        public readonly IMetadataSupported MetadataObjConvertter = null;
+        public readonly IMetadataSupported MetadataObjConverter = null;
 
         public MetadataSupportedAttribute()
         {
 
         }
 
-		public MetadataSupportedAttribute(Type metadataObjConvertterType)
+		public MetadataSupportedAttribute(Type metadataObjConverterType)
         {
-			MetadataObjConvertter = Activator.CreateInstance(metadataObjConvertterType) as IMetadataSupported;
+			MetadataObjConverter = Activator.CreateInstance(metadataObjConverterType) as IMetadataSupported;
         }
     }
 
