@@ -5,7 +5,7 @@ namespace DraroVia.Common.Command;
 public class CommandExecutionException : PlatformException
 {
     private string? _detailedMessage;
-    private int _statusCode = 10000;
+    private int _statusCode = (int)OperationStatusCode.GeneralError;
     
     public CommandExecutionException(string message)
         : base(message)
