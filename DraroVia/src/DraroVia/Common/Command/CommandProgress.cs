@@ -11,7 +11,7 @@ namespace DraroVia.Common.Command;
 public class CommandProgress : TaskProgress
 {
     public const string RID_COMPLETED = "Successfully Completed";
-    public const string RID_PREAPRING = "Preparing";
+    public const string RID_PREPARING = "Preparing";
     
     protected uint _percentComplete;
     protected string? _currentOperation = null;

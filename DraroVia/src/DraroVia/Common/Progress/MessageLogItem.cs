@@ -14,7 +14,7 @@ namespace DraroVia.Common.Progress
             Type = type;
             SenderId = senderId;
             Time = DateTime.UtcNow;
-            LastTimeOccured = Time;
+            LastTimeOccurred = Time;
         }
 
         public string Message { get; }
@@ -31,6 +31,6 @@ namespace DraroVia.Common.Progress
         /// <summary>
         /// Time (UTC) the same message was reported last.
         /// </summary>
-        public DateTime LastTimeOccured { get; set; }
+        public DateTime LastTimeOccurred { get; set; }
     }
 }

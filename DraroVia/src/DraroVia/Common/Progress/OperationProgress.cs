@@ -142,7 +142,7 @@ namespace DraroVia.Common.Progress
             var parentItem = _operationLog.FindMessage(item.Message);
             if(parentItem != null)
             {
-                parentItem.LastTimeOccured = item.Time;
+                parentItem.LastTimeOccurred = item.Time;
                 return;
             }
             // Add copy of message from child.
