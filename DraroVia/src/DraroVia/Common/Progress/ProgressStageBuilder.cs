@@ -29,7 +29,7 @@ namespace DraroVia.Common.Progress
             return this;
         }
 
-        public List<ProgressStage> Build(IOperationMessagesProvider _stdMessagesProvider)
+        public List<ProgressStage> Build(IOperationMessagesProvider stdMessagesProvider)
         {
             // Find floating stage percentages.
             int fixedPercentageSum = _stages.Where(st => st.PercentageValue > ProgressReporter.StagePositionDefault).Sum(stv => stv.PercentageValue);
@@ -41,7 +41,7 @@ namespace DraroVia.Common.Progress
                 return new ProgressStage {
                     Id = t.Id, 
                     PercentageValue = ((t.PercentageValue == ProgressReporter.StagePositionDefault) ? percentDynValue : t.PercentageValue),
-                    Operation = new OperationProgress(t.Id, _stdMessagesProvider), 
+                    Operation = new OperationProgress(t.Id, stdMessagesProvider), 
                     Description = t.Description
                 };
                 }).ToList();
