@@ -39,26 +39,26 @@ public sealed class CommandParameters : IEnumerable<KeyValuePair<string, object>
         };
     }
 
-    public static CommandParameters Create(ICommandMetadata metadata, params object[] ts)
+    public static CommandParameters Create(ICommandMetadata metadata, params object[] values)
     {
-        return Create(CommandExecutionType.Sync, TaskType.Undefined, metadata, ts);
+        return Create(CommandExecutionType.Sync, TaskType.Undefined, metadata, values);
     }
 
-    public static CommandParameters Create(CommandExecutionType callType, ICommandMetadata metadata, params object[] ts)
+    public static CommandParameters Create(CommandExecutionType callType, ICommandMetadata metadata, params object[] values)
     {
         return Create(callType, 
                         (callType == CommandExecutionType.Async) ? TaskType.LongRun : TaskType.Undefined, 
-                        metadata, ts);
+                        metadata, values);
     }
 
 
-    public static CommandParameters Create(CommandExecutionType callType, TaskType taskType, ICommandMetadata metadata, params object[] ts)
+    public static CommandParameters Create(CommandExecutionType callType, TaskType taskType, ICommandMetadata metadata, params object[] values)
     {
         var commandParameters = new CommandParameters();
 
-        foreach (var t in ts)
+        foreach (var value in values)
         {
-            commandParameters.Add(t);
+            commandParameters.Add(value);
         }
 
         commandParameters.CallType = callType;
