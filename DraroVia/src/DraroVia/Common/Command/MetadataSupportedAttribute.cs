@@ -47,8 +47,7 @@ namespace DraroVia.Common.Command
             var keyName = GetKey();
 			var valueString = Convert.ToBase64String(bytes);
 
-			var commandData = new Dictionary<string, string>() { { keyName, valueString } };
-			return commandData;
+			return new Dictionary<string, string>() { { keyName, valueString } };
 
 		}
 

@@ -117,9 +117,7 @@ public abstract class PlatformPlugin : IPlatformPlugin
         {
             var args = cmdParams.Select(param => param.Value).Append(context).ToArray();
 
-            var result = methodInfo.Invoke(GetCommandHandlersProvider(), args);
-
-            return result;
+            return methodInfo.Invoke(GetCommandHandlersProvider(), args);
         }
         catch (Exception ex)
         {
@@ -148,11 +146,9 @@ public abstract class PlatformPlugin : IPlatformPlugin
             | BindingFlags.InvokeMethod
             | BindingFlags.Instance);
 
-        var commands = methods
+        return methods
             .Where(m => m.GetCustomAttribute(typeof(PluginCommandHandlerAttribute)) != null)
             .ToDictionary(m => (m.GetCustomAttribute(typeof(PluginCommandHandlerAttribute)) as PluginCommandHandlerAttribute).CommandName);
-
-        return commands;
     }
 
     protected virtual object GetCommandHandlersProvider()
