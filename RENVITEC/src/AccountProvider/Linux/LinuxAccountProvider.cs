@@ -49,9 +49,7 @@ namespace AccountProvider.Linux
             {
                 var pamUtils = Singleton<PamUtilsManager>.Instance;
                 var usersInfo = pamUtils.GetUsersInfo();
-                var users = usersInfo?.Select(p => ConvertAccountInfoToUser(p)).ToList() ?? Enumerable.Empty<User>();
-
-                return users;
+                return usersInfo?.Select(p => ConvertAccountInfoToUser(p)).ToList() ?? Enumerable.Empty<User>();
             }
             catch(Exception e)
             {
