@@ -28,8 +28,7 @@ namespace AccountProvider.vCenter
 
 		public User GetUserDataByUserId(string userUid)
 		{
-			var currentUser = _users.Where(user => user.Id.Equals(userUid))?.FirstOrDefault();
-			return currentUser;
+			return _users.Where(user => user.Id.Equals(userUid))?.FirstOrDefault();
 		}
 
 		public void RemoveUserData(string userUid)
