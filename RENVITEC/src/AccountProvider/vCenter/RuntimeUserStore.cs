@@ -200,8 +200,7 @@ namespace AccountProvider.vCenter
 		{
 			get
 			{
-				var users = _userManager.GetUsersData();
-				return users.AsQueryable();
+				return _userManager.GetUsersData().AsQueryable();
 			}
 		}
 
