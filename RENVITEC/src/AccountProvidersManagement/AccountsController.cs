@@ -185,14 +185,12 @@ namespace AccountProvidersManagement
 
         private InternalUserIdentity ConvertUserRawToInternal(AccountProvider.Models.User user)
         {
-            var userIdentity = new InternalUserIdentity(user.Id, user.Name, user.OriginSystem)
+            return new InternalUserIdentity(user.Id, user.Name, user.OriginSystem)
             {
                 FullName = user.FullName,
                 Email = user.Email,
                 Domain = user.Domain
             };
-
-            return userIdentity;
         }
 
         private AccountProvider.Models.User ConvertInternalUserToRaw(InternalUserIdentity userInternal)
