@@ -284,13 +284,13 @@ namespace AccountProvidersManagement
 
         public override bool Equals(object obj)
         {
-            var userId = obj as InternalUserIdentity;
-            if (userId == null)
+            var otherUser = obj as InternalUserIdentity;
+            if (otherUser == null)
             {
                 return false;
             }
 
-            return userId.Id == Id;
+            return otherUser.Id == Id;
         }
 
         public override int GetHashCode()
