@@ -164,14 +164,14 @@ namespace AccountProvidersManagement
             UserAdded?.Invoke(eventArgs);
         }
 
-        private void RaiseUserChangedEvent(UserChangedArgs<IUserIdentity> userNameChangedArgs)
+        private void RaiseUserChangedEvent(UserChangedArgs<IUserIdentity> userChangedArgs)
         {
-            var rawUser = userNameChangedArgs.User;
+            var rawUser = userChangedArgs.User;
             var userIdentity = new InternalUserIdentity(rawUser.Id, rawUser.Name, rawUser.OriginSystem);
 
             RefreshUsersCache();
 
-            UserChanged?.Invoke(new UserChangedArgs<IUserIdentity>(userIdentity, userNameChangedArgs.OldName, userNameChangedArgs.NewPassword));
+            UserChanged?.Invoke(new UserChangedArgs<IUserIdentity>(userIdentity, userChangedArgs.OldName, userChangedArgs.NewPassword));
         }
 
         private void RaiseUserRemovedEvent(UserRemovedEventArgs userRemovedArgs)
