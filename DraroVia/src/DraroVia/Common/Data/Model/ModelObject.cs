@@ -18,7 +18,7 @@ namespace DraroVia.Common.Data.Model
         {
             if (string.IsNullOrEmpty(uid))
             {
-                this.Id = ModelObjectIdGenerator.Generate().ToString();
+                this.Id = ModelObjectIdGenerator.Generate();
             }
             else
             {
