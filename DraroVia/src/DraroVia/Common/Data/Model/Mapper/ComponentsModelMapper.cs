@@ -88,8 +88,7 @@ namespace DraroVia.Common.Data.Model.Mapper
                     try
                     {
                         dynamic res = m.From(fromObject);
-                        var rm = res as ModelBase;
-                        return rm;
+                        return res as ModelBase;
                     }
                     catch (MapperNotFoundException) { }
                 }
