@@ -48,8 +48,7 @@ namespace DraroVia.Common.Data.Model.Extensions
                 }
                 
 
-                PropertyInfo firstOrDefault = properties.FirstOrDefault();
-                firstOrDefault?.SetValue(model, value);
+                properties.FirstOrDefault()?.SetValue(model, value);
             }
             catch
             {
