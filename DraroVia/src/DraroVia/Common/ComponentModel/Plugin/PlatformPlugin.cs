@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using NLog;
-using DraroVia.Common.Exceptions;
-using DraroVia.Common.Extensions;
 using DraroVia.Common.Command;
 using DraroVia.Common.ComponentModel.Plugin.Attributes;
 using DraroVia.Common.Log;
