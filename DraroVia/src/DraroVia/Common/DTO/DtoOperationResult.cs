@@ -182,9 +182,9 @@ namespace DraroVia.Common.DTO
         /// Завершение ошибкой
         /// </summary>
         /// <returns></returns>
-        public static DtoOperationResult Failed(string ex)
+        public static DtoOperationResult Failed(string message)
         {
-            return new DtoOperationResult(false, ex ?? "");
+            return new DtoOperationResult(false, message ?? "");
         }
     }
 }
