@@ -120,7 +120,7 @@ namespace DraroVia.Common.DTO
         }
                                                 
 
-        public static DtoStatus Successed(dynamic result = null)
+        public static DtoStatus Succeeded(dynamic result = null)
         {
             DtoStatus ret = new DtoStatus() { EStatus = EStatus.Success };
 

@@ -70,7 +70,7 @@ namespace DraroVia.Common.Authentication.Identity
             if (osUser == null)
                 return DtoStatus.GeneralError($"Failed to register user '{userInfo.UserName}'");
 
-            return DtoStatus.Successed(osUser);
+            return DtoStatus.Succeeded(osUser);
         }
 
         public override DtoStatus Login(string username, string password, bool autologin = false)
@@ -84,7 +84,7 @@ namespace DraroVia.Common.Authentication.Identity
             UserSession session = _sessionManager.CreateNewSession(dtoUser.Uid);
             DtoAuthResult authRes = _tokenManager.CreateNewToken(session.SessionUid, session.UserUid, username, false, autologin);
             _logger?.Info($"User is logged in [Name:'{username}'].");
-            return DtoStatus.Successed(authRes);
+            return DtoStatus.Succeeded(authRes);
         }
 
         public override DtoStatus LoginOTP(DtoLoginOTPParams loginParams)
@@ -104,7 +104,7 @@ namespace DraroVia.Common.Authentication.Identity
             UserSession session = _sessionManager.CreateNewSession(user.Uid);
             DtoAuthResult authRes = _tokenManager.CreateNewToken(session.SessionUid, session.UserUid, loginParams.Username, false, loginParams.Autologin);
             _logger?.Info($"User is logged in [Name:'{user.Name}'].");
-            return DtoStatus.Successed(authRes);
+            return DtoStatus.Succeeded(authRes);
         }
 
         public override DtoStatus RenewJwt(string token)
@@ -131,7 +131,7 @@ namespace DraroVia.Common.Authentication.Identity
             // renew token
             var authRes = _tokenManager.RenewToken(token, claims.UserId);
             _logger?.Info($"User '{userInfo.Name}' logged in.");
-            return DtoStatus.Successed().AddResult(ParameterUserToken, authRes.AccessToken);
+            return DtoStatus.Succeeded().AddResult(ParameterUserToken, authRes.AccessToken);
         }
 
         public override DtoUser FindUserByName(string name)

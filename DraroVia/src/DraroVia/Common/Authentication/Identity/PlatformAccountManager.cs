@@ -59,7 +59,7 @@ namespace DraroVia.Common.Authentication.Identity
                 return DtoStatus.InvalidParameter($"User '{username}' failed to login')");
             }
 
-            return DtoStatus.Successed(user);
+            return DtoStatus.Succeeded(user);
         }
 
         public override DtoStatus Login(string username, string password, bool autologin = false)
@@ -72,7 +72,7 @@ namespace DraroVia.Common.Authentication.Identity
 
             UserSession session = _sessionManager.CreateNewSession(user.Uid);
             DtoAuthResult authRes = _tokenManager.CreateNewToken(session.SessionUid, session.UserUid, username, false, autologin);
-            var result = DtoStatus.Successed(authRes);
+            var result = DtoStatus.Succeeded(authRes);
             _logger?.Info($"User [Name:'{user.Name}'] logged in.");
             return result;
         }
@@ -104,7 +104,7 @@ namespace DraroVia.Common.Authentication.Identity
             var authRes = _tokenManager.RenewToken(token, claims.UserId);
             // done
             _logger?.Info($"User '{userInfo.Name}' logged in.");
-            return DtoStatus.Successed().AddResult(ParameterUserToken, authRes.AccessToken);
+            return DtoStatus.Succeeded().AddResult(ParameterUserToken, authRes.AccessToken);
         }
 
         private void RaiseUserAddedEvent(DtoUser user)

@@ -71,7 +71,7 @@ namespace DraroVia.Common.Authentication.Identity
                 authRes = _tokenManager.CreateNewToken(session.SessionUid, session.UserUid, loginParams.Username, true, loginParams.Autologin);
             }
             _logger?.Debug($"User [Name:'{userInfo?.Name ?? loginParams.Username}'] logged in.");
-            return DtoStatus.Successed(authRes);
+            return DtoStatus.Succeeded(authRes);
         }
 
         public virtual DtoStatus GetFlowToken(string username, string password)
@@ -89,7 +89,7 @@ namespace DraroVia.Common.Authentication.Identity
                 FlowToken = flowToken
             };
 
-            return DtoStatus.Successed(authRes);
+            return DtoStatus.Succeeded(authRes);
         }
         public virtual DtoStatus Logout(string token)
         {
@@ -101,7 +101,7 @@ namespace DraroVia.Common.Authentication.Identity
             _sessionManager.RemoveSession(claims.SessionId);
             _tokenManager.RevokeAllTokensForSession(claims.SessionId);
             _logger.Info($"User logged out.");
-            return DtoStatus.Successed();
+            return DtoStatus.Succeeded();
         }
 
         public virtual DtoStatus Register(string username, string password)
@@ -116,7 +116,7 @@ namespace DraroVia.Common.Authentication.Identity
                 return DtoStatus.GeneralError($"Failed to register user '{username}'");
             }
             _logger?.Info($"User registered [Name:'{userInfo.UserName}'].");
-            return DtoStatus.Successed(userInfo);
+            return DtoStatus.Succeeded(userInfo);
         }
 
         public virtual DtoStatus WhoAmI(string token)
@@ -133,7 +133,7 @@ namespace DraroVia.Common.Authentication.Identity
 
             var userInfo = new DtoUser { Id = claims.UserId, Name = claims.Subject };
 
-            return DtoStatus.Successed().AddResult(ParameterUserName, userInfo);
+            return DtoStatus.Succeeded().AddResult(ParameterUserName, userInfo);
         }
 
         protected void RaiseUserAddedEvent(IAccountManager sender, DtoUser user)
@@ -170,7 +170,7 @@ namespace DraroVia.Common.Authentication.Identity
             var session = _sessionManager.CreateNewSession(uniqueUserId);
             var authRes = _tokenManager.CreateNewToken(session.SessionUid, uniqueUserId, uniqueUserId, true, false);
 
-            return DtoStatus.Successed(authRes);
+            return DtoStatus.Succeeded(authRes);
         }
 
         #endregion Public Members
@@ -199,7 +199,7 @@ namespace DraroVia.Common.Authentication.Identity
             {
                 return DtoStatus.GeneralError(deleteRes.Errors?.ToString());
             }
-            return DtoStatus.Successed();
+            return DtoStatus.Succeeded();
         }
 
         protected DtoStatus RegisterUserOrUpdate(string userName, string password, string id = null, bool isLoggedIn = true)
@@ -230,7 +230,7 @@ namespace DraroVia.Common.Authentication.Identity
                 return DtoStatus.GeneralError($"Failed to save user information in user store");
             }
             user.IsAuthenticated = isLoggedIn;
-            return DtoStatus.Successed(user);
+            return DtoStatus.Succeeded(user);
         }
 
         /// <summary>
