@@ -25,7 +25,7 @@ namespace AggregatedSignInManage
             foreach (var manager in _signInManagers)
                 try
                 {
-                    ((ISessionTerminator)manager).RemoveSessionsByClaim(claimType, claimValue);
+                    manager.RemoveSessionsByClaim(claimType, claimValue);
                 }
                 catch (Exception ex)
                 {
