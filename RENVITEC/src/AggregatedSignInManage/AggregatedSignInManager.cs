@@ -84,7 +84,7 @@ namespace AggregatedSignInManage
             if (handler.CanReadToken(token))
             {
                 var tokenObject = handler.ReadJwtToken(token);
-                var authType = tokenObject.Claims?.FirstOrDefault(p => p.Type == "amr")?.Value ?? string.Empty;
+                var authType = tokenObject.Claims?.FirstOrDefault(p => p.Type == JwtRegisteredClaimNames.Amr)?.Value ?? string.Empty;
                 var signInManager = _signInManagers.FirstOrDefault(p => p.TokenValidator.TokenValidationParameters.AuthenticationType == authType);
                 if (signInManager == null)
                     throw new Exception($"Token not supported. SignInManager for token was not found. [AuthenticationType: '{authType}']");
