@@ -15,7 +15,7 @@ namespace Authentication.CommonAccountProviders
 
         public AuthenticationContext Authenticate(IAuthenticationData authenticationData)
         {
-            var context = ((IAccountController<IUserIdentity>)_accountProvider).Authenticate(Convert(authenticationData));
+            var context = _accountProvider.Authenticate(Convert(authenticationData));
             return Convert(context);
         }
 
@@ -27,7 +27,7 @@ namespace Authentication.CommonAccountProviders
             return new AuthenticationData(authenticationData.Username, authenticationData.Password, authenticationData.OriginSystem, data);
         }
         private AuthenticationContext Convert(AccountProvider.Models.UserAuthenticationContext userAuthenticationContext) {
-            UserContext user = userAuthenticationContext.User == null ? null : new UserContext((IUserIdentity)userAuthenticationContext.User, userAuthenticationContext.User.Domain);
+            UserContext user = userAuthenticationContext.User == null ? null : new UserContext(userAuthenticationContext.User, userAuthenticationContext.User.Domain);
             return new AuthenticationContext(userAuthenticationContext.Successfully, user, userAuthenticationContext.ErrorMessage);
         }
     }
