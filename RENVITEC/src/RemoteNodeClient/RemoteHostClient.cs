@@ -10,7 +10,6 @@ using DraroVia.Common.Log;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Sockets;
 using RemoteNodeClient.Exceptions;
-using ClientCommon = RemoteNodeClient;
 using RestSharp;
 using RENVITEC.InterfaceProvider.Rest.Api.Models.Attributes;
 using DraroVia.Utils;
@@ -23,7 +22,7 @@ namespace RemoteNodeClient
     public class RemoteHostClient : IRemoteHostClient
     {
         #region private fields
-        private ClientCommon.ITokenGenerator _authTokenGenerator;
+        private ITokenGenerator _authTokenGenerator;
         private ILogger _logger = DraroVia.Common.Log.PlatformLogManager.GetDefaultLogger();
         private string _remoteHostAddress;
         #endregion
@@ -32,7 +31,7 @@ namespace RemoteNodeClient
         public string Ip => _remoteHostAddress;
         #endregion
 
-        public RemoteHostClient(ClientCommon.ITokenGenerator authTokenGenerator, string ip)
+        public RemoteHostClient(ITokenGenerator authTokenGenerator, string ip)
         {
             _authTokenGenerator = authTokenGenerator;
             _remoteHostAddress = ip;
