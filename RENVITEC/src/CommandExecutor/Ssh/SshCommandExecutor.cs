@@ -95,7 +95,7 @@ namespace CommandExecutor.Ssh
                 var isSuccessConnection = ConnectToServer(sshClient);
                 if (!isSuccessConnection)
                 {
-                    return new CommandResult { ExitCode = DefaultExitCode, StdError = "The connection to SSH server is failed" };
+                    return new CommandResult { ExitCode = DefaultExitCode, StdError = ClientMessage.SSH_CONNECTION_FAILED };
                 }
 
                 _logger.Debug("Connected to ssh.");
