@@ -68,7 +68,6 @@ namespace CommandExecutor.Http
 
         public Task<CommandResult> ExecuteAsync(CommandDescriptor commandDescriptor)
         {
-            // В исходном коде (Execute) asnc/await не используется - выполняется блокирующая операция из Task.Run()
             return Task.Run(() => Execute(commandDescriptor));
         }
     }

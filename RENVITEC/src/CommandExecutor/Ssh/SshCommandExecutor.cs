@@ -57,7 +57,6 @@ namespace CommandExecutor.Ssh
 
         public Task<CommandResult> ExecuteAsync(CommandDescriptor commandDescriptor)
         {
-            // В исходном коде (Execute) asnc/await не используется - выполняется блокирующая операция из Task.Run()
             return Task.Run(() => Execute(commandDescriptor));
         }
 
