@@ -9,6 +9,6 @@ internal interface ISshConfigurator
     void EnableSSH();
     void DisableSSH();
     Task AllowConnectUserSSH(string username);
-    void ForbidConnectUserSHH(string username);
+    void ForbidConnectUserSSH(string username);
     Task<HashSet<string>> GetSshAccessAllowedUsersAsync();
 }

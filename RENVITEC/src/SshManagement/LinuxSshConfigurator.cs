@@ -71,7 +71,7 @@ internal class LinuxSshConfigurator : ISshConfigurator
         return BashToShellAdapter.ExecuteBashCommandAsync(bashCommand);
     }
         
-    public void ForbidConnectUserSHH(string username)
+    public void ForbidConnectUserSSH(string username)
     {
         if (!IsSafeUsername(username))
         {

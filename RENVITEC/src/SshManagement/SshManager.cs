@@ -127,6 +127,6 @@ internal class SshManager : ISshManager
     private void ForbidConnectUserViaSsh(string username)
     {
         _logger.Info($"Forbid user '{username}' to connect via SSH.");
-        _sshConfigurator.ForbidConnectUserSHH(username);
+        _sshConfigurator.ForbidConnectUserSSH(username);
     }
 }
