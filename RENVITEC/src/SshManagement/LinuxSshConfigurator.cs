@@ -9,7 +9,7 @@ internal class LinuxSshConfigurator : ISshConfigurator
 {
     private ILogger _logger = PlatformLogManager.GetDefaultLogger();
 
-    private const string SshUserConfigPathTemplete = @"/etc/ssh/sshd_config.d/sshd_config_for_{0}.conf";
+    private const string SshUserConfigPathTemplate = @"/etc/ssh/sshd_config.d/sshd_config_for_{0}.conf";
 
     private static readonly Regex SafeUsernameRegex = new Regex(@"^[A-Za-z0-9._@-]+$");
 
@@ -67,7 +67,7 @@ internal class LinuxSshConfigurator : ISshConfigurator
             return Task.CompletedTask;
         }
 
-        string bashCommand = $"echo 'AllowUsers {username}' > {string.Format(SshUserConfigPathTemplete, username)}";
+        string bashCommand = $"echo 'AllowUsers {username}' > {string.Format(SshUserConfigPathTemplate, username)}";
         return BashToShellAdapter.ExecuteBashCommandAsync(bashCommand);
     }
         
@@ -78,7 +78,7 @@ internal class LinuxSshConfigurator : ISshConfigurator
             return;
         }
 
-        string bashCommand = $"rm {string.Format(SshUserConfigPathTemplete, username)}";
+        string bashCommand = $"rm {string.Format(SshUserConfigPathTemplate, username)}";
         BashToShellAdapter.ExecuteBashCommand(bashCommand);
 
     }
