@@ -61,8 +61,8 @@ namespace HardwareManagement
         private async Task<string> GetCpuMhzAsync()
         {
             var command = "cat /proc/cpuinfo | grep MHz | head -n 1";
-            var fullCommand = await BashToShellAdapter.ExecuteBashCommandAsync(command);
-            var result = fullCommand.Result;
+            var commandResult = await BashToShellAdapter.ExecuteBashCommandAsync(command);
+            var result = commandResult.Result;
             var output = result.Split(":");
 
             return output.Last().Trim();
@@ -71,8 +71,8 @@ namespace HardwareManagement
         private async Task<string> GetCpuNumberAsync()
         {
             var command = "cat /proc/cpuinfo  | grep process| wc -l";
-            var fullCommand = await BashToShellAdapter.ExecuteBashCommandAsync(command);
-            return fullCommand.Result;
+            var commandResult = await BashToShellAdapter.ExecuteBashCommandAsync(command);
+            return commandResult.Result;
         }
     }
 }
