@@ -41,13 +41,13 @@ namespace HardwareManagement
         public async Task<ProcessorInfo> GetProcessorAsync()
         {
             var processorNumber = 0;
-            var currentSpeed = 0m;
+            var cpuMhz = 0m;
             try
             {
                 var rawCpuMhz = await GetCpuMhzAsync();
                 var rawCPUCore = await GetCpuNumberAsync();
                 processorNumber = int.Parse(rawCPUCore);
-                currentSpeed = Math.Round(decimal.Parse(rawCpuMhz, CultureInfo.InvariantCulture),0);
+                cpuMhz = Math.Round(decimal.Parse(rawCpuMhz, CultureInfo.InvariantCulture),0);
             }
             catch (Exception ex)
             {
@@ -55,7 +55,7 @@ namespace HardwareManagement
                 _logger.Debug("GetProcessor failed : " + ex.StackTrace);
             }
 
-            return new ProcessorInfo(currentSpeed, processorNumber);
+            return new ProcessorInfo(cpuMhz, processorNumber);
         }
 
         private async Task<string> GetCpuMhzAsync()

@@ -21,9 +21,9 @@ namespace HardwareManagement
 
         public ProcessorInfo GetProcessor()
         {
-            var currentSpeed = 2600m;
+            var cpuMhz = 2600m;
             var processorCount = 1;
-            return new ProcessorInfo(currentSpeed, processorCount);
+            return new ProcessorInfo(cpuMhz, processorCount);
         }
     }
 }
