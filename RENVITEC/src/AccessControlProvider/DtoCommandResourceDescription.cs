@@ -4,7 +4,7 @@ namespace AccessControlProvider
 {
     public class DtoCommandResourceDescription
     {
-        public string RecourceOwnerId { get; set; } = string.Empty;
+        public string ResourceOwnerId { get; set; } = string.Empty;
 
         public string CommandName { get;  set; } = string.Empty;
 

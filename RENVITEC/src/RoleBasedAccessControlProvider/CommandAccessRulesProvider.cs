@@ -16,13 +16,13 @@ namespace RoleBasedAccessControlProvider
         {
             if (!_registeredCommandResourceDescriptions.Add(description))
             {
-                _logger.Warn($"Resource description already exists. [Plugin: {description.RecourceOwnerId}, command: {description.CommandName}, " +
+                _logger.Warn($"Resource description already exists. [Plugin: {description.ResourceOwnerId}, command: {description.CommandName}, " +
                     $"resource: {StringUtil.JoinFilter(", ", description.ResourceNames)}]");
                 throw new ArgumentException(string.Format(LocalizationResources.Error.ERR_MSG_RESOURCE_ALREADY_EXISTS));
             }
 
             _logger.Info("Command resource description for plugin id '{0}' command name '{1}' was added", 
-                description.RecourceOwnerId, 
+                description.ResourceOwnerId, 
                 description.CommandName);
         }
 
@@ -30,7 +30,7 @@ namespace RoleBasedAccessControlProvider
         {
             return _registeredCommandResourceDescriptions.
                 ToList().
-                Find(desc => desc.RecourceOwnerId == pluginId && desc.CommandName == commandName);
+                Find(desc => desc.ResourceOwnerId == pluginId && desc.CommandName == commandName);
         }
 
         private readonly ILogger _logger = PlatformLogManager.GetDefaultLogger();

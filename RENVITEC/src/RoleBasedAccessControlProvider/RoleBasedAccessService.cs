@@ -407,9 +407,9 @@ namespace RoleBasedAccessControlProvider
         /// <param name="commandDescription">Commands descriptors required for security registration</param>
         public void RegisterResourceAccessRules(DtoCommandResourceDescription commandDescription)
         {
-            _logger.Info($"Registering resource access rules. [Plugin Id: '{commandDescription.RecourceOwnerId}', Command name: '{commandDescription.CommandName}', Modify mode: {commandDescription.RequestModifyMode}]");
+            _logger.Info($"Registering resource access rules. [Plugin Id: '{commandDescription.ResourceOwnerId}', Command name: '{commandDescription.CommandName}', Modify mode: {commandDescription.RequestModifyMode}]");
             _commandAccessRulesProvider.AddCommandResourceDescriptor(commandDescription);
-            _logger.Info($"Registering resource access rules is completed. [Plugin Id: '{commandDescription.RecourceOwnerId}', Command name: '{commandDescription.CommandName}', Modify mode: {commandDescription.RequestModifyMode}]");
+            _logger.Info($"Registering resource access rules is completed. [Plugin Id: '{commandDescription.ResourceOwnerId}', Command name: '{commandDescription.CommandName}', Modify mode: {commandDescription.RequestModifyMode}]");
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ internal class RBACPermissionsConfiguratorAdapter : IPermissionsConfigurator
     {
         return new AccessControlProvider.DtoCommandResourceDescription
         {
-            RecourceOwnerId = commandDescription.RecourceOwnerId,
+            ResourceOwnerId = commandDescription.RecourceOwnerId,
             CommandName = commandDescription.CommandName,
             ResourceNames = commandDescription.ResourceNames,
             RequestModifyMode = commandDescription.RequestModifyMode
