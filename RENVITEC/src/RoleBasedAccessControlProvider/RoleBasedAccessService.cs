@@ -24,7 +24,7 @@ namespace RoleBasedAccessControlProvider
         private IEnumerable<IAccountPermissionsRulesProvider> _memberRulesProviders;
 
         private CommandAccessRulesProvider _commandAccessRulesProvider;
-        private AuthorizatoinService _authorizatoinService;
+        private AuthorizationService _authorizationService;
         private UserRolesProvider _userRolesProvider;
         private GroupsManager _groupsManager;
         private IGroupActionValidator _groupActionValidator;
@@ -46,9 +46,9 @@ namespace RoleBasedAccessControlProvider
             _accessPermissionProvider = accessPermissionProvider;
             _memberRulesProviders = memberRulesProviders;
             _commandAccessRulesProvider = new CommandAccessRulesProvider();
-            _authorizatoinService = new AuthorizatoinService(_commandAccessRulesProvider);
+            _authorizationService = new AuthorizationService(_commandAccessRulesProvider);
             _groupActionValidator = groupActionValidator;
-            _authorizatoinService.PermissionsChanged += args => PermissionsChanged?.Invoke(args);
+            _authorizationService.PermissionsChanged += args => PermissionsChanged?.Invoke(args);
 
             _accessPermissions = _accessPermissionProvider.GetAccessPermissions();
             LogAccessPermissions(_accessPermissions);
@@ -70,7 +70,7 @@ namespace RoleBasedAccessControlProvider
             {
                 var member = ConvertUserIdentityToMember(user);
                 var userPermissions = GetUserPermissions(member);
-                _authorizatoinService.SavePermissions(user, userPermissions);
+                _authorizationService.SavePermissions(user, userPermissions);
             }
 
             _logger.Debug("Initialization of the user authorization service completed.");
@@ -241,7 +241,7 @@ namespace RoleBasedAccessControlProvider
         public bool Authorize(IUserIdentity user, IResourceIdentity resource)
         {
             _logger.Trace($"User authorization. [Username: '{user?.Name}', Command: '{resource.CommandName}', Resource: '{resource.ResourceName}']");
-            return _authorizatoinService.CheckPermissions(user, resource);
+            return _authorizationService.CheckPermissions(user, resource);
         }
 
         /// <summary>
@@ -377,7 +377,7 @@ namespace RoleBasedAccessControlProvider
             var identity = ConvertUserIdentityToMember(user);
             ValidateUnregisterUserAction(identity);
             _userRolesProvider.RemoveMember(identity);
-            _authorizatoinService.RemovePermissions(user);
+            _authorizationService.RemovePermissions(user);
 
             _logger.Info($"Unregister user access rules completed. [UserName: {user.Name}, UserId: {user.Id}, Origin: {user.OriginSystem}]");
         }
@@ -474,7 +474,7 @@ namespace RoleBasedAccessControlProvider
         {
             var userPermissions = GetUserPermissions(userMember);
             var userIdentity = ConvertMemberToUser(userMember);
-            _authorizatoinService.SavePermissions(userIdentity, userPermissions);
+            _authorizationService.SavePermissions(userIdentity, userPermissions);
         }
 
         #endregion User rules changes handlers

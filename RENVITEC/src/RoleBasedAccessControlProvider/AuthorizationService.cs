@@ -11,14 +11,14 @@ using UserManagement.DTO;
 
 namespace RoleBasedAccessControlProvider
 {
-    internal class AuthorizatoinService : IUserPermissionsProvider
+    internal class AuthorizationService : IUserPermissionsProvider
     {
         private UserPermissionsProvider _userPermissionsRuntimeProvider;
         private readonly ILogger _logger = PlatformLogManager.GetDefaultLogger(); //NOSONAR
         private CommandAccessRulesProvider _commandAccessRulesProvider;
         public event Action<PermissionsChangeEventArgs> PermissionsChanged;
 
-        public AuthorizatoinService(CommandAccessRulesProvider commandAccessRulesProvider)
+        public AuthorizationService(CommandAccessRulesProvider commandAccessRulesProvider)
         {
             _commandAccessRulesProvider = commandAccessRulesProvider;
             _userPermissionsRuntimeProvider = new UserPermissionsProvider();
