@@ -146,7 +146,7 @@ namespace RoleBasedAccessControlProvider
         public void EditGroup(string groupId, string newName, string description, IEnumerable<RoleType> newRoles,
                               IEnumerable<RoleType> rolesToRemove)
         {
-            ValidateGropEditing(groupId);
+            ValidateGroupEditing(groupId);
             _groupsManager.EditGroup(groupId, newName, description);
             ChangeGroupRoles(groupId, newRoles, rolesToRemove);
         }
@@ -651,7 +651,7 @@ namespace RoleBasedAccessControlProvider
             _logger.Info($"Validation for change user command was successful. [Name: {identity.Name}, Id: {identity.Id}, Origin: {identity.OriginSystem}]");
         }
 
-        private void ValidateGropEditing(string groupId)
+        private void ValidateGroupEditing(string groupId)
         {
             _logger.Info($"Group edit command validation. [GroupId: {groupId}]");
 
