@@ -54,7 +54,7 @@ namespace RoleBasedAccessControlProvider
             LogAccessPermissions(_accessPermissions);
 
             _userRolesProvider = CreateUserRolesProvider(persistStorage);
-            _groupsManager = CreateUserManager(persistStorage);
+            _groupsManager = CreateGroupsManager(persistStorage);
 
             InitUserPermissionsInAuthorizationService();
         }
@@ -535,12 +535,12 @@ namespace RoleBasedAccessControlProvider
             return userRoleProvider;
         }
 
-        private GroupsManager CreateUserManager(IPersistStorage persistStorage)
+        private GroupsManager CreateGroupsManager(IPersistStorage persistStorage)
         {
-            var userManager = new GroupsManager(new GroupsDataProviderJson(persistStorage));
-            userManager.GroupRemoved += GroupChangedHandler;
-            userManager.GroupChanged += GroupChangedHandler;
-            return userManager;
+            var groupsManager = new GroupsManager(new GroupsDataProviderJson(persistStorage));
+            groupsManager.GroupRemoved += GroupChangedHandler;
+            groupsManager.GroupChanged += GroupChangedHandler;
+            return groupsManager;
         }
 
         #endregion Conversions
