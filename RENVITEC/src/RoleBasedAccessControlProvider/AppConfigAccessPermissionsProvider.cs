@@ -14,7 +14,7 @@ namespace RoleBasedAccessControlProvider
     {
         private static ILogger _logger = PlatformLogManager.GetDefaultLogger(); //NOSONAR
         private const string RootPermissionsSection = "UsersPermission";
-        private const string AccesPermissionsSection = "Roles";
+        private const string AccessPermissionsSection = "Roles";
         private const string RoleNameKey = "Name";
         private const string RolePermissionsSection = "Permissions";
 
@@ -28,7 +28,7 @@ namespace RoleBasedAccessControlProvider
         public IEnumerable<DtoAccessPermissions> GetAccessPermissions()
         {
             var permissions = new List<DtoAccessPermissions>();
-            var accessPermissions = _configuration?.GetSection($"{RootPermissionsSection}:{AccesPermissionsSection}");
+            var accessPermissions = _configuration?.GetSection($"{RootPermissionsSection}:{AccessPermissionsSection}");
             if (accessPermissions == null || !accessPermissions.Exists())
             {
                 _logger.Warn("Access permissions was not configured.");
@@ -40,8 +40,8 @@ namespace RoleBasedAccessControlProvider
                 var roleOption = permissionsOption.GetValue<string>(RoleNameKey);
                 _logger.Info($"Reading configured access permissions. Role: {roleOption}.");
 
-                var perimissionsOptions = permissionsOption.GetSection(RolePermissionsSection).GetChildren();
-                var resourcePermissions = GetResourcePermissionsOption(perimissionsOptions);
+                var permissionsOptions = permissionsOption.GetSection(RolePermissionsSection).GetChildren();
+                var resourcePermissions = GetResourcePermissionsOption(permissionsOptions);
                 DtoAccessPermissions accessPermission = new DtoAccessPermissions()
                 {
                     Role = ConvertRole(roleOption),
@@ -55,7 +55,7 @@ namespace RoleBasedAccessControlProvider
 
         private IEnumerable<Permissions> GetResourcePermissionsOption(IEnumerable<IConfigurationSection> permissionsOptions)
         {
-            var permissinos = new List<Permissions>();
+            var permissions = new List<Permissions>();
             foreach(var permission in permissionsOptions)
             {
                 foreach(var permissionItem in permission.GetChildren())
@@ -63,11 +63,11 @@ namespace RoleBasedAccessControlProvider
                     var resource = permissionItem.Key;
                     var accessModes = permissionItem.GetChildren().Select(p=>p.Value).ToArray();
                     _logger.Info($"Reading configured access permissions. Resource: {resource}, AccessModes: {StringUtil.JoinFilter(", ", accessModes)}");
-                    permissinos.Add(new Permissions() { ResourceName = resource, AccessModes = ConvertAccessModes(accessModes) });
+                    permissions.Add(new Permissions() { ResourceName = resource, AccessModes = ConvertAccessModes(accessModes) });
                 }
             }
 
-            return permissinos;
+            return permissions;
         }
 
         private AccessType[] ConvertAccessModes(string[] accessModes)

@@ -12,7 +12,7 @@ namespace RoleBasedAccessControlProvider
             User = user;
         }
         public IUserIdentity User { get; init; }
-        public IEnumerable<Permissions> CurrnetPermissions { get; set; } = new List<Permissions>();
+        public IEnumerable<Permissions> CurrentPermissions { get; set; } = new List<Permissions>();
         public IEnumerable<Permissions> AddedPermissions { get; set; } = new List<Permissions>();
         public IEnumerable<Permissions> RemovedPermissions { get; set; } = new List<Permissions>();
     }

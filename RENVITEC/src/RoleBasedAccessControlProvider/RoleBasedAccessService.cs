@@ -446,9 +446,9 @@ namespace RoleBasedAccessControlProvider
             return UnionSamePermissions(permissions);
         }
 
-        private IEnumerable<Permissions> UnionSamePermissions(IEnumerable<Permissions> permissoins)
+        private IEnumerable<Permissions> UnionSamePermissions(IEnumerable<Permissions> permissions)
         {
-            return permissoins.GroupBy(p => p.ResourceName)
+            return permissions.GroupBy(p => p.ResourceName)
                               .Select(
                                    p => new Permissions
                                    {

@@ -58,15 +58,15 @@ namespace RoleBasedAccessControlProvider
     {
         public bool IsHidden { get; }
         public bool IsEditable { get; }
-        public UserContext(UserIdentity identity, bool isHiden, bool isEditable) : base(identity.ExternalId, identity.Id, identity.Name, identity.OriginSystem)
+        public UserContext(UserIdentity identity, bool isHidden, bool isEditable) : base(identity.ExternalId, identity.Id, identity.Name, identity.OriginSystem)
         {
-            IsHidden = isHiden;
+            IsHidden = isHidden;
             IsEditable = isEditable;
         }
 
-        public UserContext(string externalId, string internalId, string name, string originType, bool isHiden, bool isEditable) : base(externalId, internalId, name, originType)
+        public UserContext(string externalId, string internalId, string name, string originType, bool isHidden, bool isEditable) : base(externalId, internalId, name, originType)
         {
-            IsHidden = isHiden;
+            IsHidden = isHidden;
             IsEditable = isEditable;
         }
     }

@@ -73,7 +73,7 @@ namespace RoleBasedAccessControlProvider
         {
             var eventArgs = new PermissionsChangeEventArgs(user)
             {
-                CurrnetPermissions = currentPermissions ?? Enumerable.Empty<Permissions>(),
+                CurrentPermissions = currentPermissions ?? Enumerable.Empty<Permissions>(),
                 AddedPermissions = addedPermissions ?? Enumerable.Empty<Permissions>(),
                 RemovedPermissions = removedPermissions ?? Enumerable.Empty<Permissions>()
             };
