@@ -4,19 +4,6 @@ using DraroVia.Utils.Linux;
 
 namespace DraroVia.Core.ApplianceSettings
 {
-    internal class SshServiceManagerLinux : ISshServiceManager
-    {
-        public bool GetState()
-        {
-            return OsServices.GetSshServiceState();
-        }
-
-        public void SetState(bool enable)
-        {
-            OsServices.SetSshServiceState(enable);
-        }
-    }
-
     internal partial class SshServiceManagerWin : ISshServiceManager
     {
     }
