@@ -55,7 +55,7 @@ namespace MetricsStore.Security
 
         #region ISecurityProvider
 
-        public X509Certificate2 GetHttpsCertificate(string ipForSertificate, SSLCertificateParameters SSLCertificateSettings = null)
+        public X509Certificate2 GetHttpsCertificate(string ipForCertificate, SSLCertificateParameters SSLCertificateSettings = null)
         {
             _logger.Debug(Messages.Info.GettingHttpsX509Cert);
             var pemCert = GetHttpsCertificate();

@@ -4,7 +4,7 @@ namespace DraroVia.Common.Security
 {
     public interface ISecurityProvider
     {
-        X509Certificate2 GetHttpsCertificate(string ipForSertificate,
+        X509Certificate2 GetHttpsCertificate(string ipForCertificate,
             SSLCertificateParameters SSLCertificateSettings = null);
 
         X509Certificate2[] GetAuthCertificates();

@@ -55,10 +55,10 @@ namespace DraroVia.Core.Security
         /// <summary>
         /// Get HTTPS certificate for specified IP
         /// </summary>
-        /// <param name="ipForSertificate"></param>
+        /// <param name="ipForCertificate"></param>
         /// <param name="sslCertificateSettings"></param>
         /// <returns></returns>
-        public X509Certificate2 GetHttpsCertificate(string ipForSertificate,
+        public X509Certificate2 GetHttpsCertificate(string ipForCertificate,
                                                     SSLCertificateParameters sslCertificateSettings = null)
         {
             X509Certificate2 pfxCertificate = null;
@@ -75,7 +75,7 @@ namespace DraroVia.Core.Security
                 return pfxCertificate;
             }
 
-            OpenSSLHelper.GetValidCertificate(ipForSertificate, (sslCertificateSettings ?? _defaultSslParams), true,
+            OpenSSLHelper.GetValidCertificate(ipForCertificate, (sslCertificateSettings ?? _defaultSslParams), true,
                 _rootCertificatePath, _hostCertificatePath, _hostCertPrivateKeyPath);
 
             return OpenSSLHelper.GeneratePfxFileFromPem(_hostCertificatePath, _hostCertPrivateKeyPath);

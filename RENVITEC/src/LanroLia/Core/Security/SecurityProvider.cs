@@ -34,7 +34,7 @@ namespace LanroLia.Core.Security
             _defaultSslParams = defaultSslParams;
         }
 
-        public X509Certificate2 GetHttpsCertificate(string ipForSertificate, SSLCertificateParameters sslCertificateSettings = null)
+        public X509Certificate2 GetHttpsCertificate(string ipForCertificate, SSLCertificateParameters sslCertificateSettings = null)
         {
             if (!String.IsNullOrEmpty(_platformCertThumbprint))
             {
@@ -45,7 +45,7 @@ namespace LanroLia.Core.Security
                     return certificate;
                 }
             }
-            return OpenSSLHelper.GetValidCertificate(ipForSertificate, sslCertificateSettings ?? _defaultSslParams, true);
+            return OpenSSLHelper.GetValidCertificate(ipForCertificate, sslCertificateSettings ?? _defaultSslParams, true);
         }
 
         public virtual X509Certificate2[] GetAuthCertificates()
