@@ -24,11 +24,11 @@ namespace DraroVia.Core.ComponentModel.Loader
         #region Helpers
         public static Assembly LoadFromAssemblyPath(string assemblyFullPath, bool loadReferenced = true)
         {
-            string fileNameWithOutExtension = Path.GetFileNameWithoutExtension(assemblyFullPath);
+            string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(assemblyFullPath);
 
-            // Look up two dependencies lists to check if this assembly was, already loaded by default lodaer context
-            bool isInCompileDependencies = DependencyContext.Default.CompileLibraries.Any(l => l.Name.Equals(fileNameWithOutExtension, StringComparison.OrdinalIgnoreCase));
-            bool isInRuntimeDependencies = DependencyContext.Default.RuntimeLibraries.Any(l => l.Name.Equals(fileNameWithOutExtension, StringComparison.OrdinalIgnoreCase));
+            // Look up two dependencies lists to check if this assembly was, already loaded by default loader context
+            bool isInCompileDependencies = DependencyContext.Default.CompileLibraries.Any(l => l.Name.Equals(fileNameWithoutExtension, StringComparison.OrdinalIgnoreCase));
+            bool isInRuntimeDependencies = DependencyContext.Default.RuntimeLibraries.Any(l => l.Name.Equals(fileNameWithoutExtension, StringComparison.OrdinalIgnoreCase));
 
             if (IsAssemblyLoaded(assemblyFullPath))
             {
@@ -36,7 +36,7 @@ namespace DraroVia.Core.ComponentModel.Loader
                 return null;
             }
 
-            Assembly assembly = isInCompileDependencies | isInRuntimeDependencies ? Assembly.Load(fileNameWithOutExtension) : Assembly.LoadFrom(assemblyFullPath);
+            Assembly assembly = isInCompileDependencies | isInRuntimeDependencies ? Assembly.Load(fileNameWithoutExtension) : Assembly.LoadFrom(assemblyFullPath);
             if (assembly != null)
             {
                 if (loadReferenced)
@@ -147,8 +147,8 @@ namespace DraroVia.Core.ComponentModel.Loader
             {
                 if (files.Contains(assemblyName.Name))
                 {
-                    string refAssemblyFileNmae = assemblyName.Name + ".dll";
-                    string path = Path.Combine(folderPath, refAssemblyFileNmae);
+                    string refAssemblyFileName = assemblyName.Name + ".dll";
+                    string path = Path.Combine(folderPath, refAssemblyFileName);
                     try
                     {
                         var refAassemblyInfo = LoadFromAssemblyPath(path, false);
