@@ -70,8 +70,7 @@ namespace DraroVia.Core.ComponentModel.Loader
                     continue;
                 }
 
-                bool isEqualAssemblyNames = EqualsAssemblyNames(assemblyName, curAssemblyName, useCulture);
-                if(isEqualAssemblyNames)
+                if(EqualsAssemblyNames(assemblyName, curAssemblyName, useCulture))
                 {
                     resultAssembly = LoadFromAssemblyPath(assemblyPath, loadReferenced);
                     break;
@@ -98,10 +97,9 @@ namespace DraroVia.Core.ComponentModel.Loader
 
         static IEnumerable<Assembly> GetLoadedAssemblies()
         {
-            IEnumerable<Assembly> assemblies = from p in AppDomain.CurrentDomain.GetAssemblies()
-                                               where !p.IsDynamic
-                                               select p;
-            return assemblies;
+            return from p in AppDomain.CurrentDomain.GetAssemblies()
+                   where !p.IsDynamic
+                   select p;
         }
 
         private static IEnumerable<string> GetAssembliesPaths(string directoryPath)
@@ -113,25 +111,21 @@ namespace DraroVia.Core.ComponentModel.Loader
         {            
             var loadedAssemblies = GetLoadedAssemblies();
             AssemblyName nameInfo = AssemblyLoadContext.GetAssemblyName(assemblyFullPath);
-            bool isLoaded = loadedAssemblies.Any(p =>
+            return loadedAssemblies.Any(p =>
             {
                 AssemblyName name = p.GetName();
                 return nameInfo.FullName.Equals(name.FullName);
             });
-
-            return isLoaded;
         }
 
         private static bool IsAssemblyLoaded(AssemblyName assemblyNameInfo)
         {
             var loadedAssemblies = GetLoadedAssemblies();
-            bool isLoaded = loadedAssemblies.Any(p =>
+            return loadedAssemblies.Any(p =>
             {
                 AssemblyName name = p.GetName();
                 return assemblyNameInfo.FullName.Equals(name.FullName);
             });
-
-            return isLoaded;
         }
 
         private static void LoadReferencedAssemblies(Assembly assembly)
@@ -151,7 +145,7 @@ namespace DraroVia.Core.ComponentModel.Loader
                     string path = Path.Combine(folderPath, refAssemblyFileName);
                     try
                     {
-                        var refAassemblyInfo = LoadFromAssemblyPath(path, false);
+                        LoadFromAssemblyPath(path, false);
                     }
                     catch (Exception e)
                     {
