@@ -64,12 +64,12 @@ namespace DraroVia.Core.ComponentModel.Loader
                 AppDomain.CurrentDomain.AssemblyResolve += dependencyResolver.AssemblyResolveHandler;
                 AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += CurrentDomain_ReflectionOnlyAssemblyResolve;
 
-                Assembly DtoAssembly = !string.IsNullOrEmpty(fileDescriptor.DtoFilePath) ? AssemblyLoader.LoadFromAssemblyPath(fileDescriptor.DtoFilePath) : null;
+                Assembly dtoAssembly = !string.IsNullOrEmpty(fileDescriptor.DtoFilePath) ? AssemblyLoader.LoadFromAssemblyPath(fileDescriptor.DtoFilePath) : null;
                 Assembly pluginAssembly = AssemblyLoader.LoadFromAssemblyPath(fileDescriptor.FilePath);
 
-                if (DtoAssembly != null)
+                if (dtoAssembly != null)
                 {
-                    AppDomain.CurrentDomain.Load(DtoAssembly.FullName);
+                    AppDomain.CurrentDomain.Load(dtoAssembly.FullName);
                 }
                 if (pluginAssembly != null)
                 {
@@ -122,8 +122,8 @@ namespace DraroVia.Core.ComponentModel.Loader
                 return null;
             }
 
-            string plouginFolder = Path.GetDirectoryName(args.RequestingAssembly.Location);
-            var assemblyInfo = AssemblyLoader.LoadFromAssemblyPath(new AssemblyName(args.Name), plouginFolder, useCulture: false);
+            string pluginFolder = Path.GetDirectoryName(args.RequestingAssembly.Location);
+            var assemblyInfo = AssemblyLoader.LoadFromAssemblyPath(new AssemblyName(args.Name), pluginFolder, useCulture: false);
 
             return assemblyInfo;
 
