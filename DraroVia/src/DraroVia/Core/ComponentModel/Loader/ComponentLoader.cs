@@ -123,9 +123,7 @@ namespace DraroVia.Core.ComponentModel.Loader
             }
 
             string pluginFolder = Path.GetDirectoryName(args.RequestingAssembly.Location);
-            var assemblyInfo = AssemblyLoader.LoadFromAssemblyPath(new AssemblyName(args.Name), pluginFolder, useCulture: false);
-
-            return assemblyInfo;
+            return AssemblyLoader.LoadFromAssemblyPath(new AssemblyName(args.Name), pluginFolder, useCulture: false);
 
         }
 
