@@ -16,7 +16,7 @@ namespace DraroVia.Core.ComponentModel.Loader
         }
 
         /**
-         * This funciton will try to resolve references of components.
+         * This function will try to resolve references of components.
          */
         public Assembly AssemblyResolveHandler(object sender, ResolveEventArgs args)
         {
