@@ -15,7 +15,7 @@ namespace DraroVia.Core.Environment
         IConfigurationRoot _appConfiguration = null;
         private bool _initialized = false;
         
-        #endregion Properties1
+        #endregion Properties
 
         #region Overrides
 
