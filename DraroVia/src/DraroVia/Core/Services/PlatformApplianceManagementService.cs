@@ -128,7 +128,7 @@ namespace DraroVia.Core.Services
         /// <summary>
         /// Set new time zone settings to current appliance
         /// </summary>
-        /// <param name="dtoTimeZone">time zone settingss to apply</param>
+        /// <param name="dtoTimeZone">time zone settings to apply</param>
         public bool ChangeTimeZoneSettings(DtoTimeZoneSettings dtoTimeZone)
         {
             if(dtoTimeZone == null)
@@ -181,7 +181,7 @@ namespace DraroVia.Core.Services
         /// <param name="username">username</param>
         /// <param name="oldPassword">old password</param>
         /// <param name="newPassword">new password</param>
-        /// <param name="checkOldPassword">ofprce to check old password</param>
+        /// <param name="checkOldPassword">force to check old password</param>
         public void UpdateUserPassword(string username, string oldPassword, string newPassword, bool checkOldPassword)
         {
             _systemAccountManager.UpdateUserPassword(username, oldPassword, newPassword, checkOldPassword);
