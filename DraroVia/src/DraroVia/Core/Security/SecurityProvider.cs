@@ -63,7 +63,7 @@ namespace DraroVia.Core.Security
         {
             X509Certificate2 pfxCertificate = null;
 
-            //#1 Get either platform certificate from store or create/load certificate from file
+            //Get either platform certificate from store or create/load certificate from file
             if(!string.IsNullOrEmpty(_platformCertThumbprint))
             {
                 _logger.Trace("Searching certificate [Thumbprint: '" + _platformCertThumbprint + "']...");
