@@ -11,6 +11,7 @@ using DraroVia.Common.DTO.Appliance;
 using DraroVia.Common.Log;
 using DraroVia.Common.Security;
 using DraroVia.Common.Services;
+using DraroVia.Core.Command;
 using DraroVia.Utils;
 using DraroVia.Utils.Linux;
 
@@ -50,7 +51,7 @@ namespace DraroVia.Core.ApplianceSettings
                 var tempDownloadDirName = GetDownloadDirName();
 
                 currentPercents = 1;
-                cmdContext?.Report("Preparing", currentPercents);
+                cmdContext?.Report(ProgressReport.ProgressStatePreparing, currentPercents);
                 
                 archiveFileName = GetArchiveFileName(LogsZipFileNamePrefix);
                 _logger.Info("Start archiving log files");
@@ -86,12 +87,12 @@ namespace DraroVia.Core.ApplianceSettings
                 var fullFileName = destinationDirPath + "/" + archiveFileName;
 
                 currentPercents = 2;
-                cmdContext?.Report("Executing", currentPercents);
+                cmdContext?.Report(ProgressReport.ProgressStateExecuting, currentPercents);
                 _logger.Debug("Create zip archive " + archiveFileName);
 
                 currentPercents = 3;
                 
-                cmdContext?.Report("Archiving", currentPercents);
+                cmdContext?.Report(ProgressReport.ProgressStateArchiving, currentPercents);
 
                 Action<double> zipProgress = null;
                 uint lastPercent = currentPercents;
@@ -113,14 +114,14 @@ namespace DraroVia.Core.ApplianceSettings
 
                 currentPercents = 99;
                 
-                cmdContext?.Report("Finalizing", currentPercents);
+                cmdContext?.Report(ProgressReport.ProgressStateFinalizing, currentPercents);
                 var downloadLink = BuildUrlToFile(archiveFileName, tempDownloadDirName);
                 
                 _logger.Info("URL to logs: " + downloadLink);
                 _logger.Info("Creation archive '" + archiveFileName + "' was success");
 
                 currentPercents = 100;
-                cmdContext?.Report("Finished", currentPercents);
+                cmdContext?.Report(ProgressReport.ProgressStateFinished, currentPercents);
                 
                 if(Directory.Exists(tempDestinationDirPath))
                 {
@@ -139,7 +140,7 @@ namespace DraroVia.Core.ApplianceSettings
                 _logger.Error("Creation archive '" + archiveFileName + "' was failed. Error: " + ex.Message);
                 if (cmdContext != null)
                 {
-                    cmdContext.Report("Failed", currentPercents);
+                    cmdContext.Report(ProgressReport.ProgressStateFailed, currentPercents);
                 }
                 
                 _logger.Info("Deleting all data which was generated on this failed log-packing operation...");
