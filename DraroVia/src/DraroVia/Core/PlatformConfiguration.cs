@@ -9,7 +9,7 @@ namespace DraroVia.Core
     {
         private IPlatformParameters _params;
         internal string Name;
-        private List<Type> _bindedComponents = new List<Type>();
+        private List<Type> _boundComponents = new List<Type>();
 
         private ConcurrentDictionary<Type, PlatformConfigurationItemDescriptor> _defaultInstanceFactory = new ConcurrentDictionary<Type, PlatformConfigurationItemDescriptor>();
         private ConcurrentDictionary<Type, PlatformConfigurationItemDescriptor> _instanceFactory = new ConcurrentDictionary<Type, PlatformConfigurationItemDescriptor>();
@@ -88,13 +88,13 @@ namespace DraroVia.Core
 
         public IPlatformComponentBinder Bind<T>() where T : class, new()
         {
-            _bindedComponents.Add(typeof(T));
+            _boundComponents.Add(typeof(T));
 
 
             return this;
         }
 
-        internal IEnumerable<Type> BindedComponents => _bindedComponents;
+        internal IEnumerable<Type> BoundComponents => _boundComponents;
 
         internal void BindPlatformParameters(IPlatformParameters platformParams)
         {

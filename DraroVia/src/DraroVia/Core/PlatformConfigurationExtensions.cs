@@ -7,14 +7,14 @@ namespace DraroVia.Core
 {
     internal static class PlatformConfigurationExtensions
     {
-        internal static IEnumerable<Type> GetBindedPlugins(this PlatformConfiguration cfg)
+        internal static IEnumerable<Type> GetBoundPlugins(this PlatformConfiguration cfg)
         {
-            return cfg.BindedComponents.Where(cmp => typeof(IPlatformPlugin).IsAssignableFrom(cmp)).ToList();
+            return cfg.BoundComponents.Where(cmp => typeof(IPlatformPlugin).IsAssignableFrom(cmp)).ToList();
         }
 
-        internal static IEnumerable<Type> GetBindedInterfaceProviders(this PlatformConfiguration cfg)
+        internal static IEnumerable<Type> GetBoundInterfaceProviders(this PlatformConfiguration cfg)
         {
-            return cfg.BindedComponents.Where(cmp => typeof(DraroVia.Common.ComponentModel.InterfaceProvider.IInterfaceProvider).IsAssignableFrom(cmp)).ToList();
+            return cfg.BoundComponents.Where(cmp => typeof(DraroVia.Common.ComponentModel.InterfaceProvider.IInterfaceProvider).IsAssignableFrom(cmp)).ToList();
         }
     }
 }

@@ -33,7 +33,7 @@ namespace DraroVia.Core.InterfaceProvider
             if (data is PlatformConfiguration platformConfiguration)
             {
                 availableInterfaceProviders.AddRange(new InterfaceProviderStaticLoader().LoadComponents(PlatformConfigurationExtensions
-                    .GetBindedInterfaceProviders(platformConfiguration)));
+                    .GetBoundInterfaceProviders(platformConfiguration)));
             }
 
             //Load the rest of plugins dynamically

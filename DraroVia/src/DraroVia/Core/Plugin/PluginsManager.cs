@@ -81,7 +81,7 @@ namespace DraroVia.Core.Plugin
             if (data is PlatformConfiguration platformConfiguration)
             {
                 availablePlugins.AddRange(new PluginStaticLoader().LoadComponents(PlatformConfigurationExtensions
-                    .GetBindedPlugins(platformConfiguration)));
+                    .GetBoundPlugins(platformConfiguration)));
             }
 
             //Load the rest of plugins dynamically
