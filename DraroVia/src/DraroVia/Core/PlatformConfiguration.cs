@@ -34,8 +34,7 @@ namespace DraroVia.Core
             PlatformConfigurationItemDescriptor instance;
             if (_instances.TryGetValue(typeof(T), out instance))
             {
-                var i = instance.Instance as T;
-                return i;
+                return instance.Instance as T;
             }
                 
             else
