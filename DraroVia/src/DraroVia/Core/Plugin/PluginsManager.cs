@@ -119,8 +119,7 @@ namespace DraroVia.Core.Plugin
             //Save the initialized plugins
             foreach (var plugin in initializedPlugins)
             {
-                var pluginInfo = plugin as PluginDescriptor;
-                Items.TryAdd(plugin.Uid, pluginInfo);
+                Items.TryAdd(plugin.Uid, plugin as PluginDescriptor);
             }
         }
 
