@@ -34,9 +34,9 @@ namespace DraroVia.Core.EventLog
                 _logger = PlatformLogManager.GetDefaultLogger();
             }
 
-            if(config is IPlatformConfiguration)
+            if(config is IPlatformConfiguration platformConfiguration)
             {
-                _defEventProvider = (config as IPlatformConfiguration)?.GetServiceInstance<EventProvider>();
+                _defEventProvider = platformConfiguration.GetServiceInstance<EventProvider>();
             }   
             _isInitialized = true;
         }
