@@ -46,12 +46,12 @@ namespace DraroVia.Core.ComponentModel
             return components;
         }
 
-        protected virtual bool OnInitializeComponent(TComponent componentInstance, TContext _context)
+        protected virtual bool OnInitializeComponent(TComponent componentInstance, TContext context)
         {
             try
             {
-                PlatformLogManager.ApplyPluginLogProfiles(_context.Platform.Parameters.AppConfig, componentInstance.Info.Name, componentInstance.LogProfiles);
-                componentInstance.Initialize(_context.Platform);
+                PlatformLogManager.ApplyPluginLogProfiles(context.Platform.Parameters.AppConfig, componentInstance.Info.Name, componentInstance.LogProfiles);
+                componentInstance.Initialize(context.Platform);
             }
             catch(Exception e)
             {
