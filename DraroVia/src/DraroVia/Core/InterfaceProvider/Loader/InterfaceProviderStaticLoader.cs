@@ -31,23 +31,23 @@ namespace DraroVia.Core.InterfaceProvider.Loader
             }
 
             //Check point that check whether there are any providers to load...
-            var providerTypeslist = providerTypes.ToList();
-            if(providerTypeslist.Count() == 0)
+            var providerTypesList = providerTypes.ToList();
+            if(providerTypesList.Count() == 0)
             {
                 return Enumerable.Empty<ComponentDescriptor<DraroVia.Common.ComponentModel.InterfaceProvider.InterfaceProvider>>();
             }
 
             var interfaceProviders = new List<ComponentDescriptor<DraroVia.Common.ComponentModel.InterfaceProvider.InterfaceProvider>>();
-            foreach (var providerType in providerTypeslist)
+            foreach (var providerType in providerTypesList)
             {
-                var loadProvider = LoadInterfaceProvider(providerType);
-                if (loadProvider == null)
+                var loadedProvider = LoadInterfaceProvider(providerType);
+                if (loadedProvider == null)
                 {
                     _logger?.Warn("Plugin '" + providerType.Name + "' was skipped");
                     continue;
                 }
 
-                interfaceProviders.Add(loadProvider);
+                interfaceProviders.Add(loadedProvider);
             }
 
             return interfaceProviders;

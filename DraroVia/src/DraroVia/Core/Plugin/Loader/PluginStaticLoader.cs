@@ -31,23 +31,23 @@ namespace DraroVia.Core.Plugin.Loader
             }
 
             //Check point that check whether there are any plugins to load...
-            var pluginTypeslist = pluginTypes.ToList();
-            if(pluginTypeslist.Count() == 0)
+            var pluginTypesList = pluginTypes.ToList();
+            if(pluginTypesList.Count() == 0)
             {
                 return Enumerable.Empty<ComponentDescriptor<PlatformPlugin>>();
             }
 
-            var pluginList = new List<ComponentDescriptor<PlatformPlugin>>(pluginTypeslist.Count);
-            foreach (var pluginType in pluginTypeslist)
+            var pluginList = new List<ComponentDescriptor<PlatformPlugin>>(pluginTypesList.Count);
+            foreach (var pluginType in pluginTypesList)
             {
-                var loadPlugin = LoadPlugin(pluginType);
-                if (loadPlugin == null)
+                var loadedPlugin = LoadPlugin(pluginType);
+                if (loadedPlugin == null)
                 {
                     _logger?.Warn("Plugin '" + pluginType.Name + "' was skipped");
                     continue;
                 }
 
-                pluginList.Add(loadPlugin);
+                pluginList.Add(loadedPlugin);
             }
 
             return pluginList;
