@@ -18,7 +18,7 @@ namespace DraroVia.Core.InterfaceProvider
         private ILogger _logger;
 
         /// <summary>
-        /// Initialize plugins manager.
+        /// Initialize interface providers manager.
         /// </summary>
         public override void Initialize(object data = null)
         {
@@ -72,7 +72,7 @@ namespace DraroVia.Core.InterfaceProvider
         }
 
         /// <summary>
-        /// Reset plugins manager
+        /// Reset interface providers manager
         /// </summary>
         public override void Reset()
         {

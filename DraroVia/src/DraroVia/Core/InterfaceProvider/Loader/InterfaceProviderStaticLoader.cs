@@ -9,7 +9,7 @@ using NLog;
 namespace DraroVia.Core.InterfaceProvider.Loader
 {
     /// <summary>
-    /// Plugins static loader.
+    /// Interface providers static loader.
     /// </summary>
     class InterfaceProviderStaticLoader
     {
