@@ -28,10 +28,10 @@ namespace DraroVia.Core.Plugin
         }
 
         /// <summary>
-        /// Request referece to plugin by plugin name
+        /// Request reference to plugin by plugin name
         /// </summary>
         /// <param name="pluginName">plugin name</param>
-        /// <returns>referece to plugin</returns>
+        /// <returns>reference to plugin</returns>
         public ComponentUid LookupPluginByName(string pluginName)
         {
             return Items.Values.FirstOrDefault(plugin => plugin.Name == pluginName)?.Uid;

@@ -33,7 +33,7 @@ namespace DraroVia.Core.Plugin.Loader
         /// <returns></returns>
         public IEnumerable<string> GetFiles()
         {
-            //Cannot return anythig as the neccesary load path contatiner is not valid
+            //Cannot return anything as the necessary load path container is not valid
             if(!IsValid())
                 return null;
 
