@@ -16,7 +16,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Versioning;
-using IPlatformRunner = DraroVia.Core.IPlatformRunner;
 using PlatformRunner = DraroVia.Core.PlatformRunner;
 using PlatformAuthenticator = DraroVia.Common.Authentication.PlatformAuthenticator;
 using IPlatformAuthenticator = DraroVia.Common.Authentication.IPlatformAuthenticator;
@@ -50,7 +49,7 @@ internal class Program
       // At least we can log them into our standard logs.
       AppDomain.CurrentDomain.UnhandledException += CrashHelper.CurrentDomain_UnhandledException;
       ValidateAppConfig();
-      return ((IPlatformRunner)new PlatformRunner()).Run(AppName, args, DoPlatformConfiguration);
+      return new PlatformRunner().Run(AppName, args, DoPlatformConfiguration);
     }
     catch (Exception ex) {
       var consoleErrorWriter = Console.Error;
