@@ -52,8 +52,7 @@ internal class Program
       return new PlatformRunner().Run(AppName, args, DoPlatformConfiguration);
     }
     catch (Exception ex) {
-      var consoleErrorWriter = Console.Error;
-      consoleErrorWriter.WriteLine($"Failed to start {AppName}. Error ('{ex.Message ?? ""}')");
+      Console.Error.WriteLine($"Failed to start {AppName}. Error ('{ex.Message ?? ""}')");
       return 1;
     }
   }
