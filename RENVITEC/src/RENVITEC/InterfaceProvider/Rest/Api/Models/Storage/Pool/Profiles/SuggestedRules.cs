@@ -23,7 +23,7 @@ namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Storage.Pool.Profiles
         /// Used when pool is created with non-adaptive RAIDs.
         /// </summary>
         [DataMember(Name = "numberOfGroups")]
-        public int GroupSize { get; set; }
+        public int NumberOfGroups { get; set; }
 
         /// <summary>
         /// Flag indicates whether modification of number of disks / number of groups is available
