@@ -58,7 +58,7 @@ namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Storage
         Missing,
 
         [EnumMember(Value = "rw_rotected")]
-        RWProtecrted,
+        RWProtected,
 
         /// <summary>
         /// Volume using it

@@ -34,7 +34,7 @@ namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Storage
         [EnumMember(Value = "md_legacy_v1")]
         MDLegacyV1,
         [EnumMember(Value = "csal")]
-        СSAL,
+        CSAL,
         [EnumMember(Value = "single_disk")]
         SingleDisk,
         [EnumMember(Value = "open_cas")]
@@ -278,7 +278,7 @@ namespace RENVITEC.InterfaceProvider.Rest.Api.Models.Storage
         /// NVMf protocol type
         /// </summary>
         [EnumMember(Value = "nvmf")]
-        NVFM
+        NVMF
     }
 
     [DataContract]
