@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for InfluxDB 2.x (HTTP API v2), used because no package serves InfluxDB 2.x here (Debian has only 1.6).
 Keeps the line protocol written to /api/v2/write in memory and answers /api/v2/query for the Flux shape that the
-Metrics Store's InfluxDbMetricsStore builds: from |> range |> [last] |> filter |> [aggregateWindow(mean)] |> pivot,
+Metrics Store's InfluxDBMetricsStore builds: from |> range |> [last] |> filter |> [aggregateWindow(mean)] |> pivot,
 computed from the stored points and returned as annotated CSV.
 Start: python3 stubs/influxdb/influxdb2.py --port 8086 [--host 127.0.0.1] [--token T]"""
 import argparse, csv, gzip, io, json, math, re, threading, time
