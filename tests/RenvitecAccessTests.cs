@@ -100,7 +100,7 @@ public sealed class RbacSetup : IDisposable
   }
 
   private static DtoCommandResourceDescription Rule(string command, bool modify, params string[] resources)
-    => new() { RecourceOwnerId = Plugin, CommandName = command, RequestModifyMode = modify, ResourceNames = resources };
+    => new() { ResourceOwnerId = Plugin, CommandName = command, RequestModifyMode = modify, ResourceNames = resources };
 }
 
 public record AccessEdit(IUserIdentity User, IEnumerable<RoleType> RolesToInclude = null, IEnumerable<RoleType> RolesToExclude = null,

@@ -36,7 +36,7 @@ internal class RBACPermissionsConfiguratorAdapter : IPermissionsConfigurator
     {
         return new AccessControlProvider.DtoCommandResourceDescription
         {
-            ResourceOwnerId = commandDescription.RecourceOwnerId,
+            ResourceOwnerId = commandDescription.ResourceOwnerId,
             CommandName = commandDescription.CommandName,
             ResourceNames = commandDescription.ResourceNames,
             RequestModifyMode = commandDescription.RequestModifyMode

@@ -45,7 +45,7 @@ namespace LanroLia.Core.Common.Authorization.DTO
 
     public class DtoCommandResourceDescription
     {
-        public string RecourceOwnerId { get; set; } = string.Empty;
+        public string ResourceOwnerId { get; set; } = string.Empty;
         public string CommandName { get; set; } = string.Empty;
         public bool RequestModifyMode { get; set; }
         public string[] ResourceNames { get; set; } = Array.Empty<string>();
